@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AttackListMapContent : MonoBehaviour {
+	public RectTransform rt;
+	public AttackListCampaignContent[] buttons;
+}

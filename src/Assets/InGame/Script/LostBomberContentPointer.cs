@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class LostBomberContentPointer : MonoBehaviour
+{
+	public Image img;
+	public Text	count;
+
+	////////////////////////////////////////////////////////////////////////////
+}
