@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 
-public class MessageMgr : BaseObject {
+public partial class MessageMgr : BaseObject {
     public RectTransform frame;
     public Text textMessage;
     public Button buttonMessage;

@@ -427,7 +427,7 @@ public class BuildingManager : NetworkObject {
         }
         for (int i=0; i < g.gl.User[0].max_builder; i++) {
             if (g.gl.UserBuilder[i].b_idx == bldg.idx) {
-                GameObject obj = Instantiate (_building_build_guage);
+                GameObject obj = Instantiate (this._building_build_guage);
 
                 obj.transform.SetParent (bldg.labelTopRect);
 
@@ -456,7 +456,7 @@ public class BuildingManager : NetworkObject {
                     g.gl.UserBuilding [0, bldg.user_building_idx].health = g.gl.Building [bldg.model, bldg.level].health;
                 }
 
-                GameObject obj = Instantiate (_building_repair_guage);
+                GameObject obj = Instantiate (this._building_repair_guage);
 
                 obj.transform.SetParent (bldg.labelTopRect);
 
@@ -470,7 +470,7 @@ public class BuildingManager : NetworkObject {
                 _building_repair_guage.bldg = bldg;
                 g.gl.UserBuilding [0, bldg.user_building_idx].health = g.gl.Building [bldg.model, bldg.level].health;
             } else if (g.gmm.cc_broken) {
-                GameObject obj = Instantiate (_building_repair_guage);
+                GameObject obj = Instantiate (this._building_repair_guage);
 
                 obj.transform.SetParent (bldg.labelTopRect);
 
@@ -553,7 +553,7 @@ public class BuildingManager : NetworkObject {
 
         // 1. 커맨드 센터일때
         if (g.gmm.cc_open) {
-            GameObject obj_label = Instantiate(_building_green_label);
+            GameObject obj_label = Instantiate(this._building_green_label);
             obj_label.transform.SetParent(_labelManger._topRect.transform);
 
             _labelManger.canvas_greenLabel = obj_label.GetComponent<CanvasGroup>();
@@ -563,11 +563,11 @@ public class BuildingManager : NetworkObject {
         }
         // 2. 건물 추가 모드일때
         else if (g.gmm.add_mode) {
-            GameObject obj_label = Instantiate(_building_label);
+            GameObject obj_label = Instantiate(this._building_label);
             obj_label.transform.SetParent(_labelManger._topRect.transform);
 
             _labelManger.canvas_label = obj_label.GetComponent<CanvasGroup>();
-            GameObject obj_add_button = Instantiate(_building_add_button);
+            GameObject obj_add_button = Instantiate(this._building_add_button);
             obj_add_button.transform.SetParent(_labelManger.transform);
 
             _labelManger.canvas_addButton = obj_add_button.GetComponent<CanvasGroup>();
@@ -583,11 +583,11 @@ public class BuildingManager : NetworkObject {
         }
         // 3. 그냥 평범한 라벨 (건물 명, 레벨, 설명, 버튼 오픈 등)
         else {
-            GameObject obj_label = Instantiate(_building_label);
+            GameObject obj_label = Instantiate(this._building_label);
             obj_label.transform.SetParent(_labelManger._topRect.transform);
 
             _labelManger.canvas_label = obj_label.GetComponent<CanvasGroup>();
-            GameObject obj_button = Instantiate(_building_button);
+            GameObject obj_button = Instantiate(this._building_button);
             obj_button.transform.SetParent(_labelManger.transform);
 
             _labelManger.canvas_button = obj_button.GetComponent<CanvasGroup>();

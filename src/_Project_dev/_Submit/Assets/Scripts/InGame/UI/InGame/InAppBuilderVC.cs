@@ -5,7 +5,7 @@ using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 
-public class InAppBuilderVC : NetworkObject
+public partial class InAppBuilderVC : NetworkObject
 {
     public GameObject prefab_item;
     public List<InAppScrollItem> inapp_items;

@@ -1,0 +1,164 @@
+using UnityEngine;
+using Etc.Classes.Lang;
+using TG;
+
+public static class g
+{
+	public enum GENERAL_INFO_INDEX
+	{
+		COMMAND_CENTER = 0,
+		FACTORY = 1,
+		TRAINING_CENTER = 2,
+		BOMBERFACTORY = 3,
+		BARRACKS = 4,
+		ARMORY = 5,
+		ACADEMY = 6,
+		STORAGE = 7,
+		WALL = 8,
+		HANGAR = 9,
+		TECH_CENTER = 10,
+		LABORATORY = 11,
+		ALLIANCE_HALL = 12,
+		SILO = 14,
+		THAAD = 15,
+		OVER = 16
+	}
+
+	public static Global gl;
+	public static GameManager game_mgr;
+	public static Lang sub_lang;
+
+	public static GameMainUI gmui;
+	public static GameMainManager gmm;
+	public static MoneyVC moneyVC;
+	public static BuildingManager bdm;
+	public static UnitManager unm;
+	public static BattleManager bm;
+	public static TutorialManager tutorial;
+	public static SocketManager socket_mgr;
+
+	public static CommandCenterVC cc;
+	public static BomberFactoryFuncVC bomber_factory_vc;
+	public static BarracksFuncVC barrack_vc;
+	public static ArmoryFuncVC armory_vc;
+	public static TechCenterFuncVC tech_center_vc;
+	public static HangarFuncVC hangar_vc;
+	public static InAppVC inapp_vc;
+	public static InAppBuilderVC inappBuilder_vc;
+
+	public static int vc_count;
+	public static int DisplayMedal;
+	public static int DisplayMedalTimer = -1;
+	public static int RequiredMedal;
+	public static int LackGold;
+	public static int LackIron;
+	public static bool is_campaign;
+	public static bool is_revenge;
+	public static Vector2 original_screen_size;
+
+	public static int SecondToMedal(int second)
+	{
+		return second > 0 ? Mathf.CeilToInt(second / 60f) : 0;
+	}
+
+	public static int GoldToMedal(int gold)
+	{
+		return gold > 0 ? Mathf.CeilToInt(gold / 100f) : 0;
+	}
+
+	public static int IronToMedal(int iron)
+	{
+		return iron > 0 ? Mathf.CeilToInt(iron / 100f) : 0;
+	}
+
+	public static void LoadLevel(string scene)
+	{
+		vc_count = 0;
+		Application.LoadLevel(scene);
+	}
+
+	public static int AchievementProgressCheck(int idx)
+	{
+		int value = gl.Achievement[idx].value;
+		if (idx == (int)ACHIEVEMENT.사령관) {
+			value = gl.UserBuilding[0, 0].level;
+		} else if (idx == (int)ACHIEVEMENT.개척자) {
+			value = 0;
+			for (int i = 0; i < gl.UserBuildingNum[0]; i++)
+				if (gl.UserBuilding[0, i].model == (int)BUILDINGMODEL.GFC && gl.UserBuilding[0, i].level >= 2)
+					value++;
+		} else if (idx == (int)ACHIEVEMENT.정복자) {
+			value = 0;
+			for (int i = 1; i < gl.Campaign.Length; i++)
+				value += gl.Campaign[i].star;
+		}
+
+		int[] condition = gl.AchievementClearCondition[idx];
+		int progress = 0;
+		while (progress < condition.Length && value >= (idx == (int)ACHIEVEMENT.정복자 ? (int)(150f * (condition[progress] / 100f)) : condition[progress]))
+			progress++;
+		return progress;
+	}
+
+	public static int FindStealthLaboratorySlot()
+	{
+		for (int i = 0; i < gl.UserLaboratoryNum; i++)
+			if (gl.UserLaboratory[i].technology >= 0 && gl.Technology[gl.UserLaboratory[i].technology].type == 2)
+				return i;
+		return -1;
+	}
+
+	public static bool IsThisBomberUseStealth(int bomber)
+	{
+		int slot = FindStealthLaboratorySlot();
+		return slot >= 0 && System.Array.IndexOf(gl.UserLaboratory[slot].bomber_idx, gl.UserBomber[bomber].idx) >= 0;
+	}
+
+	public static bool IsAutoStealthBomber(int bomber)
+	{
+		return false;
+	}
+
+	public static int IsEnemyUseIronCurtain()
+	{
+		for (int i = 0; i < gl.OtherUserTech.Length; i++)
+			if (gl.OtherUserTech[i] >= 0 && gl.Technology[gl.OtherUserTech[i]].type == 3)
+				return gl.OtherUserTech[i];
+		return -1;
+	}
+
+	public static void SetLongestRepairTimeFromRepairingBombers()
+	{
+		int longest = 0;
+		gl.UserHangarRepairBomberIdx = -1;
+		for (int i = 0; i < gl.UserBomberNum; i++) {
+			if (gl.UserBomber[i].repair_time > longest) {
+				longest = gl.UserBomber[i].repair_time;
+				gl.UserHangarRepairBomberIdx = gl.UserBomber[i].idx;
+			}
+		}
+	}
+
+	public static void CopyUserBomberData(int dst, int src)
+	{
+		gl.UserBomber[dst].idx = gl.UserBomber[src].idx;
+		gl.UserBomber[dst].model = gl.UserBomber[src].model;
+		gl.UserBomber[dst].health = gl.UserBomber[src].health;
+		gl.UserBomber[dst].repair_time = gl.UserBomber[src].repair_time;
+	}
+
+	public static void ResetUserBomberData(int idx)
+	{
+		gl.UserBomber[idx] = new Global.user_bomber();
+	}
+
+	public static float GetBomberFBXScaleRatio(int model)
+	{
+		return 1f;
+	}
+
+	public static void InstantiateProducedUnitPrefab()
+	{
+		gl.UserUnitNum[0]++;
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class UnitLabelManager : MonoBehaviour
+{
+	public void unitMovingFadeOut()
+	{
+	}
+
+	public void unitMovingFadeIn()
+	{
+	}
+}

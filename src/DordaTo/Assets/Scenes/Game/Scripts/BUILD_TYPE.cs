@@ -1,0 +1,4 @@
+public enum BUILD_TYPE
+{
+    CAPITOL = 0
+}

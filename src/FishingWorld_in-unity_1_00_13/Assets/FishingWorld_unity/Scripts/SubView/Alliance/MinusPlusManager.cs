@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MinusPlusManager : MonoBehaviour
+{
+	public int MaximumValue;
+
+	public void setChangeValue(int value)
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class TitleManager : NetworkObject
+{
+	public void OnTouchPlay()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public enum PLUNDER_TYPE
+{
+	GOLD,
+	IRON,
+	DOCTOR
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SendMessageItem : MonoBehaviour
+{
+    public Button removeBtn;
+    public Text userNickname;
+    public Text sendTime;
+    public Text message;
+}

@@ -1,0 +1,7 @@
+public partial class InAppBuilderVC
+{
+    public enum StateIndex
+    {
+        TOPBAR = 1
+    }
+}

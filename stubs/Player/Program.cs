@@ -1,0 +1,139 @@
+// Stand-in for the phone's screen and finger: a console host that loads the Title scene, runs frames at 30 a
+// second and plays commands from a script file or standard input (see DESIGN.md, "The player").
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+static class Player
+{
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    static readonly Stopwatch clock = Stopwatch.StartNew();
+    static long frames;
+    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+    static int Main(string[] args)
+    {
+        EngineHost.Init();
+        EngineHost.LoadScene("Title");
+        // commands are read aside, so that the game keeps running while a person types
+        var lines = new System.Collections.Concurrent.BlockingCollection<string>();
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        new Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+        while (!EngineHost.QuitRequested && !lines.IsCompleted)
+        {
+            if (!lines.TryTake(out var line)) { Frame(); continue; }
+            line = line.Trim();
+            if (line == "" || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            try { if (!Run(line)) break; }
+            catch (Exception e) { Console.WriteLine("! " + (e is TargetInvocationException t ? t.InnerException : e).Message); }
+        }
+        return 0;
+    }
+
+    // one frame on the real clock: 30 a second
+    static void Frame()
+    {
+        long due = frames * 1000 / 30 - clock.ElapsedMilliseconds;
+        if (due > 0) Thread.Sleep((int)due);
+        EngineHost.Frame(); frames++;
+    }
+    // at least one frame, then until nothing is on its way (at most 30 s), then one more
+    static void Settle()
+    {
+        Frame();
+        for (int i = 0; i < 900 && !EngineHost.Idle && !EngineHost.QuitRequested; i++) Frame();
+        Frame();
+    }
+
+    static bool Run(string line)
+    {
+        var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string rest(int i) => string.Join(" ", w.Skip(i));
+        float F(int i) => float.Parse(w[i], Inv);
+        switch (w[0])
+        {
+            case "quit": return false;
+            case "wait": for (int i = 0, n = (int)Math.Round(F(1) * 30); i < n && !EngineHost.QuitRequested; i++) Frame(); return true;
+            case "call":
+            {
+                var (type, method) = Split(w[1]);
+                var target = Active(type);
+                var m = target.GetType().GetMethods(Any).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == w.Length - 2)
+                    ?? throw new Exception("no method " + w[1] + " with " + (w.Length - 2) + " arguments");
+                var ps = m.GetParameters();
+                m.Invoke(target, ps.Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, w[i + 2]) : Convert.ChangeType(w[i + 2], p.ParameterType, Inv)).ToArray());
+                break;
+            }
+            case "click":
+            {
+                var b = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.name == rest(1)).Select(g => g.GetComponent<Button>()).FirstOrDefault(x => x != null)
+                    ?? throw new Exception("no active button " + rest(1));
+                if (!EngineHost.Press(b)) Console.WriteLine("! button " + rest(1) + " cannot be pressed");
+                break;
+            }
+            case "type":
+            {
+                var (type, field) = Split(w[1]);
+                var target = Active(type);
+                var f = target.GetType().GetField(field, Any | BindingFlags.FlattenHierarchy) ?? throw new Exception("no field " + w[1]);
+                var input = f.GetValue(target) as InputField ?? throw new Exception(w[1] + " is no InputField");
+                input.text = rest(2);
+                input.onEndEdit.Invoke(input.text);
+                break;
+            }
+            case "tap": EngineHost.Tap(new Vector2(F(1), F(2))); break;
+            case "tapobj":
+            {
+                var g = EngineHost.AllObjects().FirstOrDefault(x => x.activeInHierarchy && x.name == rest(1)) ?? throw new Exception("no active object " + rest(1));
+                var col = g.GetComponentsInChildren<Collider>().FirstOrDefault();
+                var cams = Object.FindObjectsOfType<Camera>().Where(c => c.enabled && (c.cullingMask & 1 << g.layer) != 0).ToList();
+                var cam = cams.Contains(Camera.main) ? Camera.main : cams.FirstOrDefault() ?? Camera.main ?? throw new Exception("no camera");
+                var p = cam.WorldToScreenPoint(col != null ? col.bounds.center : g.transform.position);
+                Console.WriteLine("  tap " + p.x.ToString("F0", Inv) + " " + p.y.ToString("F0", Inv));
+                EngineHost.Tap(new Vector2(p.x, p.y));
+                break;
+            }
+            case "drag": EngineHost.Drag(new Vector2(F(1), F(2)), new Vector2(F(3), F(4)), 0.5f); break;
+            case "hold": EngineHost.Hold(new Vector2(F(1), F(2)), new Vector2(F(3), F(4)), 1f, 0.5f); break;
+            case "key":
+                if (w.Length < 2 || w[1] != "escape") throw new Exception("only 'key escape'");
+                EngineHost.Key(KeyCode.Escape); break;
+            case "pause": EngineHost.Pause(true); break;
+            case "resume": EngineHost.Pause(false); break;
+            case "screen": Screen(); return true;
+            default: throw new Exception("unknown command " + w[0]);
+        }
+        Settle();
+        return true;
+    }
+
+    static (string, string) Split(string s) { int d = s.LastIndexOf('.'); if (d < 0) throw new Exception("write Component.member"); return (s.Substring(0, d), s.Substring(d + 1)); }
+    static MonoBehaviour Active(string type) =>
+        EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())
+            .FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type) ?? throw new Exception("no active " + type);
+
+    // the open views: texts, buttons (and whether they can be pressed), images' sprites, by top-level object
+    static void Screen()
+    {
+        foreach (var root in EngineHost.AllObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
+        {
+            var rows = new List<string>();
+            foreach (var g in root.GetComponentsInChildren<Transform>().Select(t => t.gameObject))
+            {
+                if (g.GetComponent<Text>() is Text t && t.enabled && !string.IsNullOrEmpty(t.text)) rows.Add("  text   " + g.name + ": " + t.text.Replace("\n", " / "));
+                if (g.GetComponent<Button>() is Button b) rows.Add("  button " + g.name + (b.image?.sprite != null ? " [" + b.image.sprite.name + "]" : "") + (b.IsInteractable() ? "" : " (cannot be pressed)"));
+                else if (g.GetComponent<Image>() is Image i && i.enabled && i.sprite != null) rows.Add("  image  " + g.name + ": " + i.sprite.name);
+            }
+            if (rows.Count > 0) { Console.WriteLine(root.name); rows.ForEach(Console.WriteLine); }
+        }
+    }
+}

@@ -1,0 +1,103 @@
+// The host's side of the engine stand-in (not Unity API): start, frames, input injection, pause, button presses,
+// and a clean reset for tests. Used by stubs/Player and the tests.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        public static bool QuitRequested => Application.quit;
+        public static IReadOnlyList<Exception> Errors => Engine.errors;
+        // nothing queued or on its way: input, HTTP replies, phone messages, a level load
+        public static bool Idle => Input.queue.Count == 0 && !WWW.InFlight && !Phone.Busy && Application.pendingLevel == null;
+
+        public static void Init(string resourcesDir = null, string scenesFile = null, string persistentDataPath = null)
+        {
+            string b = AppContext.BaseDirectory;
+            Resources.dir = resourcesDir ?? Path.Combine(b, "Resources");
+            Scenes.file = scenesFile ?? Path.Combine(b, "scenes.txt");
+            Application.persistentDataPath = persistentDataPath ?? Path.Combine(b, "persistent");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Reset();
+        }
+
+        // every object goes (DontDestroyOnLoad ones too) without callbacks; all engine state starts again
+        public static void Reset()
+        {
+            foreach (var g in Engine.roots.ToList()) foreach (var x in Engine.Tree(g)) { x.dead = true; foreach (var c in x.comps) c.dead = true; }
+            foreach (var r in Resources.cache.Values) if (r is GameObject g) foreach (var x in Engine.Tree(g)) { x.dead = true; foreach (var c in x.comps) c.dead = true; }
+            Engine.roots.Clear(); Engine.behaviours.Clear(); Engine.destroyQueue.Clear(); Engine.errors.Clear(); Coroutine.all.Clear();
+            Resources.Reset(); Scenes.Reset(); PlayerPrefs.Reset(); Input.Reset(); Physics.Reset(); Phone.Reset(); Social.Reset(); WWW.Reset();
+            EventSystem.current = new EventSystem();
+            Application.loadedLevelName = ""; Application.pendingLevel = null; Application.quit = false;
+            Time.time = Time.levelStart = 0; Time.frameCount = 0;
+            Random.rng = new System.Random(0);
+        }
+
+        public static void LoadScene(string name) { Engine.FlushDestroys(); Application.pendingLevel = null; Scenes.Load(name); }
+
+        public static void Frame()
+        {
+            Time.frameCount++; Time.time = Time.frameCount / 30f;
+            Input.Next(); WWW.Frame(); Phone.Deliver();
+            Engine.Pass(null);
+            Engine.Pass("FixedUpdate"); Physics.Step(); Coroutine.Resume(0);
+            Engine.Pass("Update"); Coroutine.Resume(1);
+            Engine.Pass("LateUpdate");
+            Engine.FlushDestroys();
+            if (Application.pendingLevel is string level) { Application.pendingLevel = null; Scenes.Load(level); }
+        }
+        public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
+        public static void RunSeconds(float s) => RunFrames((int)Math.Round(s * 30));
+        // frames until cond holds (false after maxGameSeconds); waits a little real time while HTTP is on its way
+        public static bool RunUntil(Func<bool> cond, float maxGameSeconds)
+        {
+            for (int i = 0; i < maxGameSeconds * 30; i++)
+            {
+                if (cond()) return true;
+                if (WWW.InFlight) Thread.Sleep(2);
+                Frame();
+            }
+            return cond();
+        }
+
+        static Touch T(Vector2 p, TouchPhase ph, Vector2 d = default) => new Touch { position = p, phase = ph, deltaPosition = d };
+        static void Queue(Touch t) { var f = new Input.FrameInput(); f.touches.Add(t); Input.queue.Enqueue(f); }
+        // touch down one frame, up the next
+        public static void Tap(Vector2 p) { Queue(T(p, TouchPhase.Began)); Queue(T(p, TouchPhase.Ended)); }
+        public static void Drag(Vector2 from, Vector2 to, float seconds) => Hold(from, to, 0, seconds);
+        // touch down, held still for holdSeconds, moved to `to` over moveSeconds, lifted
+        public static void Hold(Vector2 from, Vector2 to, float holdSeconds, float moveSeconds)
+        {
+            Queue(T(from, TouchPhase.Began));
+            for (int i = 0; i < (int)Math.Round(holdSeconds * 30); i++) Queue(T(from, TouchPhase.Stationary));
+            int n = Math.Max(1, (int)Math.Round(moveSeconds * 30));
+            for (int i = 1; i <= n; i++) Queue(T(Vector2.Lerp(from, to, (float)i / n), TouchPhase.Moved, (to - from) / n));
+            Queue(T(to, TouchPhase.Ended));
+        }
+        public static void Key(KeyCode k) { var f = new Input.FrameInput(); f.keys.Add(k); Input.queue.Enqueue(f); }
+
+        public static void Pause(bool paused)
+        {
+            foreach (var m in Engine.Live().SelectMany(g => g.comps).OfType<MonoBehaviour>().ToList())
+                if (!m.dead) Engine.Call(m, "OnApplicationPause", paused);
+        }
+
+        // a tap on the button: it becomes the selected object, then its listeners run; false when it can't be pressed
+        public static bool Press(Button b)
+        {
+            if (b == null || !b.IsInteractable()) return false;
+            EventSystem.current.SetSelectedGameObject(b.gameObject);
+            try { b.RunCalls(); b.onClick.Invoke(); } catch (Exception e) { Engine.Report(e); }
+            return true;
+        }
+
+        public static IEnumerable<GameObject> AllObjects() => Engine.Live(true);
+    }
+}
