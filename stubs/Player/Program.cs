@@ -85,9 +85,7 @@ static class Player
                 var (type, field) = Split(w[1]);
                 var target = Active(type);
                 var f = target.GetType().GetField(field, Any | BindingFlags.FlattenHierarchy) ?? throw new Exception("no field " + w[1]);
-                var input = f.GetValue(target) as InputField ?? throw new Exception(w[1] + " is no InputField");
-                input.text = rest(2);
-                input.onEndEdit.Invoke(input.text);
+                EngineHost.Type(f.GetValue(target) as InputField ?? throw new Exception(w[1] + " is no InputField"), rest(2));
                 break;
             }
             case "tap": EngineHost.Tap(new Vector2(F(1), F(2))); break;
@@ -121,7 +119,8 @@ static class Player
         EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())
             .FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type) ?? throw new Exception("no active " + type);
 
-    // the open views: texts, buttons (and whether they can be pressed), images' sprites, by top-level object
+    // the open views: texts, buttons (and whether they can be pressed), images' sprites, tagged objects on the map
+    // (for tapobj), by top-level object
     static void Screen()
     {
         foreach (var root in EngineHost.AllObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
@@ -132,6 +131,7 @@ static class Player
                 if (g.GetComponent<Text>() is Text t && t.enabled && !string.IsNullOrEmpty(t.text)) rows.Add("  text   " + g.name + ": " + t.text.Replace("\n", " / "));
                 if (g.GetComponent<Button>() is Button b) rows.Add("  button " + g.name + (b.image?.sprite != null ? " [" + b.image.sprite.name + "]" : "") + (b.IsInteractable() ? "" : " (cannot be pressed)"));
                 else if (g.GetComponent<Image>() is Image i && i.enabled && i.sprite != null) rows.Add("  image  " + g.name + ": " + i.sprite.name);
+                if (g.tag != "Untagged" && g.GetComponent<Collider>() != null) rows.Add("  object " + g.name + " (" + g.tag + ")");
             }
             if (rows.Count > 0) { Console.WriteLine(root.name); rows.ForEach(Console.WriteLine); }
         }

@@ -27,10 +27,10 @@ namespace UnityEngine
             Reset();
         }
 
-        // every object goes (DontDestroyOnLoad ones too) without callbacks; all engine state starts again
+        // every object goes (DontDestroyOnLoad ones too) with OnDisable/OnDestroy, so that sockets close; all engine state starts again
         public static void Reset()
         {
-            foreach (var g in Engine.roots.ToList()) foreach (var x in Engine.Tree(g)) { x.dead = true; foreach (var c in x.comps) c.dead = true; }
+            foreach (var g in Engine.roots.ToList()) Engine.Kill(g);
             foreach (var r in Resources.cache.Values) if (r is GameObject g) foreach (var x in Engine.Tree(g)) { x.dead = true; foreach (var c in x.comps) c.dead = true; }
             Engine.roots.Clear(); Engine.behaviours.Clear(); Engine.destroyQueue.Clear(); Engine.errors.Clear(); Coroutine.all.Clear();
             Resources.Reset(); Scenes.Reset(); PlayerPrefs.Reset(); Input.Reset(); Physics.Reset(); Phone.Reset(); Social.Reset(); WWW.Reset();
@@ -96,6 +96,13 @@ namespace UnityEngine
             EventSystem.current.SetSelectedGameObject(b.gameObject);
             try { b.RunCalls(); b.onClick.Invoke(); } catch (Exception e) { Engine.Report(e); }
             return true;
+        }
+
+        // typing into a field: its text, then the handlers wired to the end of the edit and its listeners
+        public static void Type(InputField f, string text)
+        {
+            f.text = text;
+            try { f.RunCalls(); f.onEndEdit.Invoke(text); } catch (Exception e) { Engine.Report(e); }
         }
 
         public static IEnumerable<GameObject> AllObjects() => Engine.Live(true);

@@ -106,6 +106,7 @@ namespace UnityEngine
             else if (it.StartsWith("tag=")) g.tag = it.Substring(4);
             else if (it.StartsWith("name=")) g.name = it.Substring(5);
             else if (it.StartsWith("onclick=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).calls.Add(it.Substring(8));
+            else if (it.StartsWith("onendedit=")) (g.GetComponent<UI.InputField>() ?? g.AddComponent<UI.InputField>()).calls.Add(it.Substring(10));
             else if (it.StartsWith("layer=")) g.layer = int.TryParse(it.Substring(6), out int l) ? l : LayerMask.NameToLayer(it.Substring(6));
             else if (dot >= 0 && (eq < 0 || dot < eq)) Member(c, g, it.Substring(0, dot), eq < 0 ? it.Substring(dot + 1) : it.Substring(dot + 1, eq - dot - 1), eq < 0 ? null : it.Substring(eq + 1));
             else if (eq < 0)
@@ -142,16 +143,28 @@ namespace UnityEngine
                     v = a;
                 }
                 else v = Convert(c, value, mt);
+                var was = f?.GetValue(comp) ?? (p.CanRead ? p.GetValue(comp) : null);
                 if (f != null) f.SetValue(comp, v); else p.SetValue(comp, v);
+                Drop(g, was, v);
                 return;
             }
             throw new Exception("no member " + member);
+        }
+
+        // a filled child the member held (or held in its array) and no longer holds goes, as the prefab never had it
+        static void Drop(GameObject g, object was, object now)
+        {
+            var keep = (now as IEnumerable)?.Cast<object>().ToList() ?? new List<object> { now };
+            foreach (var o in (was as Array)?.Cast<object>() ?? new[] { was })
+                if (o is Object u && !keep.Contains(o) && ((u as GameObject) ?? (u as Component)?.gameObject) is GameObject x && x != g && x.transform.parent == g.transform)
+                    Engine.Kill(x);
         }
 
         static object Convert(Ctx c, string s, Type t)
         {
             var inv = CultureInfo.InvariantCulture;
             float[] F() => s.Split(',').Select(x => float.Parse(x, inv)).ToArray();
+            if (s == "null" && !t.IsValueType) return null;
             if (t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
             if (t == typeof(Vector2)) { var v = F(); return new Vector2(v[0], v[1]); }

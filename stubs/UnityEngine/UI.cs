@@ -103,14 +103,9 @@ namespace UnityEngine.UI
                 if (t.GetComponent<CanvasGroup>() is CanvasGroup g && g.enabled && !g.interactable) return false;
             return true;
         }
-    }
 
-    public sealed class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        // handlers wired as in the inspector (scenes.txt 'onclick=Class.Method[(arg)]'): the nearest such component
-        // above the button, else the first active one; a press runs them before the listeners added in code
+        // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=Class.Method[(arg)]'): the nearest such component
+        // above the button, else the first active one; a press (an edit's end) runs them before the listeners added in code
         internal List<string> calls = new List<string>();
         internal void RunCalls()
         {
@@ -126,6 +121,12 @@ namespace UnityEngine.UI
                 mi.Invoke(target, arg ? new[] { Convert.ChangeType(m.Groups[3].Value, mi.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) } : null);
             }
         }
+    }
+
+    public sealed class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
     public sealed class InputField : Selectable

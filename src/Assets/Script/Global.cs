@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Etc.Classes.Lang;
 
@@ -185,7 +186,158 @@ public class Global : MonoBehaviour
 		NotificationOn = PlayerPrefs.GetInt("NOTIFICATION_ON", 1);
 		Language = PlayerPrefs.GetInt("CHECK_LANGUAGE", 0);
 		LanguageDataReInit(Language);
+		LoadTables();
 		PlayMusic();
+	}
+
+	// Data/<name>: tab-separated, a header row naming the columns
+	static List<string[]> Rows(string path)
+	{
+		List<string[]> rows = new List<string[]>();
+		foreach (string line in Resources.Load<TextAsset>(path).text.Split('\n'))
+			if (line.Trim().Length > 0)
+				rows.Add(line.TrimEnd('\r').Split('\t'));
+		return rows;
+	}
+
+	// a record whose fields are named by the header's columns
+	static T Record<T>(string[] header, string[] cells) where T : new()
+	{
+		T r = new T();
+		for (int i = 0; i < header.Length; i++) {
+			System.Reflection.FieldInfo f = typeof(T).GetField(header[i]);
+			if (f != null)
+				f.SetValue(r, System.Convert.ChangeType(cells[i], f.FieldType, CultureInfo.InvariantCulture));
+		}
+		return r;
+	}
+
+	// a grid: rows by the first column, columns by the header's numbers
+	static void Grid(int[,] a, string path)
+	{
+		List<string[]> t = Rows(path);
+		for (int i = 1; i < t.Count; i++)
+			for (int j = 1; j < t[0].Length; j++)
+				a[int.Parse(t[i][0]), int.Parse(t[0][j])] = int.Parse(t[i][j]);
+	}
+
+	void LoadTables()
+	{
+		List<string[]> t = Rows("Data/building");
+		for (int i = 1; i < t.Count; i++)
+			Building[int.Parse(t[i][0]), int.Parse(t[i][1])] = Record<building_data>(t[0], t[i]);
+		for (int m = 0; m < Building.GetLength(0); m++)
+			if (Building[m, 0] == null)
+				Building[m, 0] = new building_data();	// level 0: under construction
+
+		t = Rows("Data/bomber");
+		for (int i = 1; i < t.Count; i++)
+			Bomber[int.Parse(t[i][0]), int.Parse(t[i][1])] = Record<bomber_data>(t[0], t[i]);
+		t = Rows("Data/unit");
+		for (int i = 1; i < t.Count; i++)
+			Unit[int.Parse(t[i][0]), int.Parse(t[i][1])] = Record<unit_data>(t[0], t[i]);
+		t = Rows("Data/technology");
+		for (int i = 1; i < t.Count; i++)
+			Technology[int.Parse(t[i][0])] = Record<technology_data>(t[0], t[i]);
+
+		Grid(BuildingUnlock, "Data/building_unlock");
+		Grid(UnitUnlock, "Data/unit_unlock");
+		t = Rows("Data/command_center");
+		for (int i = 1; i < t.Count; i++) {
+			int level = int.Parse(t[i][0]);
+			MatchCost[level] = int.Parse(t[i][1]);
+			ExplorationNum[level] = int.Parse(t[i][2]);
+			BomberAttackNum[level] = int.Parse(t[i][3]);
+		}
+	}
+
+	// the reply of initial_set/login_user.php, in its order (stubs/GameServer/Account.cs)
+	public void LoadUserData(string[] t)
+	{
+		int n = 0;
+		System.Func<int> I = () => int.Parse(t[n++]);
+		System.Func<long> L = () => long.Parse(t[n++]);
+
+		BaseIndex = 0;
+		UserIdx[0] = I();
+		user_info u = User[0];
+		u.nick_name = t[n++];
+		u.gold = I(); u.iron = I(); u.doctor = I(); u.medal = I(); u.wings = I();
+		u.max_gold = I(); u.max_iron = I(); u.max_doctor = I(); u.builder = I(); u.max_builder = I();
+		u.lot_size = I(); u.shield = I(); u.silo_num = I(); u.thaad_num = I(); u.map_style = I();
+		u.hangar_capacity = I(); u.rank = I(); u.victory = I(); u.defeat = I(); u.doctor_end_time = L();
+		u.alliance_id = I(); MyAllianceName = t[n++]; MyAllianceLogo = I(); MyAllianceMasterIdx = I(); AllianceMemberNum = I();
+		CurrentTime = L();
+		TutorialOn = I() == 1; TutorialIdx = I(); TutorialDone = I();
+		IsNewAchievement = I() == 1; IsNewBattleLog = I() == 1; IsNewMessage = I() == 1; IsNewAnnounce = I() == 1;
+		DoctorEduSecond = I(); SiloOrderSecond = I(); ThaadOrderSecond = I();
+
+		UserBuildingNum[0] = I();
+		for (int i = 0; i < UserBuildingNum[0]; i++) {
+			user_building b = UserBuilding[0, i];
+			b.idx = I(); b.model = I(); b.level = I(); b.cell_x = I(); b.cell_y = I(); b.health = I(); b.build_time = I();
+		}
+		for (int i = 0; i < UserBuilder.Length; i++)
+			UserBuilder[i] = new user_builder();
+		for (int i = 0, num = I(); i < num; i++) {
+			user_builder b = UserBuilder[i];
+			b.b_idx = I(); b.b_model = I(); b.b_level = I(); b.second = I();
+		}
+
+		UserUnitLevel[0, 0] = I();
+		UserUnitNum[0] = I();
+		for (int i = 0; i < UserUnitNum[0]; i++) {
+			user_unit x = UserUnit[0, i];
+			x.idx = I(); x.model = I(); x.cell_x = I(); x.cell_y = I(); x.health = I();
+		}
+
+		for (int i = 0, num = I(); i < num; i++)
+			UserBomberLevel[i] = I();
+		UserBomberNum = I();
+		for (int i = 0; i < UserBomberNum; i++) {
+			user_bomber x = UserBomber[i];
+			x.idx = I(); x.model = I(); x.health = I(); x.repair_time = I();
+		}
+		g.SetLongestRepairTimeFromRepairingBombers();
+
+		UserBomberFactoryNum = I();
+		for (int i = 0; i < UserBomberFactory.Length; i++)
+			UserBomberFactory[i] = new user_bomber_factory();
+		for (int i = 0; i < UserBomberFactoryNum; i++) {
+			user_bomber_factory x = UserBomberFactory[i];
+			x.building_idx = I(); x.produce_time = I();
+			for (int j = 0, num = I(); j < num; j++) {
+				x.production_model.Add(I());
+				x.production_count.Add(I());
+			}
+		}
+
+		UserLaboratoryNum = I();
+		for (int i = 0; i < UserLaboratoryNum; i++) {
+			user_laboratory x = UserLaboratory[i];
+			x.idx = i; x.technology = I(); x.develope_time = I(); x.active_time = I(); x.active_count = I();
+			x.bomber_idx[0] = I(); x.bomber_idx[1] = I();
+		}
+
+		UserMineNum = I();
+		for (int i = 0; i < UserMineNum; i++) {
+			user_mine x = UserMine[i];
+			x.b_idx = I();
+			x.amount = float.Parse(t[n++], CultureInfo.InvariantCulture);
+			for (int j = 0; j < UserBuildingNum[0]; j++) {
+				if (UserBuilding[0, j].idx == x.b_idx) {
+					building_data d = Building[UserBuilding[0, j].model, UserBuilding[0, j].level];
+					x.prod_per_second = d.production / 3600.0f;
+					x.max_storage = d.max_storage;
+				}
+			}
+		}
+
+		UserBarrack.production_model = I(); UserBarrack.production_num = I(); UserBarrack.production_time = I();
+		UserArmory.production_model = I(); UserArmory.production_time = I(); UserArmory.production_end_time = L();
+		UserTechCenter.model = I(); UserTechCenter.unit_type = I(); UserTechCenter.upgrade_time = I();
+		AttackerNickname = t[n].Length > 0 ? t[n] : null; n++;
+		AttackerMessage = t[n].Length > 0 ? t[n] : null; n++;
 	}
 
 	public void LanguageDataReInit(int lang)

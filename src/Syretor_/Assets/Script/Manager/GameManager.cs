@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using TGDate;
 using UnityEngine;
 
 public class GameManager : MonoBehaviour
@@ -17,9 +19,170 @@ public class GameManager : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 	}
 
+	void Start()
+	{
+		StartCoroutine(Ticker());
+	}
+
 	public void logOut(LOGOUT reason)
 	{
 		g.gl.LogoutReason = reason;
 		g.LoadLevel("Title");
+	}
+
+	IEnumerator Ticker()
+	{
+		while (true) {
+			yield return new WaitForSeconds(1f);
+			if (g.gl != null && g.gl.CurrentTime > 0)
+				Tick();
+		}
+	}
+
+	// a building of the own base, when it is on screen
+	static Building OnMap(int idx)
+	{
+		return g.gl.BaseIndex == 0 && g.bdm != null && idx > -1 ? g.bdm.building_list[idx] : null;
+	}
+
+	// a sub-screen of GameMainUI, when it is open
+	static T Opened<T>(GameObject vc) where T : Component
+	{
+		return vc != null && vc.activeInHierarchy ? vc.GetComponent<T>() : null;
+	}
+
+	static void Produce(int idx, int second)
+	{
+		Building bldg = OnMap(idx);
+		if (bldg != null && bldg.produce_guage != null)
+			bldg.updateProduceGuage(second);
+	}
+
+	static void Order(int idx, int second)
+	{
+		Produce(idx, second);
+		SiloThaadFuncVC vc = g.gmui != null && g.gmui.siloThaadFuncVCIndex == idx ? Opened<SiloThaadFuncVC>(g.gmui._SiloThaadFuncVC) : null;
+		if (vc != null) {
+			if (second > 0) vc.updateOrderGuage();
+			else vc.completeOrderGuage();
+		}
+	}
+
+	// one second: every timer of g.gl counts down, and the open screens show it
+	void Tick()
+	{
+		Global gl = g.gl;
+		GameMainUI ui = g.gmui;
+		gl.CurrentTime = DateFunc.getTimeSince(gl.CurrentTime, 1);
+
+		// construction: it completes when its base is on screen
+		for (int i = 0; i < gl.UserBuilder.Length; i++) {
+			Global.user_builder b = gl.UserBuilder[i];
+			if (b.b_idx < 0)
+				continue;
+			if (b.second > 0)
+				b.second--;
+			Building bldg = OnMap(b.b_idx);
+			if (bldg == null)
+				continue;
+			if (b.second > 0) {
+				bldg.updateBuildBuilding();
+			} else {
+				bldg.completeBuildBuilding();
+				gl.UserBuilder[i] = new Global.user_builder();
+				gl.User[0].builder--;
+				g.moneyVC.updateMoneyVC();
+			}
+		}
+
+		// mines
+		for (int i = 0; i < gl.UserMineNum; i++)
+			gl.UserMine[i].amount = Mathf.Clamp(gl.UserMine[i].amount + gl.UserMine[i].prod_per_second, 0, gl.UserMine[i].max_storage);
+		if (g.moneyVC != null)
+			g.moneyVC.updateResourcesBalloons();
+		BuildingInfoVC info = ui != null && ui.mineInfoVCIndex > -1 ? Opened<BuildingInfoVC>(ui._BuildingInfoVC) : null;
+		if (info != null)
+			info.updateResourcesAmount();
+
+		// academy
+		if (gl.DoctorEduSecond > 0) {
+			gl.DoctorEduSecond--;
+			Produce(gl.UserAcademyIdx, gl.DoctorEduSecond);
+			AcademyFuncVC academy = ui != null && ui.academyFuncVCIndex > -1 ? Opened<AcademyFuncVC>(ui._AcademyFuncVC) : null;
+			if (academy != null) {
+				if (gl.DoctorEduSecond > 0) academy.updateEducationGuage();
+				else academy.completeEducationGuage();
+			}
+		}
+
+		// silo and THAAD
+		if (gl.SiloOrderSecond > 0)
+			Order(gl.SiloOrderBuildingIndex, --gl.SiloOrderSecond);
+		if (gl.ThaadOrderSecond > 0)
+			Order(gl.ThaadOrderBuildingIndex, --gl.ThaadOrderSecond);
+
+		// barracks, armory, tech center
+		if (gl.UserBarrack.production_num > 0 && gl.UserBarrack.production_time > 0) {
+			Produce(gl.UserBarrackIdx, --gl.UserBarrack.production_time);
+			if (g.barrack_vc != null) g.barrack_vc.UpdateView();
+		}
+		if (gl.UserArmory.production_end_time > 0 && gl.UserArmory.production_time > 0) {
+			Produce(gl.UserArmoryIdx, --gl.UserArmory.production_time);
+			if (g.armory_vc != null) g.armory_vc.UpdateView();
+		}
+		if (gl.UserTechCenter.model > -1 && gl.UserTechCenter.upgrade_time > 0) {
+			Produce(gl.UserTechCenterIdx, --gl.UserTechCenter.upgrade_time);
+			if (g.tech_center_vc != null) g.tech_center_vc.UpdateView();
+		}
+
+		// bomber factories
+		for (int i = 0; i < gl.UserBomberFactoryNum; i++) {
+			Global.user_bomber_factory f = gl.UserBomberFactory[i];
+			if (f.production_model.Count > 0 && f.produce_time > 0)
+				Produce(f.building_idx, --f.produce_time);
+		}
+
+		// bomber repairs
+		bool repaired = false;
+		for (int i = 0; i < gl.UserBomberNum; i++) {
+			if (gl.UserBomber[i].repair_time > 0 && --gl.UserBomber[i].repair_time == 0) {
+				RepairBomberDoneList.Add(gl.UserBomber[i].idx);
+				repaired = true;
+			}
+		}
+		if (g.hangar_vc != null)
+			g.hangar_vc.UpdateView(repaired);
+
+		// laboratory: developments and technologies in use
+		bool lab_done = false;
+		for (int i = 0; i < gl.UserLaboratoryNum; i++) {
+			Global.user_laboratory l = gl.UserLaboratory[i];
+			if (l.develope_time > 0 && --l.develope_time == 0) lab_done = true;
+			if (l.active_time > 0 && --l.active_time == 0) lab_done = true;
+		}
+		if (g.moneyVC != null && gl.BaseIndex == 0) {
+			if (lab_done) g.moneyVC.updateTechSlot();
+			else g.moneyVC.updateTechSlotItem();
+		}
+		LaboratoryFuncVC lab = ui != null && ui.laboratoryFuncVCIndex > -1 ? Opened<LaboratoryFuncVC>(ui._LaboratoryFuncVC) : null;
+		if (lab != null) {
+			lab.updateTechItem();
+			for (int i = 0; i < gl.UserLaboratoryNum; i++)
+				if (gl.UserLaboratory[i].technology > -1 && gl.UserLaboratory[i].technology == ui.laboratoryTechInfoIndex)
+					lab.updateTechItemInfo(i);
+		}
+
+		// shield
+		if (gl.User[0].shield > 0) {
+			gl.User[0].shield--;
+			if (g.moneyVC != null && gl.BaseIndex == 0) g.moneyVC.updateShieldTime();
+		}
+
+		// the live price of an open "finish now" box
+		if (g.DisplayMedalTimer > 0) {
+			g.DisplayMedalTimer--;
+			g.DisplayMedal = g.SecondToMedal(g.DisplayMedalTimer);
+			if (ui != null && ui.msgBox != null) ui.msgBox.updateMedalValue();
+		}
 	}
 }
