@@ -9,10 +9,11 @@ using Object = UnityEngine.Object;
 
 // The base of every test: the game server stand-in runs in this process on a free port (GAME_SERVER_URL points at
 // it); each test gets a fresh engine and phone (its own PlayerPrefs folder) with the Title scene loaded.
-public abstract class GameTest
+public abstract class GameTest : IDisposable
 {
 	protected static readonly Server server = StartServer();
 	static int names;
+	readonly string phone = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
 	static Server StartServer()
 	{
@@ -29,10 +30,12 @@ public abstract class GameTest
 	protected GameTest()
 	{
 		server.Skew = TimeSpan.Zero;
-		EngineHost.Init(persistentDataPath: Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+		EngineHost.Init(persistentDataPath: phone);
 		EngineHost.LoadScene("Title");
 		EngineHost.Frame();
 	}
+
+	public void Dispose() => Directory.Delete(phone, true);
 
 	// the game started again on the same phone
 	protected static void Restart()
