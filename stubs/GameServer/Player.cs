@@ -35,7 +35,6 @@ public partial class Player
 	public int unit_level = 1, silo_num, thaad_num;
 	public int[] bomber_level = new int[14];
 	public DateTime shield_end, doctor_end, silo_end, thaad_end;
-	public int tutorial_on, tutorial_idx, tutorial_done = 1;
 	public bool new_achievement, new_battle_log, new_message, new_announce;
 	public string attacker_nickname = "", attacker_message = "";
 

@@ -62,9 +62,10 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public void Play() { }
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
         public void PlayOneShot(AudioClip c) => clip = c;
-        public void Pause() { }
+        public void Pause() => isPlaying = false;
     }
 
     public enum LightShadows { None, Hard, Soft }

@@ -137,13 +137,13 @@ namespace UnityEngine
                 object v;
                 if (len >= 0)
                 {
-                    var old = (f?.GetValue(comp) ?? p.GetValue(comp)) as Array;
+                    var old = (f != null ? f.GetValue(comp) : p.GetValue(comp)) as Array;
                     var a = Array.CreateInstance(mt.GetElementType(), len);
                     for (int i = 0; i < len; i++) a.SetValue(old != null && i < old.Length ? old.GetValue(i) : Fill.Make(mt.GetElementType(), member + "_" + i, g), i);
                     v = a;
                 }
                 else v = Convert(c, value, mt);
-                var was = f?.GetValue(comp) ?? (p.CanRead ? p.GetValue(comp) : null);
+                var was = f != null ? f.GetValue(comp) : p.CanRead ? p.GetValue(comp) : null;
                 if (f != null) f.SetValue(comp, v); else p.SetValue(comp, v);
                 Drop(g, was, v);
                 return;

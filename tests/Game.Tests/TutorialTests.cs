@@ -1,0 +1,100 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The tutorial: offered at the first GameMain, its steps' texts and focus, declined, finished, resumed after a restart.
+public class TutorialTests : GameTest
+{
+	static TutorialManager View => g.tutorial;
+
+	static void Next() => Press(View.btnNext);
+
+	// the focus stands on the button
+	static void Focused(Button b)
+	{
+		EngineHost.Frame();
+		Assert.Same(b.transform, Find<TutorialUnblockFocus>().transform.parent);
+	}
+
+	static void Start()
+	{
+		NewPlayer();
+		TutorialVC vc = Find<TutorialVC>();
+		Assert.Equal("Would you like a short tour of your base?", vc.textMessage.text);
+		Press(vc.textStart.GetComponent<Button>());
+	}
+
+	[Fact]
+	public void NewPlayerTakesTheTutorialStepByStep()
+	{
+		Start();
+		Assert.True(g.gl.TutorialOn);
+		Assert.Equal("Welcome, Commander! Let me show you around your base.", View.textTutorial.text);
+		for (int i = 0; i < 5; i++)
+			Next();
+		Assert.Equal("Tap HQ to see what you can build.", View.textTutorial.text);
+		Assert.False(View.btnNext.gameObject.activeSelf);
+		Focused(View.btnCommandCenter);
+
+		Press(View.btnCommandCenter);
+		Assert.Equal(6, g.gl.TutorialIdx);
+		Until(() => Me.tutorial_idx == 6);
+		Assert.Equal(1, Me.tutorial_on);
+		NoErrors();
+	}
+
+	[Fact]
+	public void DecliningEndsItForGood()
+	{
+		NewPlayer();
+		Press(Find<TutorialVC>().textSkip.GetComponent<Button>());
+		Assert.Null(Find<TutorialVC>());
+		Until(() => Me.tutorial_done == 1);
+		Restart();
+		LogIn();
+		Assert.Null(Find<TutorialVC>());
+		Assert.False(View.textTutorial.gameObject.activeSelf);
+		NoErrors();
+	}
+
+	[Fact]
+	public void FinishingEndsItForGood()
+	{
+		NewPlayer();
+		Me.tutorial_on = 1;
+		Me.tutorial_idx = 47;
+		Restart();
+		LogIn();
+		Assert.Equal("That's all, Commander. Good luck!", View.textTutorial.text);
+		Next();
+		Assert.False(g.gl.TutorialOn);
+		Assert.False(View.textTutorial.gameObject.activeSelf);
+		Until(() => Me.tutorial_done == 1);
+		Restart();
+		LogIn();
+		Assert.Null(Find<TutorialVC>());
+		NoErrors();
+	}
+
+	[Fact]
+	public void ARestartResumesTheStepAndAfterTheBattleGoesOn()
+	{
+		Start();
+		Next();
+		Next();
+		Until(() => Me.tutorial_idx == 2);
+		Restart();
+		LogIn();
+		Assert.Null(Find<TutorialVC>());
+		Assert.Equal(2, g.gl.TutorialIdx);
+		Assert.Equal("Builders put up the buildings; medals finish any work at once.", View.textTutorial.text);
+
+		Me.tutorial_idx = 33;
+		Restart();
+		LogIn();
+		Assert.Equal(39, g.gl.TutorialIdx);
+		Assert.Equal("Victory! Your bomber came back damaged.", View.textTutorial.text);
+		Until(() => Me.tutorial_idx == 39);
+		NoErrors();
+	}
+}
