@@ -104,7 +104,9 @@ public partial class Server
 		t.AddRange(new object[] { p.barrack_model, p.barrack_num, p.barrack_num > 0 ? Left(p.barrack_end) : 0 });
 		t.AddRange(new object[] { p.armory_model, Left(p.armory_end), p.armory_end > DateTime.MinValue ? Stamp(p.armory_end) : 0 });
 		t.AddRange(new object[] { p.tech_model, p.tech_type, Left(p.tech_end) });
-		t.AddRange(new object[] { p.attacker_nickname, p.attacker_message, "login_user_ok" });
+		t.AddRange(new object[] { p.attacker_nickname, p.attacker_message });
+		t.AddRange(BattleTokens(p));
+		t.Add("login_user_ok");
 		return Reply(t);
 	}
 }

@@ -142,7 +142,7 @@ namespace UnityEngine
                     for (int i = 0; i < len; i++) a.SetValue(old != null && i < old.Length ? old.GetValue(i) : Fill.Make(mt.GetElementType(), member + "_" + i, g), i);
                     v = a;
                 }
-                else v = Convert(c, value, mt);
+                else v = value == "self" ? Obj(g, mt) : Convert(c, value, mt);
                 var was = f != null ? f.GetValue(comp) : p.CanRead ? p.GetValue(comp) : null;
                 if (f != null) f.SetValue(comp, v); else p.SetValue(comp, v);
                 Drop(g, was, v);

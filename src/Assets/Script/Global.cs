@@ -249,6 +249,9 @@ public class Global : MonoBehaviour
 			ExplorationNum[level] = int.Parse(t[i][2]);
 			BomberAttackNum[level] = int.Parse(t[i][3]);
 		}
+		t = Rows("Data/campaign");
+		for (int i = 1; i < t.Count; i++)
+			Campaign[int.Parse(t[i][0])].name = t[i][1];
 	}
 
 	// the reply of initial_set/login_user.php, in its order (stubs/GameServer/Account.cs)
@@ -338,6 +341,25 @@ public class Global : MonoBehaviour
 		UserTechCenter.model = I(); UserTechCenter.unit_type = I(); UserTechCenter.upgrade_time = I();
 		AttackerNickname = t[n].Length > 0 ? t[n] : null; n++;
 		AttackerMessage = t[n].Length > 0 ? t[n] : null; n++;
+
+		for (int i = 1, num = I(); i <= num; i++) {
+			campaign_data c = Campaign[i];
+			c.star = I(); c.remain_gold = I(); c.remain_iron = I(); c.remain_doctor = I();
+		}
+		for (int tab = 0; tab < BattleLog.Length; tab++) {
+			BattleLog[tab].Clear();
+			for (int i = 0, num = I(); i < num; i++) {
+				battle_log x = new battle_log();
+				x.idx = L(); x.star = I(); x.gain_wing = I(); x.gold = I(); x.iron = I(); x.doctor_num = I(); x.destruction_ratio = I(); x.state = I();
+				x.battle_time = L(); x.nickname = t[n++]; x.user_idx = I(); x.opponent_wing = I();
+				x.lost_bomber_num = new int[UserBomberLevel.Length];
+				x.bomber_level = new int[UserBomberLevel.Length];
+				for (int j = 0; j < UserBomberLevel.Length; j++) {
+					x.lost_bomber_num[j] = I(); x.bomber_level[j] = I();
+				}
+				BattleLog[tab].Add(x);
+			}
+		}
 	}
 
 	public void LanguageDataReInit(int lang)

@@ -73,7 +73,7 @@ public class BattleHealthBarContentPointer : MonoBehaviour
     
     public void UpdateHealthBar(float damage)
     {
-        int model = g.gl.UserBuilding[1, int.Parse(this.name)].model;
+        int model = is_unit ? -1 : g.gl.UserBuilding[1, int.Parse(this.name)].model;
         
         health = Mathf.Clamp(health - damage, 0, health);
 

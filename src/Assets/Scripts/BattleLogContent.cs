@@ -99,6 +99,11 @@ public class BattleLogContent : MonoBehaviour
             accNum++;
         }
 
+        for(int w = num; w < lcp.Length; ++w)
+        {
+            lcp[w].gameObject.SetActive(false);
+        }
+
         if(lost_bomber_page == (14 / lcp.Length) && num >= (14 % lcp.Length - 1))
         {
             for(int i = (14 % lcp.Length); i < lcp.Length; ++i)
