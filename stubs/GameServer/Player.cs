@@ -51,7 +51,7 @@ public partial class Player
 	public DateTime tech_end;
 }
 
-public class Alliance
+public partial class Alliance
 {
 	public int id, logo, master_idx;
 	public string name;

@@ -262,6 +262,7 @@ public class Global : MonoBehaviour
 		System.Func<long> L = () => long.Parse(t[n++]);
 
 		BaseIndex = 0;
+		IsChatConnected = true;	// the alliance chat may connect; SocketManager clears it when the link drops
 		UserIdx[0] = I();
 		user_info u = User[0];
 		u.nick_name = t[n++];

@@ -271,7 +271,6 @@ public class SocketManager : MonoBehaviour {
 		{
 			read_chat_time = 0;
 		}
-		StartCoroutine(JoinChatRoom());
 	}
 
 
@@ -288,6 +287,7 @@ public class SocketManager : MonoBehaviour {
 				UpdateReadTime();
 			socket.Close();
 		}
+		else Reconnect();
 	}
 
 	IEnumerator JoinChatRoom()
@@ -350,6 +350,8 @@ public class SocketManager : MonoBehaviour {
 	// When connected, print the event to our own local console
 	public void OnConnected(SocketIOEvent e) {
 		Debug.Log("[SocketIO] OnConnected received: " + e.name + " " + e.data);
+		g.gl.IsChatConnected = true;
+		StartCoroutine(JoinChatRoom());
 	}
 
 	// When a new message is received post it to the chat window
@@ -375,6 +377,7 @@ public class SocketManager : MonoBehaviour {
 		current_time = long.Parse(e.data.GetField("time").str);
 		
 		List<JSONObject> list_chat = e.data.GetField("res").list;	
+		list_chat_msg.Clear();
 		for(int i=list_chat.Count-1; i>=0; i--)
 		{
 			AddChatMessage(list_chat[i].GetField("username").str,
@@ -383,12 +386,13 @@ public class SocketManager : MonoBehaviour {
 		}
 		
 		updateNewMessageText(getNewMessageNum());
+		StopCoroutine("UnixTimer");
 		StartCoroutine("UnixTimer");
 	}
 
 	public void Disconnect(SocketIOEvent e) {
 		g.gl.IsChatConnected = false;
-		if(ChatUI != null && !ChatUI.gameObject.activeSelf) {
+		if(ChatUI != null && ChatUI.gameObject.activeSelf) {
 			ShowChatUI(false);
 		}
 	}
