@@ -19,17 +19,21 @@ namespace UnityEngine
     public static class Phone
     {
         static readonly List<(string message, int seconds)> notes = new List<(string, int)>();
+        static readonly List<string> urls = new List<string>();
         static readonly Queue<Action> toUnity = new Queue<Action>();
         static string armedReceipt;
 
         public static string Clipboard { get; private set; }
         public static IReadOnlyList<(string message, int seconds)> Notifications => notes;
-        // the store's products, as its price query answers them (joined by ';')
-        public static IReadOnlyList<string> ProductPrices { get; } = new[] { "$0.99", "$4.99", "$9.99", "$19.99", "$49.99" };
+        public static IReadOnlyList<string> URLs => urls;
+        static readonly string[] prices = { "$0.99", "$4.99", "$9.99", "$19.99", "$49.99" };
+        // the store's products, as its price query answers them (joined by ';'); none: the query fails (no store)
+        public static IReadOnlyList<string> ProductPrices { get; set; } = prices;
         // for tests only: the next purchase is answered paid with this receipt
         public static void ArmPaidPurchase(string receipt) => armedReceipt = receipt;
 
-        internal static void Reset() { Clipboard = null; notes.Clear(); toUnity.Clear(); armedReceipt = null; }
+        internal static void Reset() { Clipboard = null; notes.Clear(); urls.Clear(); toUnity.Clear(); armedReceipt = null; ProductPrices = prices; }
+        internal static void Open(string url) { urls.Add(url); Console.WriteLine("[phone] open URL " + url); }
         internal static void Post(Action a) { lock (toUnity) toUnity.Enqueue(a); }
         internal static bool Busy { get { lock (toUnity) return toUnity.Count > 0; } }
         // Java's UnitySendMessage reaches the game on the next frame
@@ -51,7 +55,7 @@ namespace UnityEngine
             {
                 switch (method)
                 {
-                    case "javaOpenURL": Console.WriteLine("[phone] open URL " + a[0]); break;
+                    case "javaOpenURL": Open((string)a[0]); break;
                     case "javaLinkPlayStore": Console.WriteLine("[phone] open Play Store " + a[0]); break;
                     case "javaSetClipboard": Clipboard = (string)a[0]; break;
                     case "javaGetClipboard": UnitySendMessage("ClipboardManager", "unitySetClipboard", Clipboard ?? ""); break;
@@ -59,7 +63,9 @@ namespace UnityEngine
                         notes.Add(((string)a[0], Convert.ToInt32(a[1])));
                         Console.WriteLine("[phone] notification in " + a[1] + " s: " + a[0]); break;
                     case "javaCancelNotification": notes.Clear(); break;
-                    case "javaInAppInfo": UnitySendMessage("InAppVC", "unityInAppInfo", string.Join(";", ProductPrices)); break;
+                    case "javaInAppInfo":
+                        if (ProductPrices.Count > 0) UnitySendMessage("InAppVC", "unityInAppInfo", string.Join(";", ProductPrices));
+                        else UnitySendMessage("InAppVC", "unityInAppInfoFail", ""); break;
                     case "javaInAppPurchase":
                         Console.WriteLine("[phone] purchase of product " + a[0] + (armedReceipt != null ? ": paid" : ": not paid"));
                         if (armedReceipt != null) UnitySendMessage("InAppVC", "unityInAppPurchase", armedReceipt);

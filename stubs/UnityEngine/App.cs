@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static bool quit;
         public static void LoadLevel(string name) => pendingLevel = name;
         public static void Quit() => quit = true;
-        public static void OpenURL(string url) => Console.WriteLine("[phone] open URL " + url);
+        public static void OpenURL(string url) => Phone.Open(url);
     }
 
     public static class Time
@@ -38,9 +38,9 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 2;
-        public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int l) => level = l;
+        // kept in PlayerPrefs, as the player does
+        public static int GetQualityLevel() => PlayerPrefs.GetInt("UnityGraphicsQuality", 2);
+        public static void SetQualityLevel(int l) => PlayerPrefs.SetInt("UnityGraphicsQuality", l);
     }
 
     // kept in <persistentDataPath>/PlayerPrefs.json, written on every change

@@ -161,6 +161,7 @@ public class OptionVC : NetworkObject {
 
 		Social.localUser.Authenticate((bool success) => {
 			if (success) {
+				g.gl.SocialID = Social.localUser.id;
 				showMessageBox(3, 26);
 			} else {
 				showMessageBox(2, 12);
