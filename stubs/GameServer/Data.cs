@@ -28,6 +28,10 @@ public static class Data
 	public static int Building(int model, int level, string column) =>
 		Int(Rows("building").Find(r => r["model"] == model.ToString() && r["level"] == level.ToString()), column);
 
+	// a column of the bomber table at a model and level
+	public static int Bomber(int model, int level, string column) =>
+		Int(Rows("bomber").Find(r => r["model"] == model.ToString() && r["level"] == level.ToString()), column);
+
 	// what a new player starts with (start_user)
 	public static int Start(string key) => Int(Rows("start_user").Find(r => r["key"] == key), "value");
 }

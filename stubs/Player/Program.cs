@@ -88,6 +88,13 @@ static class Player
                 EngineHost.Type(f.GetValue(target) as InputField ?? throw new Exception(w[1] + " is no InputField"), rest(2));
                 break;
             }
+            case "scroll":
+            {
+                var s = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.name == w[1]).Select(g => g.GetComponent<ScrollRect>()).FirstOrDefault(x => x != null)
+                    ?? throw new Exception("no active scroll view " + w[1]);
+                EngineHost.Scroll(s, new Vector2(F(2), F(3)));
+                break;
+            }
             case "tap": EngineHost.Tap(new Vector2(F(1), F(2))); break;
             case "tapobj":
             {

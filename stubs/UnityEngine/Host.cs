@@ -105,6 +105,23 @@ namespace UnityEngine
             try { f.RunCalls(); f.onEndEdit.Invoke(text); } catch (Exception e) { Engine.Report(e); }
         }
 
+        // a finger drags the scroll view by delta: the components of its object that handle a drag's beginning hear it, the
+        // content moves on the view's axes (kept between its start and its end), then the view reports its new position
+        public static void Scroll(ScrollRect s, Vector2 delta)
+        {
+            try
+            {
+                foreach (var h in s.gameObject.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(new PointerEventData());
+                Vector2 p = s.content.anchoredPosition, range = s.content.sizeDelta - ((RectTransform)s.transform).sizeDelta;
+                if (s.horizontal) p.x = Mathf.Clamp(p.x + delta.x, -Mathf.Max(0, range.x), 0);
+                if (s.vertical) p.y = Mathf.Clamp(p.y + delta.y, 0, Mathf.Max(0, range.y));
+                s.content.anchoredPosition = p;
+                s.RunCalls();
+                s.onValueChanged.Invoke(new Vector2(range.x > 0 ? -p.x / range.x : 0, range.y > 0 ? 1 - p.y / range.y : 1));
+            }
+            catch (Exception e) { Engine.Report(e); }
+        }
+
         public static IEnumerable<GameObject> AllObjects() => Engine.Live(true);
     }
 }

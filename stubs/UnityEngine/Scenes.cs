@@ -107,6 +107,7 @@ namespace UnityEngine
             else if (it.StartsWith("name=")) g.name = it.Substring(5);
             else if (it.StartsWith("onclick=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).calls.Add(it.Substring(8));
             else if (it.StartsWith("onendedit=")) (g.GetComponent<UI.InputField>() ?? g.AddComponent<UI.InputField>()).calls.Add(it.Substring(10));
+            else if (it.StartsWith("onscroll=")) (g.GetComponent<UI.ScrollRect>() ?? g.AddComponent<UI.ScrollRect>()).calls.Add(it.Substring(9));
             else if (it.StartsWith("layer=")) g.layer = int.TryParse(it.Substring(6), out int l) ? l : LayerMask.NameToLayer(it.Substring(6));
             else if (dot >= 0 && (eq < 0 || dot < eq)) Member(c, g, it.Substring(0, dot), eq < 0 ? it.Substring(dot + 1) : it.Substring(dot + 1, eq - dot - 1), eq < 0 ? null : it.Substring(eq + 1));
             else if (eq < 0)

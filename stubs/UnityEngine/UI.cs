@@ -104,18 +104,24 @@ namespace UnityEngine.UI
             return true;
         }
 
-        // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=Class.Method[(arg)]'): the nearest such component
-        // above the button, else the first active one; a press (an edit's end) runs them before the listeners added in code
         internal List<string> calls = new List<string>();
-        internal void RunCalls()
+        internal void RunCalls() => Wiring.Run(this, calls);
+    }
+
+    // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=' / 'onscroll=Class.Method[(arg)]'): the nearest
+    // such component above the control, else the first active one; a press (an edit's end, a scroll) runs them before the
+    // listeners added in code
+    static class Wiring
+    {
+        internal static void Run(Component from, List<string> calls)
         {
             foreach (var c in calls.ToList())
             {
                 var m = Regex.Match(c, @"^(.+)\.(\w+)(?:\((.*)\))?$");
                 var t = Types.Find(m.Groups[1].Value) ?? throw new Exception("no class " + m.Groups[1].Value);
                 Component target = null;
-                for (var tr = transform; tr != null && target == null; tr = tr.parent) target = tr.gameObject.GetComponent(t);
-                target ??= (Component)FindObjectOfType(t) ?? throw new Exception("no " + t.Name + " for " + c);
+                for (var tr = from.transform; tr != null && target == null; tr = tr.parent) target = tr.gameObject.GetComponent(t);
+                target ??= (Component)Object.FindObjectOfType(t) ?? throw new Exception("no " + t.Name + " for " + c);
                 bool arg = m.Groups[3].Success;
                 var mi = Engine.Find(t, m.Groups[2].Value, arg ? 1 : 0) ?? throw new Exception("no method " + c);
                 mi.Invoke(target, arg ? new[] { Convert.ChangeType(m.Groups[3].Value, mi.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) } : null);
@@ -142,10 +148,15 @@ namespace UnityEngine.UI
         public float value { get => v; set => v = Mathf.Clamp01(value); }
     }
 
+    // its own rect is the viewport; the content moves within it (EngineHost.Scroll: a finger's drag)
     public sealed class ScrollRect : MonoBehaviour
     {
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content;
-        public bool vertical = true, inertia = true;
+        public bool horizontal = true, vertical = true, inertia = true;
+        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+        internal List<string> calls = new List<string>();
+        internal void RunCalls() => Wiring.Run(this, calls);
     }
 
     public class Shadow : MonoBehaviour

@@ -114,9 +114,10 @@ public static class g
 		return slot >= 0 && System.Array.IndexOf(gl.UserLaboratory[slot].bomber_idx, gl.UserBomber[bomber].idx) >= 0;
 	}
 
+	// the Flying Wing (model 11) is stealthy by itself: "a small radar profile" (Data/bomber_name)
 	public static bool IsAutoStealthBomber(int bomber)
 	{
-		return false;
+		return gl.UserBomber[bomber].model == 11;
 	}
 
 	public static int IsEnemyUseIronCurtain()

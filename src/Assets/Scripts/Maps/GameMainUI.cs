@@ -281,6 +281,7 @@ public class GameMainUI : NetworkObject
 
                 HangarFuncVC vc_hangar = _HangarFuncVC.GetComponent<HangarFuncVC>();
                 vc_hangar.bldg = bldg;
+                vc_hangar.bldgInside = _buildingInside;
                 vc_hangar.OpenVC();
                 break;
             case (int)g.GENERAL_INFO_INDEX.TECH_CENTER:

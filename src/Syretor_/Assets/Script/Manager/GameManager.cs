@@ -142,23 +142,43 @@ public class GameManager : MonoBehaviour
 				Produce(f.building_idx, --f.produce_time);
 		}
 
-		// bomber repairs
+		// bomber repairs: a repaired bomber is whole again; the hangars work while one is under repair
 		bool repaired = false;
 		for (int i = 0; i < gl.UserBomberNum; i++) {
-			if (gl.UserBomber[i].repair_time > 0 && --gl.UserBomber[i].repair_time == 0) {
-				RepairBomberDoneList.Add(gl.UserBomber[i].idx);
+			Global.user_bomber b = gl.UserBomber[i];
+			if (b.repair_time > 0 && --b.repair_time == 0) {
+				b.health = gl.Bomber[b.model, gl.UserBomberLevel[b.model]].health;
+				RepairBomberDoneList.Add(b.idx);
 				repaired = true;
 			}
 		}
-		if (g.hangar_vc != null)
-			g.hangar_vc.UpdateView(repaired);
+		if (repaired) {
+			g.SetLongestRepairTimeFromRepairingBombers();
+			for (int i = 0; i < gl.UserHangarNum && gl.UserHangarRepairBomberIdx < 0; i++) {
+				Building hangar = OnMap(gl.UserHangar[i].b_idx);
+				if (hangar != null) hangar.building_model.GetComponent<BuildingParticleController>().DisableParticle();
+			}
+		}
+		if (g.hangar_vc != null) {
+			g.hangar_vc.UpdateView(RepairBomberDoneList.Count > 0);
+			RepairBomberDoneList.Clear();
+		}
 
-		// laboratory: developments and technologies in use
+		// laboratory: a development ends with the technology's uses; a use ends with its time (the command center's
+		// iron model goes), and a slot whose uses are spent is free again
 		bool lab_done = false;
 		for (int i = 0; i < gl.UserLaboratoryNum; i++) {
 			Global.user_laboratory l = gl.UserLaboratory[i];
-			if (l.develope_time > 0 && --l.develope_time == 0) lab_done = true;
-			if (l.active_time > 0 && --l.active_time == 0) lab_done = true;
+			if (l.develope_time > 0 && --l.develope_time == 0) {
+				l.active_count = gl.Technology[l.technology].count;
+				lab_done = true;
+			}
+			if (l.active_time > 0 && --l.active_time == 0) {
+				Building cc = gl.Technology[l.technology].type == 3 && g.bdm != null ? OnMap(g.bdm.cc_idx) : null;
+				if (l.active_count <= 0) l.technology = -1;
+				if (cc != null) cc.setBuildingModel();
+				lab_done = true;
+			}
 		}
 		if (g.moneyVC != null && gl.BaseIndex == 0) {
 			if (lab_done) g.moneyVC.updateTechSlot();
@@ -166,16 +186,23 @@ public class GameManager : MonoBehaviour
 		}
 		LaboratoryFuncVC lab = ui != null && ui.laboratoryFuncVCIndex > -1 ? Opened<LaboratoryFuncVC>(ui._LaboratoryFuncVC) : null;
 		if (lab != null) {
+			if (lab_done) {
+				lab.SendMessage("updateVC");
+				lab.selectTech(lab.select_tech);
+			}
 			lab.updateTechItem();
 			for (int i = 0; i < gl.UserLaboratoryNum; i++)
 				if (gl.UserLaboratory[i].technology > -1 && gl.UserLaboratory[i].technology == ui.laboratoryTechInfoIndex)
 					lab.updateTechItemInfo(i);
 		}
 
-		// shield
+		// shield: its time on the HUD, gone when it ends
 		if (gl.User[0].shield > 0) {
 			gl.User[0].shield--;
-			if (g.moneyVC != null && gl.BaseIndex == 0) g.moneyVC.updateShieldTime();
+			if (g.moneyVC != null && gl.BaseIndex == 0) {
+				g.moneyVC.updateShieldTime();
+				g.moneyVC.panelShieldTime.gameObject.SetActive(gl.User[0].shield > 0);
+			}
 		}
 
 		// the live price of an open "finish now" box

@@ -958,6 +958,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
             Destroy(hangar_contents[i].gameObject);
         }
         hangar_contents.Clear();
+        selected_bomber = -1;
 		startCloseAnimation();
     }
 
