@@ -307,7 +307,7 @@ public class AllianceTests : GameTest
 		Assert.True(sm.ChatUI.gameObject.activeSelf);
 		Assert.Equal("", Unread);
 		Assert.Equal(new[] { other.nick_name + ": welcome", Me.nick_name + ": hello", other.nick_name + ": hi all" }, Lines(sm));
-		Press(sm.ChatUI.Find("button_close").GetComponent<Button>());
+		Press(sm.ChatUI.Find("button_chat_close").GetComponent<Button>());
 		Assert.False(sm.ChatUI.gameObject.activeSelf);
 		NoErrors();
 	}
@@ -333,7 +333,7 @@ public class AllianceTests : GameTest
 		Wait(() => Unread == "1");
 		Press(g.moneyVC.btnChat);
 		Assert.Equal(new[] { other.nick_name + ": back", other.nick_name + ": hi all" }, Lines(sm));
-		Press(sm.ChatUI.Find("button_close").GetComponent<Button>());
+		Press(sm.ChatUI.Find("button_chat_close").GetComponent<Button>());
 
 		EngineHost.Pause(true);
 		Wait(() => !g.gl.IsChatConnected);
