@@ -45,6 +45,7 @@ public partial class Server
 			b.level++;
 			b.health = Data.Building(b.model, b.level, "health");
 			b.build_end = DateTime.MinValue;
+			Completed(p, b);
 		}
 		foreach (Player.Bldg b in p.buildings)
 			Accrue(b, Now);

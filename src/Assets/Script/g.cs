@@ -93,7 +93,7 @@ public static class g
 				value += gl.Campaign[i].star;
 		}
 
-		int[] condition = gl.AchievementClearCondition[idx];
+		int[] condition = gl.AchievementClearCondition[idx] ?? new int[0];	// none until the achievement table is loaded
 		int progress = 0;
 		while (progress < condition.Length && value >= (idx == (int)ACHIEVEMENT.정복자 ? (int)(150f * (condition[progress] / 100f)) : condition[progress]))
 			progress++;

@@ -184,11 +184,11 @@ public class Building : NetworkObject
 			}
 			else if ( model == 14 )
 			{
-				building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_" + g.gl.User[0].silo_num ) );
+				building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_" + g.gl.User[g.gl.BaseIndex].silo_num ) );
 			}
 			else if ( model == 15 )
 			{
-				building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_" + g.gl.User[0].thaad_num ) );
+				building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_" + g.gl.User[g.gl.BaseIndex].thaad_num ) );
 			}
 			else if ( model > 16 )
 			{

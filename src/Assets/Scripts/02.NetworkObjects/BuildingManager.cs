@@ -468,7 +468,6 @@ public class BuildingManager : NetworkObject {
                 bldg.is_repair_mode = true;
 
                 _building_repair_guage.bldg = bldg;
-                g.gl.UserBuilding [0, bldg.user_building_idx].health = g.gl.Building [bldg.model, bldg.level].health;
             } else if (g.gmm.cc_broken) {
                 GameObject obj = Instantiate (this._building_repair_guage);
 
@@ -687,8 +686,8 @@ public class BuildingManager : NetworkObject {
                     _att_vc.OpenVC();
                     g.gl.PlaySound_bomb_in_cc ();
 
-                    g.gl.UserBuilding [0, cc_bldg.user_building_idx].health = g.gl.Building [cc_bldg.model, cc_bldg.level].health;
                 }
+                g.gl.UserBuilding [0, cc_bldg.user_building_idx].health = g.gl.Building [cc_bldg.model, cc_bldg.level].health;
             } else {
                 ShowNetworkErrorMsg (content);
             }

@@ -787,7 +787,7 @@ public class MoneyVC : NetworkObject
         for (int i = 0; i < canvasNewMark.Length; i++)
             canvasNewMark[i].DOFade(0.0f, tween_time);
 
-        imageController.sprite = g.moneyVC.spriteController[0];
+        imageController.sprite = g.moneyVC.spriteController[1];
         etc_btn_opened = false;
 
         for (int i = 0; i < leftBtns.Length; i++)

@@ -11,10 +11,10 @@ public class BuildingFadeoutMessage : MonoBehaviour
 	private float					rect_scale;
 
 	public Color					color_text				= Color.white;
-	public Color					color_medal				= new Color(60, 180, 250);
-	public Color					color_gold				= new Color(255, 236, 29);
-	public Color					color_iron				= new Color(200, 200, 200);
-	public Color					color_doctor			= new Color(245, 180, 255);
+	public Color					color_medal				= new Color(60/255f, 180/255f, 250/255f);
+	public Color					color_gold				= new Color(255/255f, 236/255f, 29/255f);
+	public Color					color_iron				= new Color(200/255f, 200/255f, 200/255f);
+	public Color					color_doctor			= new Color(245/255f, 180/255f, 255/255f);
 
 	private float					msg_tween_time			= 2.0f;
 

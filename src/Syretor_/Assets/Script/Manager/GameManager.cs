@@ -101,7 +101,7 @@ public class GameManager : MonoBehaviour
 		if (g.moneyVC != null)
 			g.moneyVC.updateResourcesBalloons();
 		BuildingInfoVC info = ui != null && ui.mineInfoVCIndex > -1 ? Opened<BuildingInfoVC>(ui._BuildingInfoVC) : null;
-		if (info != null)
+		if (info != null && info.bldg.collection_balloon_timer_idx > -1)	// a working mine of the own base
 			info.updateResourcesAmount();
 
 		// academy

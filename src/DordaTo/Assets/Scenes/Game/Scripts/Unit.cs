@@ -20,7 +20,7 @@ public class Unit : NetworkObject {
     public Vector3 FRONT = new Vector3(0, 0, 0);
     public Vector3 LEFT = new Vector3(0, 90, 0);
     public Vector3 RIGHT = new Vector3(0, 270, 0);
-    public Vector3 BACK = new Vector3(0, 180 * 10, 0);
+    public Vector3 BACK = new Vector3(0, 180, 0);
 
     //Unit Mesh
     public List<Material> unit_mat = new List<Material>();
