@@ -271,6 +271,7 @@ public class SocketManager : MonoBehaviour {
 		{
 			read_chat_time = 0;
 		}
+		StartCoroutine(JoinChatRoom());
 	}
 
 
