@@ -50,6 +50,7 @@ public partial class Server
 		foreach (Player.Bldg b in p.buildings)
 			Accrue(b, Now);
 		CatchUpLab(p);
+		Produce(p);
 	}
 
 	int Storage(Player p, int model) => p.buildings.Where(b => b.model == model).Sum(b => Data.Building(b.model, b.level, "max_storage"));

@@ -73,11 +73,14 @@ static class Player
                 m.Invoke(target, ps.Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, w[i + 2]) : Convert.ChangeType(w[i + 2], p.ParameterType, Inv)).ToArray());
                 break;
             }
-            case "click":
+            case "click": if (!EngineHost.Press(Btn(rest(1)))) Console.WriteLine("! button " + rest(1) + " cannot be pressed"); break;
+            case "press":
             {
-                var b = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.name == rest(1)).Select(g => g.GetComponent<Button>()).FirstOrDefault(x => x != null)
-                    ?? throw new Exception("no active button " + rest(1));
-                if (!EngineHost.Press(b)) Console.WriteLine("! button " + rest(1) + " cannot be pressed");
+                string name = string.Join(" ", w.Skip(1).SkipLast(1));
+                var b = Btn(name);
+                if (!EngineHost.Down(b)) { Console.WriteLine("! button " + name + " cannot be pressed"); break; }
+                for (int i = 0, n = (int)Math.Round(F(w.Length - 1) * 30); i < n && !EngineHost.QuitRequested; i++) Frame();
+                EngineHost.Up(b);
                 break;
             }
             case "type":
@@ -121,6 +124,8 @@ static class Player
         return true;
     }
 
+    static Button Btn(string name) => EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<Button>())
+        .FirstOrDefault(x => x != null) ?? throw new Exception("no active button " + name);
     static (string, string) Split(string s) { int d = s.LastIndexOf('.'); if (d < 0) throw new Exception("write Component.member"); return (s.Substring(0, d), s.Substring(d + 1)); }
     static MonoBehaviour Active(string type) =>
         EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())

@@ -89,13 +89,20 @@ namespace UnityEngine
                 if (!m.dead) Engine.Call(m, "OnApplicationPause", paused);
         }
 
-        // a tap on the button: it becomes the selected object, then its listeners run; false when it can't be pressed
-        public static bool Press(Button b)
+        // a tap on the button: Down then Up; false when it can't be pressed
+        public static bool Press(Button b) { if (!Down(b)) return false; Up(b); return true; }
+        // the finger on the button: it becomes the selected object, its pointer-down handlers run; false when it can't be pressed
+        public static bool Down(Button b)
         {
             if (b == null || !b.IsInteractable()) return false;
             EventSystem.current.SetSelectedGameObject(b.gameObject);
-            try { b.RunCalls(); b.onClick.Invoke(); } catch (Exception e) { Engine.Report(e); }
+            try { b.RunCalls(b.down); } catch (Exception e) { Engine.Report(e); }
             return true;
+        }
+        // the finger lifted: its pointer-up handlers, then its click (wired handlers, then listeners) if it can still be pressed
+        public static void Up(Button b)
+        {
+            try { b.RunCalls(b.up); if (b.IsInteractable()) { b.RunCalls(); b.onClick.Invoke(); } } catch (Exception e) { Engine.Report(e); }
         }
 
         // typing into a field: its text, then the handlers wired to the end of the edit and its listeners

@@ -106,6 +106,8 @@ namespace UnityEngine
             else if (it.StartsWith("tag=")) g.tag = it.Substring(4);
             else if (it.StartsWith("name=")) g.name = it.Substring(5);
             else if (it.StartsWith("onclick=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).calls.Add(it.Substring(8));
+            else if (it.StartsWith("ondown=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).down.Add(it.Substring(7));
+            else if (it.StartsWith("onup=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).up.Add(it.Substring(5));
             else if (it.StartsWith("onendedit=")) (g.GetComponent<UI.InputField>() ?? g.AddComponent<UI.InputField>()).calls.Add(it.Substring(10));
             else if (it.StartsWith("onscroll=")) (g.GetComponent<UI.ScrollRect>() ?? g.AddComponent<UI.ScrollRect>()).calls.Add(it.Substring(9));
             else if (it.StartsWith("layer=")) g.layer = int.TryParse(it.Substring(6), out int l) ? l : LayerMask.NameToLayer(it.Substring(6));

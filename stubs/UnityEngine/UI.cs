@@ -104,13 +104,13 @@ namespace UnityEngine.UI
             return true;
         }
 
-        internal List<string> calls = new List<string>();
-        internal void RunCalls() => Wiring.Run(this, calls);
+        internal List<string> calls = new List<string>(), down = new List<string>(), up = new List<string>();
+        internal void RunCalls(List<string> list = null) => Wiring.Run(this, list ?? calls);
     }
 
-    // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=' / 'onscroll=Class.Method[(arg)]'): the nearest
-    // such component above the control, else the first active one; a press (an edit's end, a scroll) runs them before the
-    // listeners added in code
+    // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=' / 'onscroll=Class.Method[(arg)]', an EventTrigger's
+    // 'ondown=' / 'onup='): the nearest such component above the control, else the first active one; a press (an edit's end, a
+    // scroll) runs them before the listeners added in code
     static class Wiring
     {
         internal static void Run(Component from, List<string> calls)

@@ -158,8 +158,41 @@ public static class g
 		return 1f;
 	}
 
+	// the tank produced in UserUnit[0, UserUnitNum[0]] (idx and model set) takes the first free cell around the barracks,
+	// scanned as the server stand-in does, and joins the own base on the map
 	public static void InstantiateProducedUnitPrefab()
 	{
+		Global.user_unit u = gl.UserUnit[0, gl.UserUnitNum[0]];
+		Global.user_building bk = gl.UserBuilding[0, 0];
+		for (int i = 0; i < gl.UserBuildingNum[0]; i++)
+			if (gl.UserBuilding[0, i].model == (int)GENERAL_INFO_INDEX.BARRACKS)
+				bk = gl.UserBuilding[0, i];
+		int half = gl.User[0].lot_size / 2;
+		for (int r = 1, found = 0; r <= 2 * half && found == 0; r++)
+			for (int y = bk.cell_y - r; y <= bk.cell_y + r && found == 0; y++)
+				for (int x = bk.cell_x - r; x <= bk.cell_x + r && found == 0; x++)
+					if (Mathf.Abs(x) <= half && Mathf.Abs(y) <= half && !Taken(x, y)) {
+						u.cell_x = x;
+						u.cell_y = y;
+						found = 1;
+					}
+		u.health = gl.Unit[u.model, gl.UserUnitLevel[0, u.model]].health;
 		gl.UserUnitNum[0]++;
+		if (gl.BaseIndex == 0 && unm != null)
+			unm.addUnit(gl.UserUnitNum[0] - 1);
+	}
+
+	static bool Taken(int x, int y)
+	{
+		for (int i = 0; i < gl.UserUnitNum[0]; i++)
+			if (gl.UserUnit[0, i].cell_x == x && gl.UserUnit[0, i].cell_y == y)
+				return true;
+		for (int i = 0; i < gl.UserBuildingNum[0]; i++) {
+			Global.user_building b = gl.UserBuilding[0, i];
+			int size = (b.model == 0 || b.model == 16) ? 3 : (b.model < 16 ? 2 : 1);
+			if (x >= b.cell_x && x < b.cell_x + size && y >= b.cell_y && y < b.cell_y + size)
+				return true;
+		}
+		return false;
 	}
 }

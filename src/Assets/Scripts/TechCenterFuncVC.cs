@@ -756,7 +756,7 @@ public class TechCenterFuncVC : NetworkObject {
 				
 					// INIT VAR
 					g.gl.User[0].medal -= calculated_instant_medal;
-					if(g.gl.UserTechCenter.unit_type == -1) {
+					if(g.gl.UserTechCenter.unit_type == -1 && now_tab == 0) {
 						g.gl.User[0].doctor -= g.gl.Bomber[selected_content, g.gl.UserBomberLevel[selected_content]].upgrade_doctor;
 					}
 					g.moneyVC.updateMoneyVC();

@@ -181,6 +181,7 @@ public class AcademyFuncVC : NetworkObject
 	//-------------------------------------------------------
 	public void CloseVC()
 	{
+		g.gmui.academyFuncVCIndex = -1;
 		g.vc_count--;
 		g.gmui.updateDirectionLight();
 		

@@ -58,9 +58,24 @@ public class GameManager : MonoBehaviour
 			bldg.updateProduceGuage(second);
 	}
 
+	// a finished order: the gauge goes, the collection balloon comes
+	static void Ready(int idx)
+	{
+		Building bldg = OnMap(idx);
+		if (bldg != null) {
+			bldg.destroyProduceGuage();
+			bldg.addCollectBalloon();
+		}
+	}
+
 	static void Order(int idx, int second)
 	{
 		Produce(idx, second);
+		Building bldg = OnMap(idx);
+		if (second == 0 && bldg != null) {
+			bldg.destroyProduceGuage();
+			bldg.setBuildingModel();
+		}
 		SiloThaadFuncVC vc = g.gmui != null && g.gmui.siloThaadFuncVCIndex == idx ? Opened<SiloThaadFuncVC>(g.gmui._SiloThaadFuncVC) : null;
 		if (vc != null) {
 			if (second > 0) vc.updateOrderGuage();
@@ -108,6 +123,8 @@ public class GameManager : MonoBehaviour
 		if (gl.DoctorEduSecond > 0) {
 			gl.DoctorEduSecond--;
 			Produce(gl.UserAcademyIdx, gl.DoctorEduSecond);
+			if (gl.DoctorEduSecond == 0)
+				Ready(gl.UserAcademyIdx);
 			AcademyFuncVC academy = ui != null && ui.academyFuncVCIndex > -1 ? Opened<AcademyFuncVC>(ui._AcademyFuncVC) : null;
 			if (academy != null) {
 				if (gl.DoctorEduSecond > 0) academy.updateEducationGuage();
@@ -115,31 +132,81 @@ public class GameManager : MonoBehaviour
 			}
 		}
 
-		// silo and THAAD
-		if (gl.SiloOrderSecond > 0)
-			Order(gl.SiloOrderBuildingIndex, --gl.SiloOrderSecond);
-		if (gl.ThaadOrderSecond > 0)
-			Order(gl.ThaadOrderBuildingIndex, --gl.ThaadOrderSecond);
-
-		// barracks, armory, tech center
-		if (gl.UserBarrack.production_num > 0 && gl.UserBarrack.production_time > 0) {
-			Produce(gl.UserBarrackIdx, --gl.UserBarrack.production_time);
-			if (g.barrack_vc != null) g.barrack_vc.UpdateView();
+		// silo and THAAD: loaded when the time is up
+		if (gl.SiloOrderSecond > 0) {
+			if (--gl.SiloOrderSecond == 0) gl.User[0].silo_num = 1;
+			Order(gl.SiloOrderBuildingIndex, gl.SiloOrderSecond);
 		}
+		if (gl.ThaadOrderSecond > 0) {
+			if (--gl.ThaadOrderSecond == 0) gl.User[0].thaad_num = 1;
+			Order(gl.ThaadOrderBuildingIndex, gl.ThaadOrderSecond);
+		}
+
+		// barracks: each finished tank joins the base, the next one starts
+		Global.user_barrack bk = gl.UserBarrack;
+		if (bk.production_num > 0 && bk.production_time > 0) {
+			Produce(gl.UserBarrackIdx, --bk.production_time);
+			if (bk.production_time > 0) {
+				if (g.barrack_vc != null) g.barrack_vc.UpdateView();
+			} else {
+				int n = gl.UserUnitNum[0];
+				gl.UserUnit[0, n].idx = n > 0 ? gl.UserUnit[0, n - 1].idx + 1 : 1;
+				gl.UserUnit[0, n].model = bk.production_model;
+				g.InstantiateProducedUnitPrefab();
+				if (--bk.production_num > 0) {
+					bk.production_time = gl.Unit[bk.production_model, gl.UserUnitLevel[0, bk.production_model]].produce_time;
+				} else {
+					bk.production_model = -1;
+					if (OnMap(gl.UserBarrackIdx) != null) OnMap(gl.UserBarrackIdx).destroyProduceGuage();
+				}
+				if (g.barrack_vc != null) g.barrack_vc.ResetView();
+			}
+		}
+		// armory: the unit waits in a balloon
 		if (gl.UserArmory.production_end_time > 0 && gl.UserArmory.production_time > 0) {
 			Produce(gl.UserArmoryIdx, --gl.UserArmory.production_time);
+			if (gl.UserArmory.production_time == 0)
+				Ready(gl.UserArmoryIdx);
 			if (g.armory_vc != null) g.armory_vc.UpdateView();
 		}
-		if (gl.UserTechCenter.model > -1 && gl.UserTechCenter.upgrade_time > 0) {
-			Produce(gl.UserTechCenterIdx, --gl.UserTechCenter.upgrade_time);
-			if (g.tech_center_vc != null) g.tech_center_vc.UpdateView();
+		// tech center: the level goes up
+		Global.user_tech_center tc = gl.UserTechCenter;
+		if (tc.model > -1 && tc.upgrade_time > 0) {
+			Produce(gl.UserTechCenterIdx, --tc.upgrade_time);
+			if (tc.upgrade_time == 0) {
+				if (tc.unit_type == 0) {
+					gl.UserBomberLevel[tc.model]++;
+				} else {
+					gl.UserUnitLevel[0, tc.model]++;
+					if (g.unm != null) g.unm.completeUpgradeUnit(tc.model);
+				}
+				tc.model = tc.unit_type = -1;
+				if (OnMap(gl.UserTechCenterIdx) != null) OnMap(gl.UserTechCenterIdx).destroyProduceGuage();
+				if (g.tech_center_vc != null) g.tech_center_vc.ResetView();
+			} else if (g.tech_center_vc != null) {
+				g.tech_center_vc.UpdateView();
+			}
 		}
 
-		// bomber factories
+		// bomber factories: each finished bomber joins the hangar's list
 		for (int i = 0; i < gl.UserBomberFactoryNum; i++) {
 			Global.user_bomber_factory f = gl.UserBomberFactory[i];
-			if (f.production_model.Count > 0 && f.produce_time > 0)
-				Produce(f.building_idx, --f.produce_time);
+			if (f.production_model.Count == 0 || f.produce_time <= 0)
+				continue;
+			bool done = --f.produce_time == 0;
+			Produce(f.building_idx, f.produce_time);
+			if (done) {
+				BomberFactoryFuncVC.CompleteBomber(f);
+				Building bldg = OnMap(f.building_idx);
+				if (bldg != null) {
+					bldg.destroyProduceGuage();
+					if (f.production_model.Count > 0) bldg.addProduceGuage();
+				}
+			}
+			if (g.bomber_factory_vc != null && g.bomber_factory_vc.FactoryArrIdx == i) {
+				if (done) g.bomber_factory_vc.ResetView();
+				else g.bomber_factory_vc.UpdateView();
+			}
 		}
 
 		// bomber repairs: a repaired bomber is whole again; the hangars work while one is under repair
