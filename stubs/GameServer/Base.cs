@@ -67,7 +67,7 @@ public partial class Server
 	{
 		Player p = Auth(f[5], f[6]);
 		int model = Num(f[0]);
-		if (p == null || !Pay(p, model, 1, Num(f[3]), Num(f[4])))
+		if (p == null || model == 16 && !UseDecoy(p) || !Pay(p, model, 1, Num(f[3]), Num(f[4])))
 			return "build_building_fail";
 		p.buildings.Add(new Player.Bldg { idx = p.buildings.Max(b => b.idx) + 1, model = model, level = model == 16 ? p.buildings[0].level : 0,
 			cell_x = Num(f[1]), cell_y = Num(f[2]), health = Data.Building(model, 1, "health"), amount_time = Now,

@@ -13,12 +13,10 @@ public partial class Server
 	bool Repairing(Player.Bomber b) => b.repair_end > Now;
 	bool InUse(Player p, int type) => p.labs.Any(l => l.technology >= 0 && Tech(l.technology, "type") == type && l.active_end > Now);
 
-	// what ended while nobody looked: a built laboratory's first slot, repairs (the bomber is whole), developments (the
-	// technology's uses are there), technologies used up (the slot is free)
+	// what ended while nobody looked: repairs (the bomber is whole), developments (the technology's uses are there),
+	// technologies used up (the slot is free)
 	void CatchUpLab(Player p)
 	{
-		if (p.labs.Count == 0 && p.buildings.Any(b => b.model == 11 && b.level > 0))
-			p.labs.Add(new Player.Lab());
 		foreach (Player.Lab l in p.labs.Where(l => l.develop_end > DateTime.MinValue && l.develop_end <= Now)) {
 			l.active_count = Tech(l.technology, "count");
 			l.develop_end = DateTime.MinValue;
@@ -29,6 +27,15 @@ public partial class Server
 		}
 		foreach (Player.Lab l in p.labs.Where(l => l.active_count <= 0 && l.active_end <= Now && l.develop_end <= Now))
 			l.technology = -1;
+	}
+
+	// the decoy command center (building/build_building_2.php) takes a use of the laboratory's decoy (type 1)
+	bool UseDecoy(Player p)
+	{
+		Player.Lab l = p.labs.Find(x => x.technology >= 0 && Tech(x.technology, "type") == 1 && x.develop_end <= Now && x.active_count > 0);
+		if (l != null && --l.active_count == 0)
+			l.technology = -1;
+		return l != null;
 	}
 
 	// the player of the request's last two fields, caught up

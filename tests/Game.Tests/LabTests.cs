@@ -184,6 +184,21 @@ public class LabTests : GameTest
 	}
 
 	[Fact]
+	public void DecoyCommandCenterIsPlacedWithTheSlotsUse()
+	{
+		Base(1, p => p.labs.Add(new Player.Lab { technology = 0, active_count = 1 }));
+		Press(Lab().btn_use);
+		EngineHost.RunSeconds(0.5f);
+		Press(Find<BuildingAddButton>()._buildingAddButtonOk);
+		Reply();
+		Player.Bldg decoy = Me.buildings.Single(b => b.model == 16);
+		Assert.Equal(new[] { -1, -1, decoy.idx }, new[] { Me.labs[0].technology, g.gl.UserLaboratory[0].technology, g.bdm.fake_cc_idx });
+		Assert.Equal(new[] { 1, 1000 }, new[] { g.bdm.building_list[decoy.idx].level, g.bdm.building_list[decoy.idx].hp });
+		Assert.False(g.moneyVC.slotBtns[0].gameObject.activeSelf);
+		NoErrors();
+	}
+
+	[Fact]
 	public void LaboratoryBuysASecondAndAThirdSlot()
 	{
 		Base(1, p => p.medal = 300);
