@@ -9,13 +9,15 @@ using Object = UnityEngine.Object;
 // HUD's tech slots; the ticker's ends of repairs, developments, uses and the shield; the rules they rest on.
 public class LabTests : GameTest
 {
-	// a player whose base also has a hangar (idx 5) and a laboratory of this level (idx 6), set up on the server
+	// a player whose base also has a hangar (idx 5) and a laboratory of this level (idx 6, a slot at least), set up on the server
 	static void Base(int lab_level, Action<Player> setup)
 	{
 		NewPlayer();
 		Me.buildings.Add(new Player.Bldg { idx = 5, model = 9, level = 1, cell_x = 3, cell_y = 3, health = 900, amount_time = server.Now });
 		Me.buildings.Add(new Player.Bldg { idx = 6, model = 11, level = lab_level, cell_x = -5, cell_y = 3, health = 800, amount_time = server.Now });
 		setup(Me);
+		if (Me.labs.Count == 0)
+			Me.labs.Add(new Player.Lab());
 		Restart();
 		LogIn();
 	}
