@@ -41,6 +41,60 @@ public class BattleTests : GameTest
 
 	static void ReachBattle() => Until(() => Application.loadedLevelName == "Battle" && g.bm != null && g.bm.unit_list.Count > 0);
 
+	static AttackListCampaignContent Stage(AttackListVC vc, int n) => vc.map.SelectMany(m => m.buttons).First(b => b.campaign_num.text == n.ToString());
+
+	static void AttackStage(int n)
+	{
+		AttackListVC vc = OpenAttackList();
+		Press(Stage(vc, n).button_campaign);
+		Press(vc.button_pvc_attack);
+		ReachBattle();
+	}
+
+	// the bomber of that row of the list flies a swipe between two points of the ground, to its end
+	static void Fly(int row, Vector3 from, Vector3 to)
+	{
+		Press(g.bm.unit_list[row].GetComponent<UnityEngine.UI.Button>());
+		Camera cam = g.bm.battle_camera;
+		EngineHost.Drag(cam.WorldToScreenPoint(from), cam.WorldToScreenPoint(to), 0.3f);
+		Until(() => g.bm.text_bomber_hp.text != "");
+		Until(() => g.bm.text_bomber_hp.text == "");
+	}
+
+	static void Match()
+	{
+		OpenAttackList().OnTouchMatch();
+		Ok(41);
+		ReachBattle();
+	}
+
+	// a battle the foe won against me, as the server keeps it; then my new login
+	static BattleLog Defeat(Player foe)
+	{
+		var log = new BattleLog { idx = server.logs.Count + 1, attacker = foe, defender = Me, star = 2, destruction = 80, gold = 300, iron = 200, gain_wing = 20, time = server.Now, levels = new int[14] };
+		server.logs.Add(log);
+		Me.new_battle_log = true;
+		Restart();
+		LogIn();
+		return log;
+	}
+
+	// the battle log, once its check_battle_log.php is answered (the screen has one request kind at a time)
+	static BattleLogVC OpenBattleLog()
+	{
+		g.gmui.onClickBattleLog();
+		EngineHost.Frame();
+		Until(() => EngineHost.Idle);
+		return Find<BattleLogVC>();
+	}
+
+	static void ReturnHome()
+	{
+		Until(() => g.bm.result_group.activeSelf);
+		Press(g.bm.result_group.transform.Find("button_result_ok").GetComponent<UnityEngine.UI.Button>());
+		ReachBase();
+	}
+
 	[Fact]
 	public void RandomMatchShowsTheOpponentsBase()
 	{
@@ -61,6 +115,262 @@ public class BattleTests : GameTest
 		Assert.Equal(DateTime.MinValue, Me.shield_end);
 		Assert.Equal(0, g.gl.User[0].shield);
 		Assert.Equal("0", g.bm.unit_list[0].name);
+		NoErrors();
+	}
+
+	[Fact]
+	public void CampaignStageShowsItsBase()
+	{
+		NewPlayer();
+		Arm(12);
+		AttackListVC vc = OpenAttackList();
+		Assert.True(vc.group[1].gameObject.activeSelf);
+		Press(Stage(vc, 1).button_campaign);
+		Assert.Equal("1_Desert Outpost", vc.text_campaign_name.text);
+		Assert.Equal("500", vc.text_campaign_gold.text);
+		Press(vc.button_pvc_attack);
+		ReachBattle();
+
+		Assert.True(g.is_campaign);
+		Assert.Equal("Desert Outpost", g.bm.text_enemy_name.text);
+		Assert.Equal(new[] { "[0] Command Center", "[1] Fortified Bunker", "[2] Fortified Bunker" }, g.bm.building_parent.Cast<Transform>().Select(t => t.name));
+		Assert.Equal(new Vector3(3, 0, 1), g.bm.building_parent.Cast<Transform>().Last().localPosition);
+		NoErrors();
+	}
+
+	[Fact]
+	public void CampaignStagesOpenOneStarAtATime()
+	{
+		NewPlayer();
+		Arm(12);
+		AttackListVC vc = OpenAttackList();
+		Assert.False(Stage(vc, 1).image_lock.enabled);
+		Assert.True(Stage(vc, 2).image_lock.enabled);
+		Press(Stage(vc, 2).button_campaign);
+		Assert.False(vc.button_pvc_attack.interactable);
+		vc.OnTouchAttack();
+		Close(15);
+		Assert.Equal("stage_locked", g.gl.MessageAdd);
+
+		Me.campaign[1] = new[] { 1, 0, 0, 0 };
+		Restart();
+		LogIn();
+		vc = OpenAttackList();
+		Assert.Same(vc.sprite_star[1], Stage(vc, 1).image_star[0].sprite);
+		Assert.Same(vc.sprite_star[0], Stage(vc, 1).image_star[1].sprite);
+		Assert.False(Stage(vc, 2).image_lock.enabled);
+		Assert.True(Stage(vc, 3).image_lock.enabled);
+		NoErrors();
+	}
+
+	[Fact]
+	public void BombersFlyTheSwipeDestroyTheStageAndTheResultComesHome()
+	{
+		NewPlayer();
+		Arm(0, 12);
+		AttackStage(1);
+		int full = g.gl.UserBomber[0].health;
+		Fly(1, new Vector3(-3, 0, 0), new Vector3(3, 0, 0));	// model 0: one bomb on the command center, under its missiles
+		BattleHealthBarContentPointer[] bars = g.bm.hp_canvas.GetComponentsInChildren<BattleHealthBarContentPointer>();
+		Assert.Equal(2000 - 620, bars[0].Health);
+		Assert.Equal(100 * 1380 / 2000, bars[0].health_bar.sizeDelta.x, 1);
+		Assert.InRange(g.gl.UserBomber[0].health, 1, full - 1);
+		Assert.Equal("0%", g.bm.text_destruction.text);
+		Assert.False(g.bm.result_group.activeSelf);
+
+		Fly(0, new Vector3(-2, 0, 0.5f), new Vector3(5, 0, 0.5f));	// model 12: five bombs across it all
+		Assert.All(bars, b => Assert.Equal(0, b.Health));
+		Assert.Equal("100%", g.bm.text_destruction.text);
+		Until(() => g.bm.result_group.activeSelf);
+		Assert.All(g.bm.result_star, i => Assert.Equal("star_on", i.sprite.name));
+		Assert.Equal("500", g.bm.text_result_gold.text);
+		Assert.Equal(g.gl.UserBomber[0].health, Me.bombers[0].health);
+		ReturnHome();
+
+		Assert.Equal(2500, g.gl.User[0].gold);
+		Assert.Equal(2500, Me.gold);
+		Assert.Equal(3, g.gl.Campaign[1].star);
+		Assert.Equal(new[] { 3, 0, 0, 0 }, Me.campaign[1]);
+		NoErrors();
+	}
+
+	[Fact]
+	public void StarsAndPlunderFollowTheDestruction()
+	{
+		NewPlayer();
+		Arm(12);
+		AttackStage(1);
+		Fly(0, new Vector3(5, 0, -2), new Vector3(5, 0, 3));	// the two bunkers, not the command center
+		Until(() => g.bm.result_group.activeSelf);
+		Assert.Equal("66%", g.bm.text_destruction.text);
+		Assert.Equal(new[] { "star_on", "star_off", "star_off" }, g.bm.result_star.Select(i => i.sprite.name));
+		Assert.Equal(new[] { 1, 500 - 330, 500 - 330, 1 }, Me.campaign[1]);
+		Assert.Equal(2330, Me.gold);
+		NoErrors();
+	}
+
+	[Fact]
+	public void MatchNeedsTheCostAndAsksBeforeTheShieldGoes()
+	{
+		NewPlayer();
+		Arm(0);
+		AttackListVC vc = OpenAttackList();
+		g.gl.User[0].gold = 49;
+		vc.OnTouchMatch();
+		Close(40);
+		g.gl.User[0].gold = 50;
+		vc.OnTouchMatch();
+		Press(Box(41).buttonCancel);
+		EngineHost.RunSeconds(1);
+		Assert.Equal("GameMain", Application.loadedLevelName);
+		Assert.True(Me.shield_end > server.Now);
+		Assert.Equal(2000, Me.gold);
+		NoErrors();
+	}
+
+	[Fact]
+	public void UnitsShootTheBomberDownAndItIsLost()
+	{
+		Player foe = Foe(0);
+		foe.units.Add(new Player.Unit { idx = 0, model = 0, cell_x = 7, cell_y = 6 });
+		Me.bombers[0].health = 10;
+		Restart();
+		LogIn();
+		Match();
+		Fly(0, new Vector3(7, 0, 6 + 8.84f), new Vector3(7, 0, 20));	// the bomber sets off right over the unit
+		ReturnHome();
+
+		Assert.Empty(Me.bombers);
+		Assert.Equal(0, g.gl.UserBomberNum);
+		Assert.Equal(1, server.logs.Last().lost[0]);
+		Assert.Equal(1, g.gl.BattleLog[0][0].lost_bomber_num[0]);
+		Assert.Equal(10, foe.wings);	// the defence held
+		Assert.Equal(1, Me.defeat);
+		NoErrors();
+	}
+
+	[Fact]
+	public void BattleLogShowsTheBattleToBothPlayers()
+	{
+		Player foe = Foe(12, 12);
+		Player me = Me;
+		Match();
+		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
+		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
+		ReturnHome();
+		Assert.Equal(3000, me.gold);	// 2000 - 50 + 2000 plundered, up to the storage
+		Assert.Equal(30, me.wings);
+		Assert.Equal(0, foe.gold);
+
+		OpenBattleLog();
+		BattleLogContent row = Find<BattleLogContent>();
+		Assert.Equal(foe.nick_name, row.text_enemy_name.text);
+		Assert.Equal("100%", row.text_destruction_ratio.text);
+		Assert.Equal("2,000", row.plunder_gold.text);
+		Assert.Equal("30", row.plunder_wing.text);
+
+		PlayerPrefs.SetString("CHECK_USER_ID", foe.user_id);
+		PlayerPrefs.SetString("CHECK_PASSWD", foe.passwd);
+		Restart();
+		LogIn();
+		Assert.True(g.gl.IsNewBattleLog);
+		BattleLogVC vc = OpenBattleLog();
+		Assert.Equal(1, vc.SelectedTab);
+		row = Find<BattleLogContent>();
+		Assert.Equal(me.nick_name, row.text_enemy_name.text);
+		Assert.Equal("Lost", row.text_defence_got_or_lost.text);
+		Assert.Equal("2,000", row.text_defence_penalty[0].text);
+		Assert.True(row.button_revenge.gameObject.activeInHierarchy);
+		Until(() => !foe.new_battle_log);
+		Press(vc.button_tab[0]);
+		Assert.Null(Find<BattleLogContent>());
+		NoErrors();
+	}
+
+	[Fact]
+	public void LostBombersArePaged()
+	{
+		Player foe = Foe();
+		BattleLog log = new BattleLog { idx = server.logs.Count + 1, attacker = Me, defender = foe, time = server.Now, levels = Enumerable.Repeat(1, 14).ToArray() };
+		log.lost = new[] { 1, 1, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 0, 2 };
+		server.logs.Add(log);
+		Restart();
+		LogIn();
+		OpenBattleLog();
+		BattleLogContent row = Find<BattleLogContent>();
+		Assert.Equal(5, row.lcp.Count(l => l.gameObject.activeSelf));
+		Assert.False(row.button_arrow[0].interactable);
+		Press(row.button_arrow[1]);
+		Assert.Equal(new[] { "airplane_5_1", "airplane_13_1" }, row.lcp.Where(l => l.gameObject.activeSelf).Select(l => l.img.sprite.name));
+		Assert.Equal("X2", row.lcp[1].count.text);
+		Assert.False(row.button_arrow[1].interactable);
+		Press(row.button_arrow[0]);
+		Assert.Equal(5, row.lcp.Count(l => l.gameObject.activeSelf));
+		NoErrors();
+	}
+
+	[Fact]
+	public void RevengeAttacksTheAttackerOfADefenceLog()
+	{
+		Player foe = Foe(0);
+		BattleLog log = Defeat(foe);
+		OpenBattleLog();
+		Press(Find<BattleLogContent>().button_revenge);
+		Ok(90);
+		Ok(41);
+		ReachBattle();
+		Assert.True(g.is_revenge);
+		Assert.Equal(foe.nick_name, g.bm.text_enemy_name.text);
+		Assert.Equal(1, log.state);
+		Assert.Equal(1, g.gl.BattleLog[1][0].state);
+		NoErrors();
+	}
+
+	[Fact]
+	public void RevengeIsRefused()
+	{
+		Player foe = Foe(0);
+		Me.bombers[0].repair_end = server.Now.AddHours(1);
+		BattleLog log = Defeat(foe);
+		OpenBattleLog();
+		Press(Find<BattleLogContent>().button_revenge);
+		Press(Box(92).buttonCancel);
+
+		Me.bombers[0].repair_end = DateTime.MinValue;
+		Defeat(foe);
+		foe.seen = server.Now;
+		OpenBattleLog();
+		Press(Find<BattleLogContent>().button_revenge);
+		Ok(90);
+		Ok(41);
+		Close(38);
+
+		foe.seen = DateTime.MinValue;
+		foe.shield_end = server.Now.AddHours(1);
+		Press(Find<BattleLogContent>().button_revenge);
+		Ok(90);
+		Ok(41);
+		Close(39);
+		Assert.Equal(0, log.state);
+		Assert.Equal(2000, Me.gold);
+		Assert.Equal("GameMain", Application.loadedLevelName);
+		NoErrors();
+	}
+
+	[Fact]
+	public void AllianceIsAskedToAvenge()
+	{
+		Player foe = Foe(0);
+		BattleLog log = Defeat(foe);
+		OpenBattleLog();
+		Press(Find<BattleLogContent>().button_request_revenge);
+		Ok(91);
+		Close(15);
+		Assert.Equal("no_alliance", g.gl.MessageAdd);
+		Me.alliance_id = 1;
+		Press(Find<BattleLogContent>().button_request_revenge);
+		Ok(91);
+		Until(() => log.revenge_requested);
 		NoErrors();
 	}
 }
