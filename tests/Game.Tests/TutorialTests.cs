@@ -36,10 +36,11 @@ public class TutorialTests : GameTest
 		Assert.False(View.btnNext.gameObject.activeSelf);
 		Focused(View.btnCommandCenter);
 
-		Press(View.btnCommandCenter);
-		Assert.Equal(6, g.gl.TutorialIdx);
-		Until(() => Me.tutorial_idx == 6);
+		Until(() => Me.tutorial_idx == 5);
 		Assert.Equal(1, Me.tutorial_on);
+
+		Press(View.btnCommandCenter);
+		Assert.Equal("Choose the Gold Mine and place it with OK.", View.textTutorial.text);
 		NoErrors();
 	}
 
@@ -77,7 +78,7 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
-	public void ARestartResumesTheStepAndAfterTheBattleGoesOn()
+	public void ARestartResumesTheStepOrTheStepThatOpensItsScreen()
 	{
 		Start();
 		Next();
@@ -86,13 +87,20 @@ public class TutorialTests : GameTest
 		Restart();
 		LogIn();
 		Assert.Null(Find<TutorialVC>());
-		Assert.Equal(2, g.gl.TutorialIdx);
 		Assert.Equal("Builders put up the buildings; medals finish any work at once.", View.textTutorial.text);
 
-		Me.tutorial_idx = 33;
+		Me.tutorial_idx = 5;
 		Restart();
 		LogIn();
-		Assert.Equal(39, g.gl.TutorialIdx);
+		Press(View.btnCommandCenter);
+		EngineHost.RunSeconds(1);
+		Restart();
+		LogIn();
+		Assert.Equal(5, g.gl.TutorialIdx);
+
+		g.gl.TutorialIdx = 33;			// back from the battle
+		g.LoadLevel("GameMain");
+		ReachBase();
 		Assert.Equal("Victory! Your bomber came back damaged.", View.textTutorial.text);
 		Until(() => Me.tutorial_idx == 39);
 		NoErrors();

@@ -17,6 +17,9 @@ public class TutorialManager : NetworkObject
 	// steps that only tell something: the next button moves on
 	int[] next_steps = { 0, 1, 2, 3, 4, 8, 12, 39, 45, 47 };
 
+	// steps inside a screen or the battle: not kept, a restart goes back to the step that opens it
+	int[] screen_steps = { 6, 10, 14, 17, 20, 21, 22, 23, 25, 26, 27, 28, 29, 30, 31, 32, 41, 42, 44, 45, 46 };
+
 	void Awake()
 	{
 		g.tutorial = this;
@@ -25,8 +28,11 @@ public class TutorialManager : NetworkObject
 	// the step's text and focus; the server keeps where the tutorial stands
 	public void updateView()
 	{
-		RequestToServer("initial_set/update_tutorial.php", string.Format("{0}` {1}` {2}` {3}` {4}",
-			g.gl.TutorialOn ? 1 : 0, g.gl.TutorialIdx, g.gl.TutorialDone, g.gl.UserID, g.gl.Passwd));
+		if (!g.gl.TutorialOn || Array.IndexOf(screen_steps, g.gl.TutorialIdx) < 0)
+		{
+			RequestToServer("initial_set/update_tutorial.php", string.Format("{0}` {1}` {2}` {3}` {4}",
+				g.gl.TutorialOn ? 1 : 0, g.gl.TutorialIdx, g.gl.TutorialDone, g.gl.UserID, g.gl.Passwd));
+		}
 
 		StopCoroutine("pointFocus");
 		if (focus_obj != null)
