@@ -1,6 +1,8 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The tutorial: offered at the first GameMain, its steps' texts and focus, declined, finished, resumed after a restart.
 public class TutorialTests : GameTest
@@ -13,7 +15,31 @@ public class TutorialTests : GameTest
 	static void Focused(Button b)
 	{
 		EngineHost.Frame();
-		Assert.Same(b.transform, Find<TutorialUnblockFocus>().transform.parent);
+		Assert.Contains(Object.FindObjectsOfType<TutorialUnblockFocus>(), f => f.transform.parent == b.transform);
+	}
+
+	static void Tap(Building b)
+	{
+		Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(b.cell_pos.x + (b.size - 1) / 2f, 0, b.cell_pos.y + (b.size - 1) / 2f));
+		EngineHost.Tap(new Vector2(p.x, p.y));
+		EngineHost.RunFrames(10);
+	}
+
+	// at a command-center step: the row of the model, then OK; the new building
+	static Building Build(int model)
+	{
+		Press(View.btnCommandCenter);
+		EngineHost.Frame();
+		CommandCenterScrollItem row = Object.FindObjectsOfType<CommandCenterScrollItem>().First(i => i.model == model);
+		Focused(row.btnItem);
+		Press(row.btnItem);
+		EngineHost.RunFrames(3);
+		Building b = g.gmm.select_object.GetComponent<Building>();
+		Button ok = Find<BuildingAddButton>()._buildingAddButtonOk;
+		Focused(ok);
+		Press(ok);
+		Until(() => b.build_time > 0);
+		return b;
 	}
 
 	static void Start()
@@ -41,6 +67,35 @@ public class TutorialTests : GameTest
 
 		Press(View.btnCommandCenter);
 		Assert.Equal("Choose the Gold Mine and place it with OK.", View.textTutorial.text);
+		NoErrors();
+	}
+
+	[Fact]
+	public void TheBuildStepsGoThroughTheCommandCenter()
+	{
+		NewPlayer();
+		Me.tutorial_on = 1;
+		Me.tutorial_idx = 5;
+		Restart();
+		LogIn();
+		Building mine = Build(1);
+		Assert.Equal("Tap the new Gold Mine and finish it now with medals.", View.textTutorial.text);
+		Tap(mine);
+		Button finish = Find<BuildingButton>().btnUpgrade;
+		Focused(finish);
+		Press(finish);
+		Press(Box(MessageMgr.MessageText.BUILDING_DONE).buttonMedal);
+		Until(() => g.gl.TutorialIdx == 8);
+		Assert.Equal(1, mine.level);
+		Until(() => Me.tutorial_idx == 8);
+
+		Next();
+		Build(2);
+		Assert.Equal(11, g.gl.TutorialIdx);
+		server.Skew = System.TimeSpan.FromMinutes(2);	// the construction ends while the game is off
+		Restart();
+		LogIn();
+		Assert.Equal("Well done! Your bombers will need a Hangar.", View.textTutorial.text);
 		NoErrors();
 	}
 

@@ -49,24 +49,23 @@ public class TutorialManager : NetworkObject
 		}
 		textTutorial.text = g.sub_lang.getString("tutorial_" + idx);
 
-		switch (idx)
-		{
-		case 7: focusBuilding(1); break;
-		case 11: focusBuilding(2); break;
-		case 15: focusBuilding(9); break;
-		case 18: case 19: focusBuilding(3); break;
-		case 40: focusBuilding(9); break;
-		default: StartCoroutine("pointFocus", idx); break;
-		}
+		StartCoroutine("pointFocus", idx);
 	}
 
-	// the step's button, once its screen shows it
+	// the step's building or button, once the base or the step's screen shows it
 	IEnumerator pointFocus(int idx)
 	{
 		Button btn = null;
 		while (btn == null)
 		{
 			yield return null;
+			switch (idx)
+			{
+			case 7: focusBuilding(1); yield break;
+			case 11: focusBuilding(2); yield break;
+			case 15: case 40: focusBuilding(9); yield break;
+			case 18: case 19: focusBuilding(3); yield break;
+			}
 			btn = stepButton(idx);
 		}
 		focus_obj = Instantiate(Resources.Load<GameObject>("Prefabs/Misc/TutorialUnblockFocus"));
@@ -83,6 +82,7 @@ public class TutorialManager : NetworkObject
 		case 14: return ccItem(9);
 		case 17: return ccItem(3);
 		case 24: return btnAttack;
+		case 27: return g.bm.unit_list[0].GetComponent<Button>();
 		case 43: return btnBattleLog;
 		}
 		return null;

@@ -131,10 +131,10 @@ public class CommandCenterVC : NetworkObject
 	{
 		yield return null;
 
-		g.gmm.hit_obj = g.bdm.building_obj_list[g.bdm.building_obj_list.Count - 1];
+		// selected as it is, not through the touch's checks (the tutorial lets no other building be selected)
 		g.gmm.add_mode = true;
-
-		g.gmm.objectSelectChecker();
+		g.gmm.select_object = g.bdm.building_obj_list[g.bdm.building_obj_list.Count - 1];
+		g.gmm.selectObject(g.gmm.select_object);
 
 		Building add_bldg = g.gmm.select_object.GetComponent<Building>();
 		add_bldg.setMoveMode();
