@@ -56,7 +56,7 @@ namespace UnityEngine
                 switch (method)
                 {
                     case "javaOpenURL": Open((string)a[0]); break;
-                    case "javaLinkPlayStore": Console.WriteLine("[phone] open Play Store " + a[0]); break;
+                    case "javaLinkPlayStore": urls.Add((string)a[0]); Console.WriteLine("[phone] open Play Store " + a[0]); break;
                     case "javaSetClipboard": Clipboard = (string)a[0]; break;
                     case "javaGetClipboard": UnitySendMessage("ClipboardManager", "unitySetClipboard", Clipboard ?? ""); break;
                     case "javaPostNotification":

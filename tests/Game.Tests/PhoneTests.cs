@@ -68,4 +68,14 @@ public class PhoneTests : GameTest
 		Assert.False(Music);
 		NoErrors();
 	}
+
+	[Fact]
+	public void WebAndStorePagesOpenOnThePhone()
+	{
+		Android_API.AndroidAPIManager api = Find<Android_API.AndroidAPIManager>();
+		api.openURL("https://example.com/notice");
+		api.linkPlayStore("market://details?id=com.example.game");
+		Assert.Equal(new[] { "https://example.com/notice", "market://details?id=com.example.game" }, Phone.URLs);
+		NoErrors();
+	}
 }
