@@ -109,6 +109,7 @@ public partial class Server
 		t.AddRange(new object[] { p.tech_model, p.tech_type, Left(p.tech_end) });
 		t.AddRange(new object[] { p.attacker_nickname, p.attacker_message });
 		t.AddRange(BattleTokens(p));
+		t.AddRange(SocialLogin(p));
 		t.Add("login_user_ok");
 		return Reply(t);
 	}

@@ -124,8 +124,22 @@ static class Player
         return true;
     }
 
-    static Button Btn(string name) => EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<Button>())
+    static Button Btn(string name) => EngineHost.AllObjects().Where(g => g.activeInHierarchy && Named(g, name)).Select(g => g.GetComponent<Button>())
         .FirstOrDefault(x => x != null) ?? throw new Exception("no active button " + name);
+    // NAME, or OUTER/.../NAME when several have that name: the object NAME inside objects named so, outermost first
+    static bool Named(GameObject g, string path)
+    {
+        var names = path.Split('/');
+        var t = g.transform;
+        if (t.name != names[^1]) return false;
+        for (int i = names.Length - 2; i >= 0; i--)
+        {
+            do t = t.parent; while (t != null && t.name != names[i]);
+            if (t == null) return false;
+        }
+        return true;
+    }
+
     static (string, string) Split(string s) { int d = s.LastIndexOf('.'); if (d < 0) throw new Exception("write Component.member"); return (s.Substring(0, d), s.Substring(d + 1)); }
     static MonoBehaviour Active(string type) =>
         EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())

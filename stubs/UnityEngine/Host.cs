@@ -113,20 +113,29 @@ namespace UnityEngine
         }
 
         // a finger drags the scroll view by delta: the components of its object that handle a drag's beginning hear it, the
-        // content moves on the view's axes (kept between its start and its end), then the view reports its new position
+        // content moves on the view's axes (pulled past its start or end as far as the finger goes), the view reports its
+        // new position; let go, the handlers of the drag's end hear it and the content springs back between its start and
+        // its end, halfway at a time, reporting each step (elastic)
         public static void Scroll(ScrollRect s, Vector2 delta)
         {
             try
             {
                 foreach (var h in s.gameObject.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(new PointerEventData());
                 Vector2 p = s.content.anchoredPosition, range = s.content.sizeDelta - ((RectTransform)s.transform).sizeDelta;
-                if (s.horizontal) p.x = Mathf.Clamp(p.x + delta.x, -Mathf.Max(0, range.x), 0);
-                if (s.vertical) p.y = Mathf.Clamp(p.y + delta.y, 0, Mathf.Max(0, range.y));
-                s.content.anchoredPosition = p;
-                s.RunCalls();
-                s.onValueChanged.Invoke(new Vector2(range.x > 0 ? -p.x / range.x : 0, range.y > 0 ? 1 - p.y / range.y : 1));
+                if (s.horizontal) p.x += delta.x;
+                if (s.vertical) p.y += delta.y;
+                Vector2 end = new Vector2(s.horizontal ? Mathf.Clamp(p.x, -Mathf.Max(0, range.x), 0) : p.x, s.vertical ? Mathf.Clamp(p.y, 0, Mathf.Max(0, range.y)) : p.y);
+                Scrolled(s, p, range);
+                Wiring.Run(s, s.endDragCalls);
+                while (p != end) Scrolled(s, p = Vector2.Distance(p, end) < 1 ? end : Vector2.Lerp(p, end, 0.5f), range);
             }
             catch (Exception e) { Engine.Report(e); }
+        }
+        static void Scrolled(ScrollRect s, Vector2 p, Vector2 range)
+        {
+            s.content.anchoredPosition = p;
+            s.RunCalls();
+            s.onValueChanged.Invoke(new Vector2(range.x > 0 ? -p.x / range.x : 0, range.y > 0 ? 1 - p.y / range.y : 1));
         }
 
         public static IEnumerable<GameObject> AllObjects() => Engine.Live(true);

@@ -17,7 +17,7 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        static Object Load(string path, Type t)
+        internal static Object Load(string path, Type t)
         {
             if ((t == typeof(TextAsset) || t == typeof(Object)) && TextFile(path) is string file)
                 return Cached(path + "|TextAsset", () => new TextAsset { name = Last(path), text = File.ReadAllText(file) });

@@ -110,6 +110,7 @@ namespace UnityEngine
             else if (it.StartsWith("onup=")) (g.GetComponent<UI.Button>() ?? g.AddComponent<UI.Button>()).up.Add(it.Substring(5));
             else if (it.StartsWith("onendedit=")) (g.GetComponent<UI.InputField>() ?? g.AddComponent<UI.InputField>()).calls.Add(it.Substring(10));
             else if (it.StartsWith("onscroll=")) (g.GetComponent<UI.ScrollRect>() ?? g.AddComponent<UI.ScrollRect>()).calls.Add(it.Substring(9));
+            else if (it.StartsWith("onenddrag=")) (g.GetComponent<UI.ScrollRect>() ?? g.AddComponent<UI.ScrollRect>()).endDragCalls.Add(it.Substring(10));
             else if (it.StartsWith("layer=")) g.layer = int.TryParse(it.Substring(6), out int l) ? l : LayerMask.NameToLayer(it.Substring(6));
             else if (dot >= 0 && (eq < 0 || dot < eq)) Member(c, g, it.Substring(0, dot), eq < 0 ? it.Substring(dot + 1) : it.Substring(dot + 1, eq - dot - 1), eq < 0 ? null : it.Substring(eq + 1));
             else if (eq < 0)
@@ -181,6 +182,7 @@ namespace UnityEngine
                 if (t.IsArray) { var a = Array.CreateInstance(et, items.Count); for (int i = 0; i < a.Length; i++) a.SetValue(items[i], i); return a; }
                 var l = (IList)Activator.CreateInstance(t); foreach (var x in items) l.Add(x); return l;
             }
+            if (typeof(Object).IsAssignableFrom(t) && t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t)) return Resources.Load(s, t);
             if (typeof(Object).IsAssignableFrom(t)) return Obj(Resolve(c, s).Single(), t);
             return System.Convert.ChangeType(s, t, inv);
         }

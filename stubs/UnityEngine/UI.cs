@@ -108,7 +108,7 @@ namespace UnityEngine.UI
         internal void RunCalls(List<string> list = null) => Wiring.Run(this, list ?? calls);
     }
 
-    // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=' / 'onscroll=Class.Method[(arg)]', an EventTrigger's
+    // handlers wired as in the inspector (scenes.txt 'onclick=' / 'onendedit=' / 'onscroll=' / 'onenddrag=Class.Method[(arg)]', an EventTrigger's
     // 'ondown=' / 'onup='): the nearest such component above the control, else the first active one; a press (an edit's end, a
     // scroll) runs them before the listeners added in code
     static class Wiring
@@ -155,7 +155,7 @@ namespace UnityEngine.UI
         public RectTransform content;
         public bool horizontal = true, vertical = true, inertia = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        internal List<string> calls = new List<string>();
+        internal List<string> calls = new List<string>(), endDragCalls = new List<string>();
         internal void RunCalls() => Wiring.Run(this, calls);
     }
 

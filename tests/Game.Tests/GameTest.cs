@@ -77,9 +77,9 @@ public abstract class GameTest : IDisposable
 	}
 
 	// a new player registers (message 17, then 13) and reaches the base; returns the nickname
-	protected static string NewPlayer()
+	protected static string NewPlayer(string nick = null)
 	{
-		string nick = NewName();
+		nick ??= NewName();
 		RegisterVC vc = OpenRegister();
 		EngineHost.Type(vc.input_name, nick);
 		Press(vc.button_register);

@@ -252,6 +252,14 @@ public class Global : MonoBehaviour
 		t = Rows("Data/campaign");
 		for (int i = 1; i < t.Count; i++)
 			Campaign[int.Parse(t[i][0])].name = t[i][1];
+		t = Rows("Data/achievement");
+		for (int a = 0; a < AchievementClearCondition.Length; a++) {
+			List<int> condition = new List<int>();
+			for (int i = 1; i < t.Count; i++)
+				if (int.Parse(t[i][0]) == a)
+					condition.Add(int.Parse(t[i][2]));
+			AchievementClearCondition[a] = condition.ToArray();
+		}
 	}
 
 	// the reply of initial_set/login_user.php, in its order (stubs/GameServer/Account.cs)
@@ -361,6 +369,24 @@ public class Global : MonoBehaviour
 				BattleLog[tab].Add(x);
 			}
 		}
+		Announce.Clear();
+		for (int i = 0, num = I(); i < num; i++)
+			Announce.Add(new announce_data { title = t[n++], content = t[n++], time = L() });
+		IsNewAnnounce = Announce.Count > 0 && Announce[0].time > long.Parse(PlayerPrefs.GetString("ANNOUNCE_TIME", "0"));
+		RankingNum = I();
+		for (int i = 0; i < RankingNum; i++) {
+			ranking_data r = Ranking[i];
+			r.user_idx = I(); r.nickname = t[n++]; r.alliance_name = t[n++]; r.victory = I(); r.defeat = I(); r.wings = I();
+		}
+		AllianceRankingNum = I();
+		for (int i = 0; i < AllianceRankingNum; i++) {
+			alliance_ranking r = AllianceRanking[i];
+			r.alliance_id = I(); r.name = t[n++]; r.logo = I(); r.master_name = t[n++]; r.wing = I(); r.member = I();
+		}
+		for (int i = 0, num = I(); i < num; i++) {
+			Achievement[i].progress = I(); Achievement[i].value = I();
+		}
+		IsNewAchievement |= g.IsAchievementClaimable();
 	}
 
 	public void LanguageDataReInit(int lang)

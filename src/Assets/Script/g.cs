@@ -71,9 +71,14 @@ public static class g
 		return iron > 0 ? Mathf.CeilToInt(iron / 100f) : 0;
 	}
 
+	static int loaded_base;	// the base the current scene was loaded to show
+
 	public static void LoadLevel(string scene)
 	{
 		vc_count = 0;
+		if (gl.BaseIndex == loaded_base)	// the caller picked no other base (MoneyVC.OnTouchBack, the end of a battle): one's own
+			gl.BaseIndex = 0;
+		loaded_base = gl.BaseIndex;
 		Application.LoadLevel(scene);
 	}
 
@@ -98,6 +103,15 @@ public static class g
 		while (progress < condition.Length && value >= (idx == (int)ACHIEVEMENT.정복자 ? (int)(150f * (condition[progress] / 100f)) : condition[progress]))
 			progress++;
 		return progress;
+	}
+
+	// an achievement has a reward to claim (the new mark)
+	public static bool IsAchievementClaimable()
+	{
+		for (int i = 0; i < gl.Achievement.Length; i++)
+			if (AchievementProgressCheck(i) > gl.Achievement[i].progress)
+				return true;
+		return false;
 	}
 
 	public static int FindStealthLaboratorySlot()

@@ -278,7 +278,7 @@ public class AchievementVC : NetworkObject
 			{
 				g.gl.User[0].medal += GetAchievementReward(request_achievement_idx);
 				g.gl.Achievement[request_achievement_idx].progress++;
-				g.gl.IsNewAchievement = false;
+				g.gl.IsNewAchievement = g.IsAchievementClaimable();
 				
 				g.moneyVC.updateMoneyVC();
 				g.moneyVC.updateNewMark();

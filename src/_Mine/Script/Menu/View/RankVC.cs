@@ -62,7 +62,7 @@ public class RankContent : MonoBehaviour
 	}
 }
 
-public class RankVC : NetworkObject, IBeginDragHandler
+public partial class RankVC : NetworkObject, IBeginDragHandler
 {
 	public GameObject[] prefab_scroll_list;
 	public RectTransform[] scrolling_layer;
@@ -512,6 +512,7 @@ public class RankVC : NetworkObject, IBeginDragHandler
 
 					if (temp [temp.Length - 1].Equals ("get_alliance_member_ok"))
 					{
+						KeepOwnAlliance ();
 						g.gl.AllianceMemberNum = int.Parse(temp [ret_num++]);
 
 						if (g.gl.AllianceMemberNum > 0)
@@ -634,6 +635,7 @@ public class RankVC : NetworkObject, IBeginDragHandler
 						g.gl.User [1].silo_num = 0;
 						g.gl.User [1].thaad_num = 0;
 
+						g.gl.BaseIndex = 1;
 						g.LoadLevel ("GameMain");
 					}
 					else
