@@ -16,7 +16,7 @@ public partial class Player
 
 	public List<Mail> mails = new List<Mail>();			// received, newest first
 	public int[] achievement = new int[10];				// rewards claimed, per achievement
-	public int[] achievement_value = new int[10];		// what other parts count: campaign stars (3), technologies in order (5), enemy buildings destroyed (7)
+	public int[] achievement_value = new int[10];		// what other parts count: technologies in order (5), enemy buildings destroyed (7)
 }
 
 public class Notice
@@ -38,6 +38,7 @@ public partial class Server
 		0 => p.buildings[0].level,
 		1 => p.victory,
 		2 => p.buildings.Count,
+		3 => p.campaign.Where(c => c != null).Sum(c => c[0]),
 		4 => p.units.Count,
 		6 => p.bombers.Count,
 		8 => p.buildings.Count(b => b.model == 1 && b.level >= 2),

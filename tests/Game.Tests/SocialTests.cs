@@ -79,7 +79,7 @@ public class SocialTests : GameTest
 
 		Press(vc.rcv_Tab);
 		Mail(Me, bob, "again");
-		EngineHost.Drag(new Vector2(568, 400), new Vector2(568, 100), 0.5f);	// pull down to refresh
+		EngineHost.Scroll(vc.rcv_message_scrollLayer.parent.GetComponent<ScrollRect>(), new Vector2(0, -200));	// pull down to refresh
 		Settle();
 		Assert.Equal(new[] { "again", "hello" }, Rows<ReceiveMessageItem>().Select(r => r.message.text));
 		vc.OnTouchClose();
@@ -178,7 +178,7 @@ public class SocialTests : GameTest
 	public void RankingListsPlayersAndAlliancesAndVisitsABase()
 	{
 		Player bob = Other();
-		bob.wings = 250;
+		bob.wings = 1000050;
 		bob.victory = 7;
 		NewPlayer();
 		server.alliances[900] = new Alliance { id = 900, name = "Hawks", logo = 5, master_idx = bob.idx, members = { bob } };
@@ -189,7 +189,7 @@ public class SocialTests : GameTest
 		EngineHost.Frame();
 		RankVC vc = Find<RankVC>();
 		RankContent top = Rows<RankContent>()[0];
-		Assert.Equal(new[] { bob.nick_name, "Hawks", "7", "2", "50" }, new[] { top.text_user_name.text, top.text_alliance_name.text,
+		Assert.Equal(new[] { bob.nick_name, "Hawks", "7", "10,000", "50" }, new[] { top.text_user_name.text, top.text_alliance_name.text,
 			top.text_victory_count.text, top.text_gold_wing_count.text, top.text_silver_wing_count.text });
 		Assert.Equal(new[] { Me.nick_name, (1 + server.players.Values.Count(p => p.wings > 0)).ToString() }, new[] { vc.text_my_name.text, vc.text_my_rank.text });
 		Press(vc.button_tab[1]);
@@ -197,6 +197,11 @@ public class SocialTests : GameTest
 		Assert.Equal(new[] { bob.nick_name, "Members : 1/30" }, new[] { hawks.text_master_name.text, hawks.text_alliance_member_count.text });
 
 		Press(vc.button_tab[0]);
+		Press(Button("button_send_message", "0"));
+		Assert.Equal(bob.nick_name, Find<SendMessageVC>().input_nickname.text);
+		Send("good game");
+		Assert.Equal("good game", bob.mails[0].text);
+		Assert.EndsWith("` good game", File.ReadAllText(Path.Combine(Application.persistentDataPath, "airraid_send_message.txt")));
 		Press(Button("button_view_other", "0"));
 		Until(() => g.moneyVC != null && g.moneyVC.textNickname.text == bob.nick_name);
 		Assert.Equal(1, g.gl.BaseIndex);
