@@ -25,6 +25,9 @@ public class SocialTests : GameTest
 	static void Mail(Player to, Player from, string text) =>
 		to.mails.Insert(0, new Player.Mail { id = to.mails.Count + 100, from = from, text = text, time = server.Now });
 
+	// the player heads the ranking (its first page): more wings than anyone, 50 silver ones
+	static void OnTop(Player p) => p.wings = (server.players.Values.Max(x => x.wings) / 100 + 1) * 100 + 50;
+
 	static void Settle()
 	{
 		EngineHost.Frame();
@@ -178,7 +181,7 @@ public class SocialTests : GameTest
 	public void RankingListsPlayersAndAlliancesAndVisitsABase()
 	{
 		Player bob = Other();
-		bob.wings = 1000050;
+		OnTop(bob);
 		bob.victory = 7;
 		NewPlayer();
 		server.alliances[900] = new Alliance { id = 900, name = "Hawks", logo = 5, master_idx = bob.idx, members = { bob } };
@@ -189,7 +192,7 @@ public class SocialTests : GameTest
 		EngineHost.Frame();
 		RankVC vc = Find<RankVC>();
 		RankContent top = Rows<RankContent>()[0];
-		Assert.Equal(new[] { bob.nick_name, "Hawks", "7", "10,000", "50" }, new[] { top.text_user_name.text, top.text_alliance_name.text,
+		Assert.Equal(new[] { bob.nick_name, "Hawks", "7", Currency.currency(bob.wings / 100), "50" }, new[] { top.text_user_name.text, top.text_alliance_name.text,
 			top.text_victory_count.text, top.text_gold_wing_count.text, top.text_silver_wing_count.text });
 		Assert.Equal(new[] { Me.nick_name, (1 + server.players.Values.Count(p => p.wings > 0)).ToString() }, new[] { vc.text_my_name.text, vc.text_my_rank.text });
 		Press(vc.button_tab[1]);
@@ -220,6 +223,7 @@ public class SocialTests : GameTest
 		Player ann = Other();
 		NewPlayer();
 		server.alliances[901] = new Alliance { id = 901, name = "Owls", logo = 2, master_idx = bob.idx, members = { ann, bob } };
+		OnTop(bob);
 		Restart();
 		LogIn();
 		g.gmui.onClickRank();
@@ -341,6 +345,7 @@ public class SocialTests : GameTest
 		server.alliances[903] = new Alliance { id = 903, name = "Theirs", logo = 3, master_idx = bob.idx, members = { bob } };
 		Me.alliance_id = 902;
 		bob.alliance_id = 903;
+		OnTop(bob);
 		Restart();
 		LogIn();
 		Global.alliance_member[] own = g.gl.AllianceMember;
