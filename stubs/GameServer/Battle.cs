@@ -86,7 +86,7 @@ public partial class Server
 				l.active_end = DateTime.MinValue;
 			}
 		List<Player> free = players.Values.Where(x => x != p && x.shield_end <= Now).ToList();
-		Player o = log != null ? log.attacker : free.Count > 0 ? free[rng.Next(free.Count)] : null;
+		Player o = log != null ? log.attacker : p.tutorial_on == 1 ? Practice() : free.Count > 0 ? free[rng.Next(free.Count)] : null;
 		if (o == null)
 			return "no_opponent";
 		p.gold -= cost;

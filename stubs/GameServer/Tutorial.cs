@@ -1,5 +1,5 @@
 // Stand-in for the PHP server's tutorial state: a new player has not done it (the first GameMain offers it);
-// the game records where it stands at each step, and login hands it back.
+// the game records where it stands at each step, and login hands it back. Its match is against a practice base.
 using System;
 using System.Linq;
 
@@ -23,5 +23,17 @@ public partial class Server
 			p.tutorial_on = v[0]; p.tutorial_idx = Math.Max(p.tutorial_idx, v[1]); p.tutorial_done = v[2];
 		}
 		return "update_tutorial_ok";
+	}
+
+	// the tutorial's random match: a practice base as a new player's, unshielded, kept by no one
+	Player Practice()
+	{
+		Player o = new Player { nick_name = "Airforce Strike", gold = Data.Start("gold"), iron = Data.Start("iron") };
+		foreach (var r in Data.Rows("start_base")) {
+			int model = Data.Int(r, "model"), level = Data.Int(r, "level");
+			o.buildings.Add(new Player.Bldg { idx = o.buildings.Count, model = model, level = level, cell_x = Data.Int(r, "cell_x"), cell_y = Data.Int(r, "cell_y"),
+				health = Data.Building(model, level, "health"), amount_time = Now });
+		}
+		return o;
 	}
 }

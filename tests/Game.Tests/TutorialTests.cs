@@ -100,6 +100,61 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
+	public void TheAttackBattleHangarAndBattleLogSteps()
+	{
+		NewPlayer();
+		Me.tutorial_on = 1;
+		Me.tutorial_idx = 24;
+		Me.buildings.Add(new Player.Bldg { idx = 5, model = 9, level = 1, cell_x = 3, cell_y = 3, health = 900, amount_time = server.Now });
+		Me.bombers.Add(new Player.Bomber { idx = 1, model = 0, health = 200 });
+		Restart();
+		LogIn();
+		Focused(View.btnAttack);
+		Press(View.btnAttack);
+		Button match = Find<AttackListVC>().group[0].GetComponentInChildren<Button>();
+		Focused(match);
+		Press(match);
+		Until(() => Application.loadedLevelName == "Battle" && g.bm != null && g.bm.unit_list.Count > 0);
+		Assert.Equal("Airforce Strike", g.gl.User[1].nick_name);			// the practice base, though every player is shielded
+		Button bomber = g.bm.unit_list[0].GetComponent<Button>();
+		Focused(bomber);
+		Press(bomber);
+		Assert.Equal("Swipe across the enemy base to send it in.", View.textTutorial.text);
+		Until(() => Find<TutorialBattleBlockingVC>() != null);
+		Camera cam = g.bm.battle_camera;
+		EngineHost.Drag(cam.WorldToScreenPoint(new Vector3(-8, 0, -1)), cam.WorldToScreenPoint(new Vector3(6, 0, -1)), 0.3f);
+		Until(() => g.bm.result_group.activeSelf, 60);
+		Press(g.bm.result_group.GetComponentInChildren<Button>());
+		ReachBase();
+		Assert.Equal(39, g.gl.TutorialIdx);
+
+		Next();
+		Tap(g.bdm.building_list[5]);
+		Button open = Find<BuildingButton>().btnFunction;
+		Focused(open);
+		Press(open);
+		EngineHost.RunSeconds(1);
+		Assert.Equal(g.gl.UserBomber[0].health < 200 ? 41 : 42, g.gl.TutorialIdx);
+		if (g.gl.TutorialIdx == 41) {
+			Focused(g.hangar_vc.button_model_repair);
+			Press(g.hangar_vc.button_model_repair);
+			Until(() => g.gl.TutorialIdx == 42);
+		}
+		Press(g.hangar_vc.transform.Find("button_close").GetComponent<Button>());
+		Focused(View.btnBattleLog);
+		Press(View.btnBattleLog);
+		BattleLogVC log = Find<BattleLogVC>();
+		Focused(log.button_tab[1]);
+		Press(log.button_tab[1]);
+		Next();
+		Press(log.transform.Find("button_close").GetComponent<Button>());
+		Next();
+		Assert.False(g.gl.TutorialOn);
+		Until(() => Me.tutorial_done == 1);
+		NoErrors();
+	}
+
+	[Fact]
 	public void DecliningEndsItForGood()
 	{
 		NewPlayer();
@@ -156,7 +211,7 @@ public class TutorialTests : GameTest
 		g.gl.TutorialIdx = 33;			// back from the battle
 		g.LoadLevel("GameMain");
 		ReachBase();
-		Assert.Equal("Victory! Your bomber came back damaged.", View.textTutorial.text);
+		Assert.Equal("Well done! Now let's look after your bombers in the Hangar.", View.textTutorial.text);
 		Until(() => Me.tutorial_idx == 39);
 		NoErrors();
 	}

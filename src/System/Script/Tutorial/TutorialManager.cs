@@ -82,8 +82,15 @@ public class TutorialManager : NetworkObject
 		case 14: return ccItem(9);
 		case 17: return ccItem(3);
 		case 24: return btnAttack;
+		case 25:
+			AttackListVC attack_list = FindObjectOfType<AttackListVC>();
+			return attack_list == null ? null : attack_list.group[0].GetComponentInChildren<Button>();
 		case 27: return g.bm.unit_list[0].GetComponent<Button>();
+		case 41: return g.hangar_vc.button_model_repair;
 		case 43: return btnBattleLog;
+		case 44:
+			BattleLogVC battle_log = FindObjectOfType<BattleLogVC>();
+			return battle_log == null ? null : battle_log.button_tab[1];
 		}
 		return null;
 	}
