@@ -162,6 +162,38 @@ public class LabTests : GameTest
 	}
 
 	[Fact]
+	public void LaboratoryDevelopsAtOnceOrTheShieldForMedals()
+	{
+		Base(2, p => {
+			p.doctor = 5; p.medal = 1000;
+			p.labs.Add(new Player.Lab { technology = 0, develop_end = server.Now.AddMinutes(30) });
+			p.labs.Add(new Player.Lab()); p.labs.Add(new Player.Lab());
+		});
+		LaboratoryFuncVC lab = Lab();
+		Assert.Equal("30", lab.text_instantMedal.text);
+		Press(lab.btn_instant);
+		Medal(57);
+		Reply();
+		Assert.Equal(970, Me.medal);
+		Assert.Equal(1, Me.labs[0].active_count);
+
+		Press(lab.tech_items[2].btnItem);
+		Assert.Equal("640", lab.text_instantMedal.text);
+		Press(lab.btn_instant);
+		Medal(57);
+		Reply();
+		Assert.Equal(new[] { 330, 2, 2, 1 }, new[] { Me.medal, Me.doctor, Me.labs[1].technology, g.gl.UserLaboratory[1].active_count });
+
+		Press(lab.tech_items[4].btnItem);
+		Press(lab.btn_develop);
+		Medal(117);
+		Reply();
+		Assert.Equal(new[] { 130, 4, 1 }, new[] { Me.medal, Me.labs[2].technology, g.gl.UserLaboratory[2].active_count });
+		Assert.True(lab.btn_use.gameObject.activeSelf);
+		NoErrors();
+	}
+
+	[Fact]
 	public void LaboratoryUsesTheIronCurtainAndTheShieldUntilTheyEnd()
 	{
 		Base(2, p => { p.labs.Add(new Player.Lab { technology = 2, active_count = 1 }); p.labs.Add(new Player.Lab { technology = 4, active_count = 1 }); p.shield_end = DateTime.MinValue; });
