@@ -166,6 +166,24 @@ public class AllianceTests : GameTest
 	}
 
 	[Fact]
+	public void ViewAMembersBase()
+	{
+		NewPlayer();
+		Player master = Me;
+		master.buildings[1].level = 2;
+		Restart();
+		PlayerPrefs.DeleteKey("CHECK_USER_ID");
+		NewPlayer();
+		Found(0, master, Me);
+		AllianceVC vc = OpenHall();
+		PressAndSettle(Rows<AllianceMemberContent>(vc, AllianceVC.Index_Tab.CHAT)[0].button_view_other);
+		Until(() => g.moneyVC != null && g.moneyVC.textNickname.text == master.nick_name);
+		Assert.Equal(1, g.gl.BaseIndex);
+		Assert.Equal(master.buildings.Select(b => b.level), g.bdm.building_obj_list.Select(o => o.GetComponent<Building>().level));
+		NoErrors();
+	}
+
+	[Fact]
 	public void TheMasterBansAMember()
 	{
 		NewPlayer();
