@@ -100,6 +100,42 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
+	public void TheBomberFactorySteps()
+	{
+		NewPlayer();
+		Me.tutorial_on = 1;
+		Me.tutorial_idx = 19;
+		Me.buildings.Add(new Player.Bldg { idx = 5, model = 9, level = 1, cell_x = 3, cell_y = 3, health = 900, amount_time = server.Now });
+		Me.buildings.Add(new Player.Bldg { idx = 6, model = 3, level = 1, cell_x = -5, cell_y = 3, health = 800, amount_time = server.Now });
+		Restart();
+		LogIn();
+		Tap(g.bdm.building_list[6]);
+		Button open = Find<BuildingButton>().btnFunction;
+		Focused(open);
+		Press(open);
+		Assert.Equal("Choose a bomber.", View.textTutorial.text);
+		BomberFactoryFuncVC vc = g.bomber_factory_vc;
+		Button close = vc.transform.Find("button_close").GetComponent<Button>();
+		Press(close);											// not before its bomber is out
+		Assert.True(vc.gameObject.activeSelf);
+		Button row = Object.FindObjectsOfType<ProduceListContentPointer>().First(r => r.name == "0").GetComponent<Button>();
+		Focused(row);
+		Press(row);
+		Focused(vc.button_order);
+		Press(vc.button_order);
+		Until(() => g.gl.TutorialIdx == 22);
+		Focused(vc.button_instant);
+		Press(vc.button_instant);
+		Press(Box(57).buttonMedal);
+		Until(() => g.gl.TutorialIdx == 23);
+		Assert.Equal(1, g.gl.UserBomberNum);
+		Press(close);
+		Assert.Equal("Time to attack! Tap Attack.", View.textTutorial.text);
+		Until(() => Me.tutorial_idx == 24);
+		NoErrors();
+	}
+
+	[Fact]
 	public void TheAttackBattleHangarAndBattleLogSteps()
 	{
 		NewPlayer();

@@ -92,6 +92,11 @@ public class BomberFactoryFuncVC : NetworkObject
 
 		SelectedBomber = -1;
 		ResetView();
+
+		if (g.gl.TutorialOn && g.gl.TutorialIdx == 19) {
+			g.gl.TutorialIdx = 20;
+			g.tutorial.updateView();
+		}
 	}
 
 	// the queue as the server keeps it
@@ -209,6 +214,11 @@ public class BomberFactoryFuncVC : NetworkObject
 			factory.production_count.RemoveAt(0);
 		}
 		factory.produce_time = factory.production_model.Count > 0 ? BomberData(factory.production_model[0]).producing_time : 0;
+
+		if (g.gl.TutorialOn && g.gl.TutorialIdx == 22) {
+			g.gl.TutorialIdx = 23;
+			g.tutorial.updateView();
+		}
 	}
 
 	/* 함수 관리 */
@@ -295,8 +305,16 @@ public class BomberFactoryFuncVC : NetworkObject
 
 	public void OnTouchClose()
 	{
-		if (g.gl != null)
+		if (g.gl != null) {
+			// the tutorial: closed only once its bomber is out
+			if (g.gl.TutorialOn) {
+				if (g.gl.TutorialIdx != 23)
+					return;
+				g.gl.TutorialIdx = 24;
+				g.tutorial.updateView();
+			}
 			g.gl.PlaySound_menu_close_cancel();
+		}
 
 		g.vc_count--;
 		if (g.gmui != null)
@@ -357,6 +375,11 @@ public class BomberFactoryFuncVC : NetworkObject
 				if (factory.production_model.Count > 0)
 					bldg.addProduceGuage();
 				ResetView();
+
+				if (g.gl.TutorialOn && g.gl.TutorialIdx == 21) {
+					g.gl.TutorialIdx = 22;
+					g.tutorial.updateView();
+				}
 			}
 			else
 				ShowNetworkErrorMsg(content);

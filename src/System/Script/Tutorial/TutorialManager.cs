@@ -18,7 +18,7 @@ public class TutorialManager : NetworkObject
 	int[] next_steps = { 0, 1, 2, 3, 4, 8, 12, 39, 45, 47 };
 
 	// steps inside a screen or the battle: not kept, a restart goes back to the step that opens it
-	int[] screen_steps = { 6, 10, 14, 17, 20, 21, 22, 23, 25, 26, 27, 28, 29, 30, 31, 32, 41, 42, 44, 45, 46 };
+	int[] screen_steps = { 6, 10, 14, 17, 20, 21, 22, 23, 25, 27, 28, 29, 41, 42, 44, 45, 46 };
 
 	void Awake()
 	{
@@ -81,6 +81,17 @@ public class TutorialManager : NetworkObject
 		case 10: return ccItem(2);
 		case 14: return ccItem(9);
 		case 17: return ccItem(3);
+		case 20:
+			foreach (ProduceListContentPointer row in FindObjectsOfType<ProduceListContentPointer>())
+			{
+				if (row.name == "0")
+				{
+					return row.GetComponent<Button>();
+				}
+			}
+			return null;
+		case 21: return g.bomber_factory_vc.button_order;
+		case 22: return g.bomber_factory_vc.button_instant;
 		case 24: return btnAttack;
 		case 25:
 			AttackListVC attack_list = FindObjectOfType<AttackListVC>();
