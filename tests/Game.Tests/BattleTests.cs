@@ -99,6 +99,7 @@ public class BattleTests : GameTest
 	public void RandomMatchShowsTheOpponentsBase()
 	{
 		Player foe = Foe(0);
+		foe.labs.Add(new Player.Lab { technology = 2, active_end = server.Now.AddHours(1) });	// its iron curtain
 		int gold = Me.gold;
 		AttackListVC vc = OpenAttackList();
 		Assert.Equal("50", vc.text_match_cost.text);
@@ -115,6 +116,7 @@ public class BattleTests : GameTest
 		Assert.Equal(DateTime.MinValue, Me.shield_end);
 		Assert.Equal(0, g.gl.User[0].shield);
 		Assert.Equal("0", g.bm.unit_list[0].name);
+		Assert.Equal(2000 * 1.3f, g.bm.hp_canvas.GetComponentsInChildren<BattleHealthBarContentPointer>()[0].MaxHealth);
 		NoErrors();
 	}
 
@@ -371,6 +373,31 @@ public class BattleTests : GameTest
 		Press(Find<BattleLogContent>().button_request_revenge);
 		Ok(91);
 		Until(() => log.revenge_requested);
+		NoErrors();
+	}
+
+	[Fact]
+	public void TheTutorialsBattleStepsAlong()
+	{
+		Foe(0);
+		Me.tutorial_on = 1;
+		Me.tutorial_idx = 24;
+		Me.tutorial_done = 0;
+		Restart();
+		LogIn();
+		OpenAttackList().OnTouchMatch();	// free, no shield question
+		ReachBattle();
+		Assert.Equal(27, g.gl.TutorialIdx);
+		Press(g.bm.unit_list[0].GetComponent<UnityEngine.UI.Button>());
+		Until(() => Find<TutorialBattleBlockingVC>() != null);
+		Camera cam = g.bm.battle_camera;
+		EngineHost.Drag(cam.WorldToScreenPoint(new Vector3(-3, 0, 0)), cam.WorldToScreenPoint(new Vector3(3, 0, 0)), 0.3f);
+		Until(() => g.gl.TutorialIdx == 29 && Find<TutorialBattleBlockingVC>() == null);
+		Until(() => g.bm.text_destruction.text == "20%");	// every target has 1 HP: the command center falls
+		g.bm.OnTouchRetreat();
+		ReturnHome();
+		Assert.Equal(39, g.gl.TutorialIdx);
+		Assert.Equal(2000, Me.gold);
 		NoErrors();
 	}
 }

@@ -357,15 +357,17 @@ public class BattleManager : NetworkObject
 		}
 	}
 
-	// the result (one request): destruction, stars, plunder, wings, the bombers' health (0: lost)
+	// the result (one request): destruction, stars (half, three quarters, all of the buildings), plunder, wings, the
+	// bombers' health (0: lost)
 	void Finish()
 	{
 		finished = true;
 		UpdateHUD();
 		star = destruction >= 100 ? 3 : (destruction >= 75 ? 2 : (destruction >= 50 ? 1 : 0));
-		plunder[0] = g.gl.User[1].gold * destruction / 100;
-		plunder[1] = g.gl.User[1].iron * destruction / 100;
-		plunder[2] = g.gl.User[1].doctor * destruction / 100;
+		int share = star > 0 ? destruction : 0;		// a victory plunders the share of the base it destroyed
+		plunder[0] = g.gl.User[1].gold * share / 100;
+		plunder[1] = g.gl.User[1].iron * share / 100;
+		plunder[2] = g.gl.User[1].doctor * share / 100;
 		gain_wing = g.is_campaign ? 0 : 10 * Mathf.Max(star, 1);
 
 		string text = string.Format("{0}` {1}` {2}` {3}` {4}` {5}` {6}", star, destruction, plunder[0], plunder[1], plunder[2], gain_wing, flown.Count);
