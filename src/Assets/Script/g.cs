@@ -56,6 +56,7 @@ public static class g
 	public static bool is_revenge;
 	public static Vector2 original_screen_size;
 
+	// medal prices: a medal for each minute begun, for each 100 gold or iron begun (every instant price and lack rests on them)
 	public static int SecondToMedal(int second)
 	{
 		return second > 0 ? Mathf.CeilToInt(second / 60f) : 0;
