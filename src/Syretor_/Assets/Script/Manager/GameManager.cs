@@ -7,6 +7,7 @@ public class GameManager : MonoBehaviour
 {
 	public enum LOGOUT { NOT_LOGOUT, FROM_GAMEMAIN, POOR_CONNECTION }
 
+	// the bombers (idx) whose repair ended since the open hangar last showed them
 	public List<int> RepairBomberDoneList = new List<int>();
 
 	void Awake()
