@@ -79,6 +79,8 @@ public partial class Server
 			p.buildings.Count };
 		foreach (Player.Bldg b in p.buildings)
 			t.AddRange(new object[] { b.idx, b.model, b.level, b.cell_x, b.cell_y, b.health, Left(b.build_end) });
+		foreach (Player.Bldg b in p.buildings.Where(b => b.model != 0))	// the game repairs them as the base loads
+			b.health = Data.Building(b.model, Math.Max(b.level, 1), "health");
 		t.Add(busy.Count);
 		foreach (Player.Bldg b in busy)
 			t.AddRange(new object[] { b.idx, b.model, b.level, Left(b.build_end) });

@@ -132,7 +132,8 @@ public partial class Server
 		return Reply(t);
 	}
 
-	// star` destruction %` gold` iron` doctor` wings` N` N x (bomber idx` health)` UserID` Passwd: the battle under way ends
+	// star` destruction %` gold` iron` doctor` wings` N` N x (bomber idx` health)` M` M x building idx` UserID` Passwd:
+	//   the battle under way ends; the opponent's buildings destroyed are at 0 health
 	//   →  log idx` gold` iron` doctor` wings (the attacker's)` send_battle_result_ok | no_battle
 	[Endpoint("battle/send_battle_result.php")]
 	string SendBattleResult(string[] f)
@@ -155,6 +156,7 @@ public partial class Server
 		p.gold = Math.Min(p.gold + v[2], Math.Max(p.gold, Storage(p, 7)));
 		p.iron = Math.Min(p.iron + v[3], Math.Max(p.iron, Storage(p, 8)));
 		p.doctor += v[4];
+		p.achievement_value[7] += f.Length - 2 - (8 + 2 * v[6]);	// the enemy buildings destroyed
 		BattleLog log = new BattleLog();
 		if (p.stage > 0) {
 			int[] s = Stage(p, p.stage);
@@ -177,6 +179,9 @@ public partial class Server
 				o.victory++;
 			}
 			o.new_battle_log = true;
+			for (int i = 8 + 2 * v[6]; i < f.Length - 2; i++)
+				o.buildings.Find(b => b.idx == int.Parse(f[i])).health = 0;
+			o.attacker_nickname = p.nick_name;
 			log = new BattleLog { idx = logs.Count + 1, attacker = p, defender = o, star = v[0], destruction = v[1], gold = v[2], iron = v[3], doctor = v[4],
 				gain_wing = v[5], time = Now, lost = lost, levels = (int[])p.bomber_level.Clone() };
 			logs.Add(log);

@@ -20,6 +20,9 @@ public partial class Server
 		foreach (Player.Lab l in p.labs.Where(l => l.develop_end > DateTime.MinValue && l.develop_end <= Now)) {
 			l.active_count = Tech(l.technology, "count");
 			l.develop_end = DateTime.MinValue;
+			int step = p.achievement_value[5];	// the laboratory achievement: stealth, iron curtain, shield, hydrogen bomb in turn
+			if (step < 4 && Tech(l.technology, "type") == new[] { 2, 3, 5, 7 }[step])
+				p.achievement_value[5]++;
 		}
 		foreach (Player.Bomber b in p.bombers.Where(b => b.repair_end > DateTime.MinValue && !Repairing(b))) {
 			b.health = Plane(p, b, "health");

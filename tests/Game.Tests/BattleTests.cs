@@ -208,6 +208,7 @@ public class BattleTests : GameTest
 		Assert.Equal(new[] { "star_on", "star_off", "star_off" }, g.bm.result_star.Select(i => i.sprite.name));
 		Assert.Equal(new[] { 1, 500 - 330, 500 - 330, 1 }, Me.campaign[1]);
 		Assert.Equal(2330, Me.gold);
+		Assert.Equal(2, Me.achievement_value[7]);
 		NoErrors();
 	}
 
@@ -263,6 +264,7 @@ public class BattleTests : GameTest
 		Assert.Equal(3000, me.gold);	// 2000 - 50 + 2000 plundered, up to the storage
 		Assert.Equal(30, me.wings);
 		Assert.Equal(0, foe.gold);
+		Assert.All(foe.buildings, b => Assert.Equal(0, b.health));
 
 		OpenBattleLog();
 		BattleLogContent row = Find<BattleLogContent>();
@@ -275,6 +277,8 @@ public class BattleTests : GameTest
 		PlayerPrefs.SetString("CHECK_PASSWD", foe.passwd);
 		Restart();
 		LogIn();
+		Assert.True(g.gmm.cc_broken);	// its command center waits for a repair, the rest are repaired as the base loads
+		Assert.True(foe.buildings.Skip(1).All(b => b.health > 0));
 		Assert.True(g.gl.IsNewBattleLog);
 		BattleLogVC vc = OpenBattleLog();
 		Assert.Equal(1, vc.SelectedTab);

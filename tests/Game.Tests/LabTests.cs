@@ -165,7 +165,7 @@ public class LabTests : GameTest
 	public void LaboratoryDevelopsAtOnceOrTheShieldForMedals()
 	{
 		Base(2, p => {
-			p.doctor = 5; p.medal = 1000;
+			p.doctor = 5; p.medal = 1000; p.achievement_value[5] = 1;	// stealth developed before
 			p.labs.Add(new Player.Lab { technology = 0, develop_end = server.Now.AddMinutes(30) });
 			p.labs.Add(new Player.Lab()); p.labs.Add(new Player.Lab());
 		});
@@ -189,6 +189,7 @@ public class LabTests : GameTest
 		Medal(117);
 		Reply();
 		Assert.Equal(new[] { 130, 4, 1 }, new[] { Me.medal, Me.labs[2].technology, g.gl.UserLaboratory[2].active_count });
+		Assert.Equal(3, Me.achievement_value[5]);	// then the iron curtain and the shield, in the achievement's order
 		Assert.True(lab.btn_use.gameObject.activeSelf);
 		NoErrors();
 	}

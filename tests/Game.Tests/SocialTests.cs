@@ -209,6 +209,7 @@ public class SocialTests : GameTest
 		Until(() => g.moneyVC != null && g.moneyVC.textNickname.text == bob.nick_name);
 		Assert.Equal(1, g.gl.BaseIndex);
 		Assert.Equal(bob.buildings.Count, g.bdm.building_obj_list.Count);
+		Assert.False(GameObject.Find("btnStore"));	// no menu of one's own on another's base
 		Press(g.moneyVC.btnBack);
 		ReachBase();
 		Assert.Equal(0, g.gl.BaseIndex);

@@ -358,7 +358,7 @@ public class BattleManager : NetworkObject
 	}
 
 	// the result (one request): destruction, stars (half, three quarters, all of the buildings), plunder, wings, the
-	// bombers' health (0: lost)
+	// bombers' health (0: lost), the buildings destroyed
 	void Finish()
 	{
 		finished = true;
@@ -374,6 +374,12 @@ public class BattleManager : NetworkObject
 		for (int i = 0; i < flown.Count; i++) {
 			text += string.Format("` {0}` {1}", g.gl.UserBomber[flown[i]].idx, g.gl.UserBomber[flown[i]].health);
 		}
+		List<int> ruined = new List<int>();
+		for (int i = 0; i < buildings.Count; i++) {
+			if (building_hp[i].Health <= 0) ruined.Add(g.gl.UserBuilding[1, i].idx);
+		}
+		text += string.Format("` {0}", ruined.Count);
+		foreach (int idx in ruined) text += "` " + idx;
 		RequestToServer("battle/send_battle_result.php", string.Format("{0}` {1}` {2}", text, g.gl.UserID, g.gl.Passwd));
 	}
 
