@@ -478,7 +478,7 @@ public class Global : MonoBehaviour
 		System.Array.Clear(AvailableCell, 0, AvailableCell.Length);
 		for (int n = 0; n < UserBuildingNum[b]; n++) {
 			user_building bldg = UserBuilding[b, n];
-			int size = (bldg.model == 0 || bldg.model == 16) ? 3 : (bldg.model < 16 ? 2 : 1);
+			int size = g.BuildingSize(bldg.model);
 			for (int i = 0; i < size; i++)
 				for (int j = 0; j < size; j++)
 					AvailableCell[bldg.cell_y + half + i, bldg.cell_x + half + j] = 1;

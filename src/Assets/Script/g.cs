@@ -197,6 +197,12 @@ public static class g
 			unm.addUnit(gl.UserUnitNum[0] - 1);
 	}
 
+	// the side of a building model in cells: the command center and its decoy 3, the other buildings 2, defence units 1
+	public static int BuildingSize(int model)
+	{
+		return (model == 0 || model == 16) ? 3 : (model < 16 ? 2 : 1);
+	}
+
 	static bool Taken(int x, int y)
 	{
 		for (int i = 0; i < gl.UserUnitNum[0]; i++)
@@ -204,7 +210,7 @@ public static class g
 				return true;
 		for (int i = 0; i < gl.UserBuildingNum[0]; i++) {
 			Global.user_building b = gl.UserBuilding[0, i];
-			int size = (b.model == 0 || b.model == 16) ? 3 : (b.model < 16 ? 2 : 1);
+			int size = BuildingSize(b.model);
 			if (x >= b.cell_x && x < b.cell_x + size && y >= b.cell_y && y < b.cell_y + size)
 				return true;
 		}

@@ -73,7 +73,7 @@ public class BattleManager : NetworkObject
 			Global.user_building b = g.gl.UserBuilding[1, i];
 			Global.building_data d = g.gl.Building[b.model, Mathf.Max(b.level, 1)];
 			BattleBuildingPrefabContentPointer bbp = Instantiate(prefab_building).GetComponent<BattleBuildingPrefabContentPointer>();
-			bbp.PrefabExtent = (b.model == 0 || b.model == 16) ? 3 : (b.model <= 15 ? 2 : 1);
+			bbp.PrefabExtent = g.BuildingSize(b.model);
 			bbp.name = "[" + b.idx + "] " + g.gl.BuildingName[b.model];
 			bbp.tr.SetParent(building_parent);
 			bbp.tr.localPosition = new Vector3(b.cell_x + (bbp.PrefabExtent - 1) * 0.5f, 0, b.cell_y + (bbp.PrefabExtent - 1) * 0.5f);
