@@ -98,7 +98,7 @@ public class CommandCenterVC : NetworkObject
 		}
 		if (IfLackOfResources(0, 0, g.gl.Building[item.model, 1].upgrade_doctor - g.gl.User[0].doctor)) return;
 
-		Vector2 pos = freeCell(2);
+		Vector2 pos = g.moneyVC.snailChecker(2);
 		if (pos.x >= 9999)
 		{
 			showMessageBox(2, 183);
@@ -140,32 +140,5 @@ public class CommandCenterVC : NetworkObject
 		add_bldg.setMoveMode();
 		add_bldg.areaCheck();
 		add_bldg.moveBuilding(new Vector2(add_bldg.cell_pos.x, add_bldg.cell_pos.y));
-	}
-
-	// the first spot, ring by ring around the centre, where the building and a ring of free cells around it fit
-	private Vector2 freeCell(int size)
-	{
-		int half = g.gl.User[0].lot_size / 2;
-		for (int r = 1; r <= half; r++)
-			for (int y = -r; y <= r && y + size - 1 <= half; y++)
-				for (int x = -r; x <= r && x + size - 1 <= half; x++)
-					if ((Mathf.Abs(x) == r || Mathf.Abs(y) == r) && !overlapCheck(x, y, size))
-						return new Vector2(x, y);
-		return new Vector2(9999, 9999);
-	}
-
-	private bool overlapCheck(int x, int y, int size)
-	{
-		int half = g.gl.User[0].lot_size / 2;
-		for (int j = -1; j <= size; j++)
-		{
-			for (int i = -1; i <= size; i++)
-			{
-				if (Mathf.Abs(y + j) > half || Mathf.Abs(x + i) > half) continue;
-				int cell = g.gl.AvailableCell[y + j + half, x + i + half];
-				if (cell > 0 && !(cell == (int)GlobalValue.CELL_VALUE.BOMB && (j < 0 || j == size || i < 0 || i == size))) return true;
-			}
-		}
-		return false;
 	}
 }

@@ -604,7 +604,7 @@ public class MoneyVC : NetworkObject
         }
     }
 
-    private Vector2 snailChecker(int size)
+    public Vector2 snailChecker(int size)
     {
         int step = 0; //right, top, left, bottom
         int max_lot = g.gl.User[0].lot_size / 2;
