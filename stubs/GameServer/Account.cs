@@ -62,7 +62,6 @@ public partial class Server
 		Player p = Auth(f[0], f.Length > 1 ? f[1] : "");
 		if (p == null)
 			return "login_fail";
-		CatchUp(p);
 
 		int cc = p.buildings[0].level;
 		List<Player.Bldg> busy = p.buildings.Where(b => b.build_end > Now).ToList();

@@ -78,6 +78,10 @@ public partial class Server
 		if (p.gold < cost)
 			return "lack_gold";
 
+		List<Player> free = players.Values.Where(x => x != p && x.shield_end <= Now).ToList();
+		Player o = log != null ? log.attacker : p.tutorial_on == 1 ? Practice() : free.Count > 0 ? free[rng.Next(free.Count)] : null;
+		if (o == null)
+			return "no_opponent";
 		// the attacker gave up its shield (message 41)
 		p.shield_end = DateTime.MinValue;
 		foreach (Player.Lab l in p.labs.Where(l => l.technology >= 0 && l.active_end > Now))
@@ -85,10 +89,6 @@ public partial class Server
 				l.technology = -1;
 				l.active_end = DateTime.MinValue;
 			}
-		List<Player> free = players.Values.Where(x => x != p && x.shield_end <= Now).ToList();
-		Player o = log != null ? log.attacker : p.tutorial_on == 1 ? Practice() : free.Count > 0 ? free[rng.Next(free.Count)] : null;
-		if (o == null)
-			return "no_opponent";
 		p.gold -= cost;
 		if (log != null)
 			log.state = 1;
@@ -181,7 +181,6 @@ public partial class Server
 			o.new_battle_log = true;
 			for (int i = 8 + 2 * v[6]; i < f.Length - 2; i++)
 				o.buildings.Find(b => b.idx == int.Parse(f[i])).health = 0;
-			o.attacker_nickname = p.nick_name;
 			log = new BattleLog { idx = logs.Count + 1, attacker = p, defender = o, star = v[0], destruction = v[1], gold = v[2], iron = v[3], doctor = v[4],
 				gain_wing = v[5], time = Now, lost = lost, levels = (int[])p.bomber_level.Clone() };
 			logs.Add(log);
@@ -189,6 +188,20 @@ public partial class Server
 		p.target = null;
 		p.stage = 0;
 		return Reply(new object[] { log.idx, p.gold, p.iron, p.doctor, p.wings, "send_battle_result_ok" });
+	}
+
+	// message` UserID` Passwd  →  send_attacker_message_ok: the defender of the player's last battle, its command center
+	// still destroyed, reads it with the attacker's nickname once it is repaired | no_battle_log
+	[Endpoint("battle/send_attacker_message.php")]
+	string SendAttackerMessage(string[] f)
+	{
+		Player p = Auth(f[1], f[2]);
+		BattleLog log = logs.LastOrDefault(x => x.attacker == p);
+		if (p == null || log == null || log.defender.buildings[0].health > 0)
+			return "no_battle_log";
+		log.defender.attacker_nickname = p.nick_name;
+		log.defender.attacker_message = f[0];
+		return "send_attacker_message_ok";
 	}
 
 	// DeveloperLogin` UserID` Passwd  →  check_battle_log_ok: the player has seen its defence logs

@@ -17,6 +17,8 @@ public partial class Server
 	// technologies used up (the slot is free)
 	void CatchUpLab(Player p)
 	{
+		if (p.labs.Count == 0 && Level(p, 11) > 0)	// a laboratory has its first slot from level 1 (Building.afterCompleteBuildingInfoChange)
+			p.labs.Add(new Player.Lab());
 		foreach (Player.Lab l in p.labs.Where(l => l.develop_end > DateTime.MinValue && l.develop_end <= Now)) {
 			l.active_count = Tech(l.technology, "count");
 			l.develop_end = DateTime.MinValue;
@@ -41,14 +43,8 @@ public partial class Server
 		return l != null;
 	}
 
-	// the player of the request's last two fields, caught up
-	Player Requester(string[] f)
-	{
-		Player p = Auth(f[f.Length - 2], f[f.Length - 1]);
-		if (p != null)
-			CatchUp(p);
-		return p;
-	}
+	// the player of the request's last two fields
+	Player Requester(string[] f) => Auth(f[f.Length - 2], f[f.Length - 1]);
 
 	// the damaged bombers not under repair start their repairs: gold (medals make up lacking gold), then time
 	string Repair(Player p, IEnumerable<Player.Bomber> bombers, int medal, int lack_gold, string ok)

@@ -1,6 +1,6 @@
 // Stand-in for the PHP server's production endpoints (building/): tanks in the barracks, defence units in the armory,
 // doctors in the academy, the silo's and THAAD's missile, upgrades in the tech center, the bomber factories' queues.
-// Each order is an end time on the player; Produce hands over what has ended (CatchUp runs it before every reply).
+// Each order is an end time on the player; Produce hands over what has ended (CatchUp runs it as every request comes).
 // An instant medal > 0 finishes what runs, or orders and finishes at once when nothing runs; the medals are the
 // price the client shows.
 using System;
@@ -15,15 +15,6 @@ public partial class Server
 	static int Unlock(string table, int level, int model) => Data.Int(Data.Rows(table).Find(r => r["level"] == level.ToString()), model.ToString());
 
 	static int Level(Player p, int model) => p.buildings.Where(b => b.model == model).Select(b => b.level).DefaultIfEmpty(0).Max();
-
-	// the player of the last two fields, after what has ended; null when they don't match
-	Player Producer(string[] f)
-	{
-		Player p = Auth(f[f.Length - 2], f[f.Length - 1]);
-		if (p != null)
-			CatchUp(p);
-		return p;
-	}
 
 	// medals (and the gold or iron they make up for) for a price of `cost`: false when short
 	static bool Pay(Player p, ref int stock, int cost, int lack, int medal)
@@ -97,7 +88,7 @@ public partial class Server
 	[Endpoint("building/produce_barrack_unit.php")]
 	string ProduceBarrackUnit(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		int count = int.Parse(f[1]), instant = int.Parse(f[2]);
 		if (p == null || (p.barrack_num == 0 && (count < 1 || p.units.Count + count > Tanks(p))))
 			return "produce_barrack_unit_fail";
@@ -123,7 +114,7 @@ public partial class Server
 	[Endpoint("building/produce_armory_unit.php")]
 	string ProduceArmoryUnit(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		int model = int.Parse(f[0]), instant = int.Parse(f[1]);
 		if (p == null || p.buildings.Count(b => b.model == model) >= Unlock("building_unlock", Level(p, 5), model))
 			return "produce_armory_unit_fail";
@@ -144,7 +135,7 @@ public partial class Server
 	[Endpoint("building/deploy_armory_unit.php")]
 	string DeployArmoryUnit(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		if (p == null || p.armory_model == 0 || p.armory_end > Now)
 			return "deploy_armory_unit_fail";
 		p.buildings.Add(new Player.Bldg { idx = p.buildings.Max(b => b.idx) + 1, model = p.armory_model, level = 1, cell_x = (int)double.Parse(f[0]),
@@ -158,7 +149,7 @@ public partial class Server
 	[Endpoint("building/educate_doctor_2.php")]
 	string EducateDoctor(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		if (p == null)
 			return "educate_doctor_fail";
 		int instant = int.Parse(f[0]), academy = Level(p, 6);
@@ -179,7 +170,7 @@ public partial class Server
 	[Endpoint("building/hire_doctor.php")]
 	string HireDoctor(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		if (p == null || p.doctor_end == DateTime.MinValue || p.doctor_end > Now || p.doctor >= Data.Building(6, Level(p, 6), "max_storage"))
 			return "hire_doctor_fail";
 		p.doctor++;
@@ -191,7 +182,7 @@ public partial class Server
 	[Endpoint("building/order_silo_thaad_1.php")]
 	string OrderSiloThaad(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		int model = int.Parse(f[0]), instant = int.Parse(f[1]);
 		bool silo = model == 14;
 		if (p == null || (silo ? p.silo_num : p.thaad_num) > 0 || (instant > 0 ? p.medal < instant : (silo ? p.silo_end : p.thaad_end) > DateTime.MinValue))
@@ -214,7 +205,7 @@ public partial class Server
 	[Endpoint("building/upgrade_unit.php")]
 	string UpgradeUnit(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		int type = int.Parse(f[0]), model = int.Parse(f[1]), instant = int.Parse(f[2]);
 		if (p == null || (instant > 0 && p.medal < instant))
 			return "upgrade_unit_fail";
@@ -251,7 +242,7 @@ public partial class Server
 	[Endpoint("building/produce_bomber.php")]
 	string ProduceBomber(string[] f)
 	{
-		Player p = Producer(f);
+		Player p = Requester(f);
 		Player.Factory x = p?.factories.Find(q => q.building_idx == int.Parse(f[0]));
 		int instant = int.Parse(f[1]);
 		if (x == null || (instant > 0 && (x.queue.Count == 0 || p.medal < instant)))

@@ -80,8 +80,15 @@ public partial class Server
 
 	static string Reply(IEnumerable<object> tokens) => string.Join("` ", tokens.Select(t => Convert.ToString(t, CultureInfo.InvariantCulture)));
 
-	// the player of this id and password, or null
-	Player Auth(string user_id, string passwd) => players.TryGetValue(user_id, out Player p) && p.passwd == passwd ? Seen(p) : null;
+	// the player of this id and password, or null; what has ended meanwhile is handed over first (CatchUp), so that
+	// every request sees the state the phone shows
+	Player Auth(string user_id, string passwd)
+	{
+		if (!players.TryGetValue(user_id, out Player p) || p.passwd != passwd)
+			return null;
+		CatchUp(p);
+		return Seen(p);
+	}
 
 	// seconds left until an end time (0 when none or past)
 	int Left(DateTime end) => end > Now ? (int)Math.Ceiling((end - Now).TotalSeconds) : 0;

@@ -30,6 +30,9 @@ public partial class Server
 	public readonly List<Notice> notices = new List<Notice>();	// the operator's announcements, newest first
 	int mail_ids;
 
+	// the operator's account is there from the start: reports and letters to "admin" are kept in its mailbox
+	public Server() => RegisterUser(new[] { "0", "", "0", "0", "0", Guid.NewGuid().ToString("N"), "admin" });
+
 	Player ByIdx(int idx) => players.Values.FirstOrDefault(x => x.idx == idx);
 	string AllianceName(Player p) => alliances.TryGetValue(p.alliance_id, out Alliance a) ? a.name : "";
 
@@ -165,7 +168,6 @@ public partial class Server
 		var row = Data.Rows("achievement").Find(r => Data.Int(r, "idx") == i && Data.Int(r, "step") == step);
 		if (p == null || row == null || step != p.achievement[i] + 1)
 			return "reward_achievement_fail";
-		CatchUp(p);
 		int condition = Data.Int(row, "condition");
 		if (AchievementValue(p, i) < (i == 3 ? (int)(150f * (condition / 100f)) : condition))
 			return "reward_achievement_fail";

@@ -8,7 +8,8 @@ public partial class Server
 {
 	// medals of each medal pack, the store's products 0..4 (the store screen's credit_num)
 	static readonly int[] MedalPacks = { 100, 550, 1200, 2500, 6500 };
-	readonly HashSet<string> orders = new HashSet<string>();
+	// the orders the store was paid for, each credited once: only a test marks one (the store's billing answers unpaid)
+	public readonly HashSet<string> paid_orders = new HashSet<string>();
 
 	// kind (1 gold, 2 iron, 3 doctor)` count (0 half, 1 full)` UserID` Passwd  →  buy_item_ok
 	[Endpoint("in_app/buy_item.php")]
@@ -32,7 +33,7 @@ public partial class Server
 		return "buy_item_ok";
 	}
 
-	// receipt` UserID` Passwd  →  medals` buy_medal_ok; the receipt is the store's purchase data, {"orderId": .., "productId": ..}
+	// receipt` UserID` Passwd  →  medals` buy_medal_ok | unpaid_receipt; the receipt is the store's purchase data, {"orderId": .., "productId": ..}
 	[Endpoint("in_app/buy_medal.php")]
 	string BuyMedal(string[] f)
 	{
@@ -40,8 +41,8 @@ public partial class Server
 		if (p == null)
 			return "login_fail";
 		JsonElement r = JsonDocument.Parse(f[0]).RootElement;
-		if (!orders.Add(r.GetProperty("orderId").GetString()))
-			return "used_receipt";
+		if (!paid_orders.Remove(r.GetProperty("orderId").GetString()))
+			return "unpaid_receipt";
 		int medal = MedalPacks[int.Parse(r.GetProperty("productId").GetString())];
 		p.medal += medal;
 		return Reply(new object[] { medal, "buy_medal_ok" });

@@ -64,15 +64,8 @@ static class Player
             case "quit": return false;
             case "wait": for (int i = 0, n = (int)Math.Round(F(1) * 30); i < n && !EngineHost.QuitRequested; i++) Frame(); return true;
             case "call":
-            {
-                var (type, method) = Split(w[1]);
-                var target = Active(type);
-                var m = target.GetType().GetMethods(Any).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == w.Length - 2)
-                    ?? throw new Exception("no method " + w[1] + " with " + (w.Length - 2) + " arguments");
-                var ps = m.GetParameters();
-                m.Invoke(target, ps.Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, w[i + 2]) : Convert.ChangeType(w[i + 2], p.ParameterType, Inv)).ToArray());
+                if (!EngineHost.Call(w.Length > 2 ? w[1] + "(" + rest(2) + ")" : w[1])) throw new Exception("no active button or field is wired to " + rest(1));
                 break;
-            }
             case "click": if (!EngineHost.Press(Btn(rest(1)))) Console.WriteLine("! button " + rest(1) + " cannot be pressed"); break;
             case "press":
             {
@@ -145,7 +138,7 @@ static class Player
         EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>())
             .FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type) ?? throw new Exception("no active " + type);
 
-    // the open views: texts, buttons (and whether they can be pressed), images' sprites, tagged objects on the map
+    // the open views: texts, input fields, buttons (and whether they can be pressed), images' sprites, tagged objects on the map
     // (for tapobj), by top-level object
     static void Screen()
     {
@@ -155,6 +148,7 @@ static class Player
             foreach (var g in root.GetComponentsInChildren<Transform>().Select(t => t.gameObject))
             {
                 if (g.GetComponent<Text>() is Text t && t.enabled && !string.IsNullOrEmpty(t.text)) rows.Add("  text   " + g.name + ": " + t.text.Replace("\n", " / "));
+                if (g.GetComponent<InputField>() is InputField f) rows.Add("  input  " + g.name + ": " + f.text);
                 if (g.GetComponent<Button>() is Button b) rows.Add("  button " + g.name + (b.image?.sprite != null ? " [" + b.image.sprite.name + "]" : "") + (b.IsInteractable() ? "" : " (cannot be pressed)"));
                 else if (g.GetComponent<Image>() is Image i && i.enabled && i.sprite != null) rows.Add("  image  " + g.name + ": " + i.sprite.name);
                 if (g.tag != "Untagged" && g.GetComponent<Collider>() != null) rows.Add("  object " + g.name + " (" + g.tag + ")");

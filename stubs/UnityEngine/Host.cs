@@ -139,5 +139,20 @@ namespace UnityEngine
         }
 
         public static IEnumerable<GameObject> AllObjects() => Engine.Live(true);
+
+        // the player's 'call': a handler wired in scenes.txt ("Class.Method" or "Class.Method(arg)") runs from the first active
+        // control wired to it, as its press (an edit's end, a scroll) would; false when no active control is wired to it
+        public static bool Call(string handler)
+        {
+            foreach (var c in AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps))
+                if (c is Selectable s && (s.calls.Contains(handler) || s.down.Contains(handler) || s.up.Contains(handler))
+                    || c is ScrollRect r && (r.calls.Contains(handler) || r.endDragCalls.Contains(handler)))
+                {
+                    EventSystem.current.SetSelectedGameObject(c.gameObject);
+                    Wiring.Run(c, new List<string> { handler });
+                    return true;
+                }
+            return false;
+        }
     }
 }

@@ -12,7 +12,7 @@ public class BaseTests : GameTest
 	// a finger on the map at cell (x, y): a tap, or a long press dragged to cell (tx, ty)
 	static void Tap(float x, float y) { EngineHost.Tap(OnScreen(x, y)); EngineHost.RunFrames(10); }
 	static void Hold(float x, float y, float tx, float ty) { EngineHost.Hold(OnScreen(x, y), OnScreen(tx, ty), 1, 0.5f); EngineHost.RunSeconds(2); }
-	static void Tap(Building b) => Tap(b.cell_pos.x + (b.size - 1) / 2f, b.cell_pos.y + (b.size - 1) / 2f);
+	internal static void Tap(Building b) => Tap(b.cell_pos.x + (b.size - 1) / 2f, b.cell_pos.y + (b.size - 1) / 2f);
 	static Button Named(string name) => GameObject.Find(name).GetComponent<Button>();
 
 	static void Again() { Restart(); LogIn(); }
@@ -261,6 +261,13 @@ public class BaseTests : GameTest
 		Assert.Equal(new[] { "200/h", "300 / 1,200" }, new[] { info.textInfo1.text, info.textResourcesCapacity.text });
 		EngineHost.RunSeconds(18);
 		Assert.Equal("301 / 1,200", info.textResourcesCapacity.text);
+		Assert.True(info.btnResourcesCollect.gameObject.activeInHierarchy);
+
+		Press(info.transform.Find("btnClose").GetComponent<Button>());	// the command center's: no capacity, no collect button
+		Tap(g.bdm.cc_obj.GetComponent<Building>());
+		Press(Find<BuildingButton>().btnInfo);
+		Assert.False(info.textResourcesCapacity.gameObject.activeInHierarchy || info.sliderResourcesCapacity.gameObject.activeInHierarchy);
+		Assert.False(info.btnResourcesCollect.gameObject.activeInHierarchy);
 		NoErrors();
 	}
 

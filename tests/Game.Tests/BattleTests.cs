@@ -186,6 +186,7 @@ public class BattleTests : GameTest
 		Until(() => g.bm.result_group.activeSelf);
 		Assert.All(g.bm.result_star, i => Assert.Equal("star_on", i.sprite.name));
 		Assert.Equal("500", g.bm.text_result_gold.text);
+		Assert.False(g.bm.input_attacker_message.gameObject.activeInHierarchy);	// a campaign's command center: no message
 		Assert.Equal(g.gl.UserBomber[0].health, Me.bombers[0].health);
 		ReturnHome();
 
@@ -193,6 +194,34 @@ public class BattleTests : GameTest
 		Assert.Equal(2500, Me.gold);
 		Assert.Equal(3, g.gl.Campaign[1].star);
 		Assert.Equal(new[] { 3, 0, 0, 0 }, Me.campaign[1]);
+		NoErrors();
+	}
+
+	[Fact]
+	public void ABomberFinishedOnThePhonesTickerFightsAndTheResultComesHome()
+	{
+		NewPlayer();
+		Me.buildings.Add(new Player.Bldg { idx = 5, model = 3, level = 1, cell_x = 3, cell_y = 3, health = Data.Building(3, 1, "health"), amount_time = server.Now });
+		Me.buildings.Add(new Player.Bldg { idx = 6, model = 9, level = 1, cell_x = -5, cell_y = 3, health = Data.Building(9, 1, "health"), amount_time = server.Now });
+		Restart();
+		LogIn();
+		g.gmui.OnClickBuildingFunc(g.bdm.building_list[5]);
+		EngineHost.Frame();
+		BomberFactoryFuncVC vc = Find<BomberFactoryFuncVC>();
+		Press(vc.produce_list_scrolling_layer.GetComponentsInChildren<UnityEngine.UI.Button>()[0]);
+		Press(vc.button_order);
+		Until(() => g.gl.UserBomberFactory[0].produce_time > 0);
+		server.Skew = TimeSpan.FromSeconds(121);	// the phone and the server: the bomber's two minutes pass
+		EngineHost.RunSeconds(121);
+		Assert.Equal(1, g.gl.UserBomberNum);
+		vc.OnTouchClose();
+		EngineHost.RunSeconds(1);
+
+		AttackStage(1);
+		Fly(0, new Vector3(-3, 0, 0), new Vector3(3, 0, 0));
+		ReturnHome();
+		Assert.Equal(g.gl.UserBomber[0].health, Me.bombers.Single().health);
+		Assert.Equal(1, g.gl.UserBomberNum);
 		NoErrors();
 	}
 
@@ -228,6 +257,17 @@ public class BattleTests : GameTest
 		Assert.Equal("GameMain", Application.loadedLevelName);
 		Assert.True(Me.shield_end > server.Now);
 		Assert.Equal(2000, Me.gold);
+
+		foreach (Player x in server.players.Values)	// nobody to attack: the shield stays
+			x.shield_end = server.Now.AddDays(1);
+		vc.OnTouchMatch();
+		Ok(41);
+		Close(15);
+		Assert.Equal("no_opponent", g.gl.MessageAdd);
+		Assert.Equal(2000, Me.gold);
+		Restart();
+		LogIn();
+		Assert.InRange(g.gl.User[0].shield, 86000, 86400);
 		NoErrors();
 	}
 
@@ -261,6 +301,7 @@ public class BattleTests : GameTest
 		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
 		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
 		ReturnHome();
+		Assert.Equal("", foe.attacker_nickname);	// no message written: none sent
 		Assert.Equal(3000, me.gold);	// 2000 - 50 + 2000 plundered, up to the storage
 		Assert.Equal(30, me.wings);
 		Assert.Equal(0, foe.gold);
@@ -290,6 +331,34 @@ public class BattleTests : GameTest
 		Until(() => !foe.new_battle_log);
 		Press(vc.button_tab[0]);
 		Assert.Null(Find<BattleLogContent>());
+		NoErrors();
+	}
+
+	[Fact]
+	public void TheDefenderReadsTheAttackersMessageOnceItsCommandCenterIsRepaired()
+	{
+		Player foe = Foe(12, 12);
+		Player me = Me;
+		Match();
+		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
+		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
+		Until(() => g.bm.result_group.activeSelf);
+		EngineHost.Type(g.bm.input_attacker_message, "Thanks for the gold");
+		ReturnHome();
+
+		PlayerPrefs.SetString("CHECK_USER_ID", foe.user_id);
+		PlayerPrefs.SetString("CHECK_PASSWD", foe.passwd);
+		Restart();
+		LogIn();
+		BaseTests.Tap(g.bdm.cc_obj.GetComponent<Building>());
+		AttackerMessageVC vc = null;
+		Until(() => (vc = Find<AttackerMessageVC>()) != null);
+		Assert.Equal(("From. " + me.nick_name, "Thanks for the gold"), (vc.textAttackerNickname.text, vc.textAttackerMessage.text));
+		Press(vc.transform.Find("btnClose").GetComponent<UnityEngine.UI.Button>());
+		Restart();
+		LogIn();
+		Assert.Null(g.gl.AttackerMessage);
+		Assert.Null(Find<AttackerMessageVC>());
 		NoErrors();
 	}
 

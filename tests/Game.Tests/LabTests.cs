@@ -9,15 +9,14 @@ using Object = UnityEngine.Object;
 // HUD's tech slots; the ticker's ends of repairs, developments, uses and the shield; the rules they rest on.
 public class LabTests : GameTest
 {
-	// a player whose base also has a hangar (idx 5) and a laboratory of this level (idx 6, a slot at least), set up on the server
+	// a player whose base also has a hangar (idx 5) and a laboratory (idx 6) whose construction to this level ends on the
+	// server as the player logs in (its first slot then comes, unless the setup gave it slots)
 	static void Base(int lab_level, Action<Player> setup)
 	{
 		NewPlayer();
 		Me.buildings.Add(new Player.Bldg { idx = 5, model = 9, level = 1, cell_x = 3, cell_y = 3, health = 900, amount_time = server.Now });
-		Me.buildings.Add(new Player.Bldg { idx = 6, model = 11, level = lab_level, cell_x = -5, cell_y = 3, health = 800, amount_time = server.Now });
+		Me.buildings.Add(new Player.Bldg { idx = 6, model = 11, level = lab_level - 1, cell_x = -5, cell_y = 3, build_end = server.Now, amount_time = server.Now });
 		setup(Me);
-		if (Me.labs.Count == 0)
-			Me.labs.Add(new Player.Lab());
 		Restart();
 		LogIn();
 	}
@@ -138,6 +137,38 @@ public class LabTests : GameTest
 		Press(Scrap(vc));
 		Close(47);
 		Assert.Single(Me.bombers);
+		NoErrors();
+	}
+
+	[Fact]
+	public void ALaboratoryBuiltFromTheCommandCenterHasItsSlotOnTheServer()
+	{
+		NewPlayer();
+		Me.buildings[0].level = 4;	// the command center's level that allows a laboratory
+		Me.gold = 20000; Me.iron = 3000; Me.doctor = 2;
+		Restart();
+		LogIn();
+		g.gmui.onClickCommandCenter();
+		EngineHost.Frame();
+		Press(GameObject.Find("Item_Laboratory").GetComponent<Button>());
+		EngineHost.RunFrames(3);
+		Building lab = g.gmm.select_object.GetComponent<Building>();
+		Press(Find<BuildingAddButton>()._buildingAddButtonOk);
+		Until(() => lab.build_time > 0);
+		g.gmui.OnClickBuildingUpgrade(lab);
+		Medal(MessageMgr.MessageText.BUILDING_DONE);
+		Until(() => lab.level == 1);
+		Assert.Single(Me.labs);
+
+		g.gmui.OnClickBuildingFunc(lab);
+		EngineHost.Frame();
+		Press(g.gmui._LaboratoryFuncVC.GetComponent<LaboratoryFuncVC>().btn_develop);
+		Reply();
+		Assert.Equal(new[] { 0, 0, 0 }, new[] { Me.labs[0].technology, Me.gold, Me.doctor });
+		Restart();
+		LogIn();
+		Assert.Equal(new[] { 1, 0 }, new[] { g.gl.UserLaboratoryNum, g.gl.UserLaboratory[0].technology });
+		Assert.Single(Me.labs);
 		NoErrors();
 	}
 

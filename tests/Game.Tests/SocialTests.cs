@@ -20,7 +20,8 @@ public class SocialTests : GameTest
 		return server.players.Values.First(p => p.nick_name == nick);
 	}
 
-	static Player Admin() => server.players.Values.FirstOrDefault(p => p.nick_name == "admin") ?? Other("admin");
+	// the operator's account, on the server from its start
+	static Player Admin() => server.players.Values.Single(p => p.nick_name == "admin");
 
 	static void Mail(Player to, Player from, string text) =>
 		to.mails.Insert(0, new Player.Mail { id = to.mails.Count + 100, from = from, text = text, time = server.Now });
@@ -127,6 +128,10 @@ public class SocialTests : GameTest
 		Close(54);
 		Assert.Equal("[Report]# " + bob.nick_name + "# rude words", admin.mails[0].text);
 		Assert.Equal(Me.mails[0].id, admin.mails[0].data);
+
+		Press(Button("button_write_admin"));	// a letter to the operator
+		Send("a bug in the hangar");
+		Assert.Equal(new[] { "a bug in the hangar", Me.nick_name }, new[] { admin.mails[0].text, admin.mails[0].from.nick_name });
 		NoErrors();
 	}
 

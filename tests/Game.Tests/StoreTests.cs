@@ -100,6 +100,11 @@ public class StoreTests : GameTest
 		Assert.False(g.gl.IsInAppPurchase);
 		Assert.Equal(100, g.gl.User[0].medal);
 		Assert.Equal(100, Me.medal);
+
+		vc.SendMessage("unityInAppPurchase", "{\"orderId\":\"GPA.made-up\",\"productId\":\"4\"}");	// a receipt the store never paid
+		Close(15);
+		Assert.Equal("unpaid_receipt", g.gl.MessageAdd);
+		Assert.Equal(new[] { 100, 100 }, new[] { g.gl.User[0].medal, Me.medal });
 		NoErrors();
 	}
 
@@ -109,6 +114,7 @@ public class StoreTests : GameTest
 		NewPlayer();
 		InAppVC vc = OpenStore();
 		const string receipt = "{\"orderId\":\"GPA.3301-0001\",\"productId\":\"2\"}";
+		server.paid_orders.Add("GPA.3301-0001");
 		Phone.ArmPaidPurchase(receipt);
 		Press(Buy(vc, 2, 59).buttonMedal);
 		Assert.Equal("You received 1,200 Medals.", Box(14).textMessage.text);

@@ -21,6 +21,7 @@ public class BattleManager : NetworkObject
 	public GameObject result_group;
 	public Image[] result_star;
 	public Text text_result_gold, text_result_iron, text_result_doctor, text_result_wing, text_result_lost;
+	public InputField input_attacker_message;	// the result's message to a defender whose command center fell
 
 	public float BomberHP;
 	public float BomberSpeed = 6;
@@ -47,7 +48,7 @@ public class BattleManager : NetworkObject
 	int flying_bomber = -1, bomb_attack, bomb_num, dropped, destroyed_num, destruction, star, gain_wing;
 	float lead, swipe_length, flown_distance, end_time;
 	Vector3 swipe_start, flight_dir, touch_start, camera_home;
-	bool finished;
+	bool finished, cc_ruined;
 	GameObject tutorial_vc;
 
 	void Awake()
@@ -377,6 +378,7 @@ public class BattleManager : NetworkObject
 		List<int> ruined = new List<int>();
 		for (int i = 0; i < buildings.Count; i++) {
 			if (building_hp[i].Health <= 0) ruined.Add(g.gl.UserBuilding[1, i].idx);
+			if (building_hp[i].Health <= 0 && g.gl.UserBuilding[1, i].model == 0) cc_ruined = !g.is_campaign;
 		}
 		text += string.Format("` {0}", ruined.Count);
 		foreach (int idx in ruined) text += "` " + idx;
@@ -388,6 +390,10 @@ public class BattleManager : NetworkObject
 		int idx = 0;
 		string[] word = Regex.Split(content, "` ");
 
+		if (word[word.Length - 1].Equals("send_attacker_message_ok")) {
+			OnTouchResultOk();
+			return;
+		}
 		if (!word[word.Length - 1].Equals("send_battle_result_ok")) {
 			ShowNetworkErrorMsg(content);
 			return;
@@ -425,6 +431,7 @@ public class BattleManager : NetworkObject
 		}
 
 		result_group.SetActive(true);
+		input_attacker_message.gameObject.SetActive(cc_ruined);
 		for (int i = 0; i < result_star.Length; i++) {
 			result_star[i].sprite = Resources.Load<Sprite>(i < star ? "Sprite/Battle/star_on" : "Sprite/Battle/star_off");
 		}
@@ -437,6 +444,11 @@ public class BattleManager : NetworkObject
 
 	public void OnTouchResultOk()
 	{
+		if (input_attacker_message.gameObject.activeSelf && input_attacker_message.text.Length > 0) {
+			input_attacker_message.gameObject.SetActive(false);
+			RequestToServer("battle/send_attacker_message.php", string.Format("{0}` {1}` {2}", input_attacker_message.text, g.gl.UserID, g.gl.Passwd));
+			return;
+		}
 		if (g.gl.TutorialOn) {
 			g.gl.TutorialIdx = 33;
 		}
