@@ -68,6 +68,16 @@ public class BattleTests : GameTest
 		ReachBattle();
 	}
 
+	// a match in which two bombers destroy the foe's whole base, its command center too; the foe
+	static Player Ruin()
+	{
+		Player foe = Foe(12, 12);
+		Match();
+		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
+		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
+		return foe;
+	}
+
 	// a battle the foe won against me, as the server keeps it; then my new login
 	static BattleLog Defeat(Player foe)
 	{
@@ -295,11 +305,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void BattleLogShowsTheBattleToBothPlayers()
 	{
-		Player foe = Foe(12, 12);
-		Player me = Me;
-		Match();
-		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
-		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
+		Player foe = Ruin(), me = Me;
 		ReturnHome();
 		Assert.Equal("", foe.attacker_nickname);	// no message written: none sent
 		Assert.Equal(3000, me.gold);	// 2000 - 50 + 2000 plundered, up to the storage
@@ -337,11 +343,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void TheDefenderReadsTheAttackersMessageOnceItsCommandCenterIsRepaired()
 	{
-		Player foe = Foe(12, 12);
-		Player me = Me;
-		Match();
-		Fly(0, new Vector3(-6, 0, -0.5f), new Vector3(5, 0, -0.5f));
-		Fly(1, new Vector3(-0.5f, 0, -6), new Vector3(-0.5f, 0, 5));
+		Player foe = Ruin(), me = Me;
 		Until(() => g.bm.result_group.activeSelf);
 		EngineHost.Type(g.bm.input_attacker_message, "Thanks for the gold");
 		ReturnHome();
