@@ -85,7 +85,7 @@ public partial class Server
 		// the attacker gave up its shield (message 41)
 		p.shield_end = DateTime.MinValue;
 		foreach (Player.Lab l in p.labs.Where(l => l.technology >= 0 && l.active_end > Now))
-			if (Data.Int(Data.Rows("technology").Find(r => r["tech"] == l.technology.ToString()), "type") == 5) {
+			if (Tech(l.technology, "type") == 5) {
 				l.technology = -1;
 				l.active_end = DateTime.MinValue;
 			}
