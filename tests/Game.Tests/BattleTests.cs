@@ -469,7 +469,6 @@ public class BattleTests : GameTest
 		EngineHost.Drag(cam.WorldToScreenPoint(new Vector3(-3, 0, 0)), cam.WorldToScreenPoint(new Vector3(3, 0, 0)), 0.3f);
 		Until(() => g.gl.TutorialIdx == 29 && Find<TutorialBattleBlockingVC>() == null);
 		Until(() => g.bm.text_destruction.text == "20%");	// every target has 1 HP: the command center falls
-		g.bm.OnTouchRetreat();
 		ReturnHome();
 		Assert.Equal(39, g.gl.TutorialIdx);
 		Assert.Equal(2000, Me.gold);

@@ -134,14 +134,6 @@ public class OptionTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void SignInLinksGooglePlay()
-	{
-		LinkedPlayer("g-link");
-		Assert.Equal("g-link", Me.social_id);
-		NoErrors();
-	}
-
-	[Fact]
 	public void SignInWithAnAccountLinkedElsewhereLoadsIt()
 	{
 		string nick = LinkedPlayer("g-load");

@@ -351,13 +351,6 @@ public class BattleManager : NetworkObject
 		battle_camera.transform.DOLocalMove(camera_home + Vector3.up * 0.3f, 0.05f).SetLoops(2, LoopType.Yoyo);
 	}
 
-	public void OnTouchRetreat()
-	{
-		if (flying_bomber < 0) {
-			BomberFlightCount = 0;
-		}
-	}
-
 	// the result (one request): destruction, stars (half, three quarters, all of the buildings), plunder, wings, the
 	// bombers' health (0: lost), the buildings destroyed
 	void Finish()
