@@ -701,6 +701,7 @@ public class LaboratoryFuncVC : NetworkObject
 	public void OnTouchDevelop()
 	{
 		Debug.Log ("OnTouchDevelop " + select_tech);
+		is_developing = false;
 		if (g.gl.User [0].doctor < g.gl.Technology [select_tech].doctor) {
 			Debug.Log("박사부족");
 			fadeInDoctorDeficitMessage();

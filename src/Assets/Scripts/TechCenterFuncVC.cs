@@ -730,9 +730,8 @@ public class TechCenterFuncVC : NetworkObject {
 		if(request_idx == REQUEST.UPGRADE) {
 			string[] result = Regex.Split(content, "` ");
 
-			g.gl.PlaySound_reward_collect();
-
 			if(result[result.Length - 1].Equals("upgrade_unit_ok")) {
+				g.gl.PlaySound_reward_collect();
 				if(is_instant == true) {
 					// REFRESH UNIT LEVEL
 					if(g.gl.UserTechCenter.unit_type == 0) {

@@ -343,9 +343,9 @@ public class BarracksFuncVC : NetworkObject {
 	protected override void ResponseFromServer(string content) {
 		if(request_idx == REQUEST.ORDER) {
 			string[] param = Regex.Split(content, "` ");
-			g.gl.PlaySound_reward_collect();				// 사운드 - 보상
 
 			if(param[param.Length - 1].Equals("produce_barrack_unit_ok")) {
+				g.gl.PlaySound_reward_collect();				// 사운드 - 보상
 				if(is_instant) {
 					for(int i = 0; i < count; ++i) {
 						if(g.gl.UserUnitNum[0] > 0)

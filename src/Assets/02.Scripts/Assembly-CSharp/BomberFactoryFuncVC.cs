@@ -343,9 +343,9 @@ public class BomberFactoryFuncVC : NetworkObject
 	{
 		if (request_idx == REQUEST.ORDER) {
 			string[] param = Regex.Split(content, "` ");
-			g.gl.PlaySound_reward_collect();
 
 			if (param[param.Length - 1].Equals("produce_bomber_ok")) {
+				g.gl.PlaySound_reward_collect();
 				Global.user_bomber_factory factory = g.gl.UserBomberFactory[FactoryArrIdx];
 				if (is_instant) {
 					while (factory.production_model.Count > 0)

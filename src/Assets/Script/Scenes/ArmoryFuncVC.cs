@@ -177,7 +177,7 @@ public class ArmoryFuncVC : NetworkObject {
 		}
 
 		// 만약 생산이 끝난 상태라면
-		if( 0==g.gl.UserArmory.production_time ) {
+		if( 0==g.gl.UserArmory.production_time && gameObject.activeSelf ) {
 			ChangePrefabProduceMode(false);
 			OnTouchClose();
 		}
@@ -369,9 +369,9 @@ public class ArmoryFuncVC : NetworkObject {
 		switch ((int)request_idx) {
 			case (int)REQUEST.ORDER: {
 				string[] parser = Regex.Split (content, "` ");
-				g.gl.PlaySound_build_upgrade();
 
 				if (parser [parser.Length - 1].Equals ("produce_armory_unit_ok")) {
+					g.gl.PlaySound_build_upgrade();
 					if( is_instant ) {
 						g.gl.UserArmory.production_model = int.Parse(produce_list[selected_prefab].name);
 						g.gl.UserArmory.production_time = 0;

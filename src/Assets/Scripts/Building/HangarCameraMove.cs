@@ -41,6 +41,8 @@ public class HangarCameraMove : MonoBehaviour {
 		float fRotActionY = v.x * sensitivity;
 		if (fRotActionY >= 25f) {
 			fRotActionY = 25f;
+		} else if (fRotActionY <= -25f) {
+			fRotActionY = -25f;
 		}
 		
 		rotate_X += fRotActionX;

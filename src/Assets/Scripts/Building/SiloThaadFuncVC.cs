@@ -431,8 +431,8 @@ public class SiloThaadFuncVC : NetworkObject {
 		if(request_idx == REQUEST.ORDER_SILO_THAAD_1) {
 			string[] result = Regex.Split(content, "` ");
 			
-			g.gl.PlaySound_build_upgrade();
 			if(result[result.Length - 1].Equals("order_silo_thaad_ok")) {
+				g.gl.PlaySound_build_upgrade();
 				if(is_instant) {
 					g.gl.User[0].medal -= g.DisplayMedal;
 					
