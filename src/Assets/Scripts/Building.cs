@@ -483,7 +483,7 @@ public class Building : NetworkObject
 		afterCompleteBuildingInfoChange();		
 
 		// 씬 운용 관련 처리
-		if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+		if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 
 		if ( build_guage != null )
 		{
@@ -621,7 +621,7 @@ public class Building : NetworkObject
 					g.gl.UserAcademyIdx = idx;
 				}
 				g.gl.User[0].max_doctor = g.gl.Building[model, level].max_storage;
-				if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+				if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 				g.moneyVC.updateMoneyVC();
 				break;
 			case 7:		// 금고
@@ -637,7 +637,7 @@ public class Building : NetworkObject
 						g.gl.User[0].max_iron += plus_user_storage;
 					}
 				}
-				if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+				if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 				g.moneyVC.updateMoneyVC();
 				break;
 			case 9:		// 격납고
@@ -674,7 +674,7 @@ public class Building : NetworkObject
 					g.gl.UserLaboratory[g.gl.UserLaboratoryNum].active_count	= 0;
 					g.gl.UserLaboratory[g.gl.UserLaboratoryNum].active_time		= 0;
 					g.gl.UserLaboratoryNum++;
-					if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+					if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 					g.moneyVC.updateTechSlot();
 				}
 				break;
@@ -683,7 +683,7 @@ public class Building : NetworkObject
 				{
 					g.gl.SiloOrderBuildingIndex = idx;
 					g.gl.User[0].silo_num = 1;
-					if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+					if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 					setBuildingModel();
 				}
 				break;
@@ -692,7 +692,7 @@ public class Building : NetworkObject
 				{
 					g.gl.ThaadOrderBuildingIndex = idx;
 					g.gl.User[0].thaad_num = 1;
-					if ( Application.loadedLevelName.Contains( "GameMain" ) == false && g.gl.BaseIndex != 0 ) return;
+					if ( Application.loadedLevelName.Contains( "GameMain" ) == false || g.gl.BaseIndex != 0 ) return;
 					setBuildingModel();
 				}
 				break;

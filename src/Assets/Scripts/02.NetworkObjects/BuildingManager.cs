@@ -490,6 +490,10 @@ public class BuildingManager : NetworkObject {
     public void removeBuilding(int b_idx) {
         int remove_idx = building_list_idx [b_idx];
         building_list_idx.Remove (b_idx);
+        foreach (int key in new List<int> (building_list_idx.Keys)) {
+            if (building_list_idx [key] > remove_idx)
+                building_list_idx [key]--;
+        }
         Destroy (building_canvas_obj_list [remove_idx]);
         building_canvas_obj_list.RemoveAt (remove_idx);
         Destroy (building_obj_list [remove_idx]);

@@ -105,6 +105,10 @@ public class GameMainManager : MonoBehaviour
         StartCoroutine("ResizeSubCamera");
 
         // 튜토리얼 체크
+        if (g.gl == null)
+        {
+            return;
+        }
         g.gl.DisconnectedTime = 0;
         if (g.gl.TutorialDone == 0)
         {

@@ -83,6 +83,7 @@ public class Unit : NetworkObject {
 
         if (unit_model != null)
         {
+            unit_model.SetActive(false);
             Destroy(unit_model);
             unit_model = null;
         }
