@@ -52,6 +52,8 @@ public class Building2D : MonoBehaviour {
 		is_selected = true;
 		StopCoroutine("buildingSizeUp");
 		StopCoroutine("buildingGradient");
+		sprite_building.color = Color.white;
+		sprite_building_ani.color = Color.white;
         StopCoroutine("arrowFadeIn");
         StopCoroutine("arrowFadeOut");
 		StartCoroutine("buildingSizeUp");

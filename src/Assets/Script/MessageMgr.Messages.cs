@@ -1,7 +1,7 @@
 public partial class MessageMgr {
     // box types for showMessageBox (1 normal, 2 reject, 3 confirm, 4 medal)
     public static class MessageType {
-        public const int OK = 2;
+        public const int OK = MessageBoxType.OK;
         public const int YES_NO = 3;
     }
 

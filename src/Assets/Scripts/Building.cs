@@ -135,6 +135,7 @@ public class Building : NetworkObject
 					{
 						building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_iron" ) );
 						is_iron_cc = true;
+						break;
 					}
 				}
 
@@ -158,7 +159,7 @@ public class Building : NetworkObject
 			}
 			else if ( model == 7 || model == 8 )
 			{
-				int randam = (int)( UnityEngine.Random.value + 1 ) % 2;
+				int randam = (int)( UnityEngine.Random.value * 2 ) % 2;
 				building_model = (GameObject)Instantiate( Resources.Load( "Prefabs/Building/building_" + model + "_" + level + "_" + randam ) );
 			}
 			else if ( model == 9 )

@@ -9,6 +9,7 @@ public class BuildingAreaAnimation : MonoBehaviour {
 	Vector3 rot_y = new Vector3 (0f, 0f, 0.2f);
 
 	public void onAnimation() {
+		StopCoroutine ("areaRotate");
 		StartCoroutine ("areaRotate");
 		StopCoroutine ("areaGradient");
 

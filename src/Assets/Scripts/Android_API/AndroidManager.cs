@@ -41,5 +41,6 @@ public class AndroidManager : MonoBehaviour
 		AndroidJNIHelper.debug = true;
 		AndroidJavaClass javaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		_curActivity = javaClass.GetStatic<AndroidJavaObject>("currentActivity");
+		javaClass.Dispose();
 	}
 }

@@ -568,7 +568,7 @@ public class MoneyVC : NetworkObject
 
                 int new_bldg_model = 0;
                 int new_bldg_b_idx = g.bdm.building_obj_list[g.bdm.building_obj_list.Count - 1].GetComponent<Building>().idx;
-                int new_bldg_hp = g.gl.Building[g.gl.UserArmory.production_model, 1].health;
+                int new_bldg_hp = g.gl.Building[(int)GlobalValue.DEFENCE_BUILDING_INDEX.INVISIBLE, g.bdm.building_list[g.bdm.cc_idx].level].health;
 
                 g.bdm.building_list_idx.Add(new_bldg_b_idx + 1, g.bdm.building_list_idx.Count);
 

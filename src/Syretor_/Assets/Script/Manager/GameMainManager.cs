@@ -460,6 +460,7 @@ public class GameMainManager : MonoBehaviour
 
         after_pos = new Vector2(0, 0);
         move_vec = new Vector2(0, 0);
+        zoom_value = 0;
         after_zoom = 0;
         for (int i = 0; i < touches.Length; i++)
         {
