@@ -387,6 +387,20 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void ALogRowShowsOnlyItsLostBombers()
+	{
+		Player foe = Foe();
+		BattleLog log = new BattleLog { idx = server.logs.Count + 1, attacker = Me, defender = foe, time = server.Now, levels = new int[14] };
+		log.lost[13] = 1;
+		server.logs.Add(log);
+		Restart();
+		LogIn();
+		OpenBattleLog();
+		Assert.Equal(1, Find<BattleLogContent>().lcp.Count(l => l.gameObject.activeSelf));
+		NoErrors();
+	}
+
+	[Fact]
 	public void RevengeAttacksTheAttackerOfADefenceLog()
 	{
 		Player foe = Foe(0);

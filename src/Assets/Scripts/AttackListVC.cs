@@ -550,6 +550,7 @@ public class AttackListVC : NetworkObject, IBeginDragHandler
                 g.gl.UserUnitLevel[1, 0] = int.Parse(word[idx++]);
 
                 g.gl.User[1].map_style = int.Parse(word[idx++]);
+                g.gl.User[1].thaad_num = 0;
 
                 int building_count = 0, unit_count = 0;
 

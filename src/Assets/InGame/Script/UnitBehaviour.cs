@@ -65,7 +65,7 @@ public class UnitBehaviour : MonoBehaviour
 			ChangeTexture();
 		}
 
-		if(_ani != null)
+		if(_ani != null && model_idx >= 0)
 			StartCoroutine("fixedUpdate");
 	}
 
@@ -92,7 +92,7 @@ public class UnitBehaviour : MonoBehaviour
 					g.gl.PlaySound_stinger_attack();
 				}
 
-				if(g.bm.BomberHP > 0.0f && !g.bm.IsInvisibility)
+				if(g.gl != null && g.bm.BomberHP > 0.0f && !g.bm.IsInvisibility)
 				{
 					if(Mathf.Abs(_tr.position.x - g.bm.bomber.position.x) < g.gl.Unit[model_idx, current_level].attack_range * 0.5f)
 					{
@@ -107,7 +107,8 @@ public class UnitBehaviour : MonoBehaviour
 
 				muzzle_flash.SetActive(false);
 
-				yield return new WaitForSeconds(g.gl.Unit[model_idx, current_level].reload);
+				if(g.gl != null)
+					yield return new WaitForSeconds(g.gl.Unit[model_idx, current_level].reload);
 				break;
 			}
 

@@ -167,6 +167,9 @@ public class BattleLogVC : NetworkObject, IBeginDragHandler
 					}
 				}
 			}
+			for (int k = count_shown_bomber; k < content_list[i].lcp.Length; k++) {
+				content_list[i].lcp[k].gameObject.SetActive(false);
+			}
 			if (content_list[i].LostBomberPage <= 0) {
 				SetGui.SetButtonDisable(content_list[i].button_arrow[(int)Global.bdl_left_right.LEFT]);
 			} else {
