@@ -331,6 +331,24 @@ public class AllianceTests : GameTest
 	}
 
 	[Fact]
+	public void AnEmptyHistoryEmptiesTheChat()
+	{
+		using var chat = new ChatServer();
+		using Member b = Talk(chat, out _);
+		SocketManager sm = g.gmui.socket_manager;
+		EngineHost.Pause(true);
+		Wait(() => !g.gl.IsChatConnected);
+		using var fresh = new ChatServer();	// the chat server started again, with no history
+		sm.socket.url = fresh.url;
+		EngineHost.Pause(false);
+		Wait(() => g.gl.IsChatConnected);
+		Pass(1.5f);	// joined again
+		Press(g.moneyVC.btnChat);
+		Assert.Empty(Lines(sm));
+		NoErrors();
+	}
+
+	[Fact]
 	public void TheChatClosesWhenTheLinkDropsAndRejoinsOnReconnectOrResume()
 	{
 		using var chat = new ChatServer();

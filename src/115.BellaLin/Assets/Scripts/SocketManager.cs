@@ -379,6 +379,7 @@ public class SocketManager : MonoBehaviour {
 		
 		List<JSONObject> list_chat = e.data.GetField("res").list;	
 		list_chat_msg.Clear();
+		total_item_num = 0;
 		for(int i=list_chat.Count-1; i>=0; i--)
 		{
 			AddChatMessage(list_chat[i].GetField("username").str,
