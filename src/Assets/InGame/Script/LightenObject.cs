@@ -22,6 +22,7 @@ public class LightenObject : MonoBehaviour
 		if(sr == null)
 			sr = GetComponentInChildren<SpriteRenderer>();
 
+		StopAllCoroutines();
 		StartCoroutine(UpdateSprite());
 	}
 

@@ -1083,6 +1083,7 @@ public class MessageVC : NetworkObject
         UnityEngine.Debug.Log("File Opened! " + Application.persistentDataPath + "/" + this.snd_message_fileName);
 
         string txt = streamReader.ReadToEnd();
+        streamReader.Close();
         string[] datas = Regex.Split(txt, "` ");
         this.snd_message_item_num = int.Parse(datas[0]);
         for (int i = 0; i < this.snd_message_item_num; i++)
@@ -1094,7 +1095,6 @@ public class MessageVC : NetworkObject
             this.snd_message_list.Add(item);
         }
         UnityEngine.Debug.Log("Send Message Read! cnt = " + this.snd_message_item_num);
-        streamReader.Close();
     }
     public void writeSendMessage(string[] data)
     {

@@ -124,6 +124,8 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 
     void InitMyRank()
     {
+        if (g.gl == null)
+            return;
         text_my_name.text = g.gl.User[0].nick_name;
         text_my_rank.text = g.gl.User[0].rank.ToString();
         text_my_alliance.text = g.gl.MyAllianceName;
@@ -339,7 +341,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 
 		start_main_idx [0] = int.Parse(content_list [0].name);
 
-		if (alliance_member.gameObject.activeSelf)
+		if (alliance_member.gameObject.activeSelf && member_content_list.Count > 0)
 			start_main_idx [1] = int.Parse (member_content_list [0].name);
 	}
 
