@@ -65,10 +65,10 @@ public class SiloThaadFuncVC : NetworkObject {
 		}
 		
 		if(bldg.model == 14) {
-			model = (GameObject)(Instantiate(Resources.Load<GameObject>(string.Format("Prefabs/Building/building_{0}_{1}_{2}", bldg.model, bldg.level, g.gl.User[0].silo_num)))); 
+			model = Instantiate(Resources.Load<GameObject>(string.Format("Prefabs/Building/building_{0}_{1}_{2}", bldg.model, bldg.level, g.gl.User[0].silo_num))); 
 		}
 		else if(bldg.model == 15) {
-			model = (GameObject)(Instantiate(Resources.Load<GameObject>(string.Format("Prefabs/Building/building_{0}_{1}_{2}", bldg.model, bldg.level, g.gl.User[0].thaad_num)))); 
+			model = Instantiate(Resources.Load<GameObject>(string.Format("Prefabs/Building/building_{0}_{1}_{2}", bldg.model, bldg.level, g.gl.User[0].thaad_num))); 
 		}
 		
 		model.transform.parent = model_parent;

@@ -176,7 +176,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
 	public void AddPrefabItem(){
 		scrolling_layer.sizeDelta = new Vector2((total_item_num + 1) * scroll_item_distance, scrolling_layer.rect.height);
 		if(total_item_num < max_display_scroll_num){
-			RectTransform new_prefab = (Instantiate(hangar_content_prefab) as GameObject).GetComponent<RectTransform>();
+			RectTransform new_prefab = Instantiate(hangar_content_prefab).GetComponent<RectTransform>();
 			new_prefab.SetParent(scrolling_layer);
 			new_prefab.localScale = Vector3.one / 10;
 			new_prefab.name = hangar_contents.Count.ToString();
@@ -224,7 +224,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
 			if(i >= total_item_num){
 				break;
 			}
-	        RectTransform new_prefab = (Instantiate(hangar_content_prefab) as GameObject).GetComponent<RectTransform>();
+	        RectTransform new_prefab = Instantiate(hangar_content_prefab).GetComponent<RectTransform>();
 			new_prefab.SetParent(scrolling_layer);
 			new_prefab.localScale = Vector3.one;
 			new_prefab.name = i.ToString();

@@ -112,7 +112,7 @@ public partial class InAppBuilderVC : NetworkObject
         {
             for (int j = 0; j < item_cnt[i]; j++)
             {
-                GameObject item1 = (GameObject)Instantiate(prefab_item);
+                GameObject item1 = Instantiate(prefab_item);
                 item1.transform.SetParent(scrollLayer_1);
                 item1.transform.localScale = Vector3.one;
 
