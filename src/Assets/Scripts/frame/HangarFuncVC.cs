@@ -517,17 +517,17 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
 
     int ChangeAllRepairCost()
     {
-        int repair_cost_1 = 0;
+        int all_repair_cost = 0;
         for (int i = 0; i < g.gl.UserBomberNum; i++)
         {
             int model = g.gl.UserBomber[i].model;
             float decreased_ratio = (float)1 - ((float)g.gl.UserBomber[i].health / (float)g.gl.Bomber[model, g.gl.UserBomberLevel[model]].health);
             if (decreased_ratio > 0 && g.gl.UserBomber[i].repair_time <= 0)
             {
-                repair_cost_1 += Mathf.CeilToInt(((float)g.gl.Bomber[model, g.gl.UserBomberLevel[model]].producing_gold * decreased_ratio));
+                all_repair_cost += Mathf.CeilToInt(((float)g.gl.Bomber[model, g.gl.UserBomberLevel[model]].producing_gold * decreased_ratio));
             }
         }
-        return repair_cost_1;
+        return all_repair_cost;
     }
 
     int ChangeInstantRepairCost()
