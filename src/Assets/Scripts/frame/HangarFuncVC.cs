@@ -287,8 +287,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
         }
 		Vector3 target_position = hangar_contents[last_idx].rt.localPosition;
 		hangar_contents[first_idx].rt.localPosition = new Vector3(target_position.x + (dir * scroll_item_distance), target_position.y, 0);
-		string name = hangar_contents[first_idx].transform.name;
-		int idx = int.Parse(name);
+		int idx = int.Parse(hangar_contents[first_idx].transform.name);
 		int new_idx = idx + (dir * max_display_scroll_num);
 		hangar_contents[first_idx].transform.name = new_idx.ToString();
 		GameObject clone = hangar_contents[first_idx].gameObject;
@@ -532,8 +531,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
 
     int ChangeInstantRepairCost()
     {
-        int _repair_all_cost = ChangeAllRepairCost();
-        return ChangeInstantRepairCost(_repair_all_cost);
+        return ChangeInstantRepairCost(ChangeAllRepairCost());
     }
 
     int ChangeInstantRepairCost(int all_repair_cost)
