@@ -942,15 +942,14 @@ public class LaboratoryFuncVC : NetworkObject
 					g.gl.UserLaboratory [slot_idx].develope_time = 0;
 					g.gl.UserLaboratory [slot_idx].active_count = g.gl.Technology [g.gl.UserLaboratory [slot_idx].technology].count;
 
-					int tech_idx = slot_idx;
-					if (g.gl.UserLaboratory [tech_idx].technology >= 0) {
-						if (g.gl.Achievement [5].value == 0 && g.gl.Technology [g.gl.UserLaboratory [tech_idx].technology].type == 2) {
+					if (g.gl.UserLaboratory [slot_idx].technology >= 0) {
+						if (g.gl.Achievement [5].value == 0 && g.gl.Technology [g.gl.UserLaboratory [slot_idx].technology].type == 2) {
 							g.gl.Achievement [5].value = 1;
-			                } else if (g.gl.Achievement [5].value == 1 && g.gl.Technology [g.gl.UserLaboratory [tech_idx].technology].type == 3) {
+			                } else if (g.gl.Achievement [5].value == 1 && g.gl.Technology [g.gl.UserLaboratory [slot_idx].technology].type == 3) {
 							g.gl.Achievement [5].value = 2;
-			                } else if (g.gl.Achievement [5].value == 2 && g.gl.Technology [g.gl.UserLaboratory [tech_idx].technology].type == 5) {
+			                } else if (g.gl.Achievement [5].value == 2 && g.gl.Technology [g.gl.UserLaboratory [slot_idx].technology].type == 5) {
 							g.gl.Achievement [5].value = 3;							
-						} else if (g.gl.Achievement [5].value == 3 && g.gl.Technology [g.gl.UserLaboratory [tech_idx].technology].type == 7) {
+						} else if (g.gl.Achievement [5].value == 3 && g.gl.Technology [g.gl.UserLaboratory [slot_idx].technology].type == 7) {
 							g.gl.Achievement [5].value = 4;
 						}
 						if (g.AchievementProgressCheck (5) > g.gl.Achievement [5].progress) {
