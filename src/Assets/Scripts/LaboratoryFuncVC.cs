@@ -791,7 +791,7 @@ public class LaboratoryFuncVC : NetworkObject
 		}
 	}
 
-	public void ExpendLabSlot() 
+	public void ExpandLabSlot() 
 	{
 		string message = string.Format ("{0}` {1}", g.gl.UserID, g.gl.Passwd);
 		request_idx = REQUEST.EXPAND_LAB_SLOT;
@@ -905,7 +905,7 @@ public class LaboratoryFuncVC : NetworkObject
 			if (g.gl.User [0].medal < g.DisplayMedal) {
 				showMessageBox (3, 58);
 			} else {
-				ExpendLabSlot ();
+				ExpandLabSlot ();
 			}
 		}
 
