@@ -222,7 +222,7 @@ public class AcademyFuncVC : NetworkObject
 		}
 		
 		if(g.gl.User[0].medal < instant_medal) {
-			showMessageBox(3, 58);
+			showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 		} else {
 			g.DisplayMedalTimer = 0;
 			if(is_developing)
@@ -325,7 +325,7 @@ public class AcademyFuncVC : NetworkObject
 		if(g.gl.MessageIndex == 43)
 		{
 			if(g.gl.User[0].medal < g.RequiredMedal)
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			else
 			{
 				is_instant = false;
@@ -337,7 +337,7 @@ public class AcademyFuncVC : NetworkObject
 			is_instant = true;
 			EducateDoctor();
 		}
-		else if(g.gl.MessageIndex == 58)
+		else if(g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL)
 		{
 			CloseVC();
 			LoadInAppVC();

@@ -394,16 +394,16 @@ public class BomberFactoryFuncVC : NetworkObject
 			if (g.gl.User[0].medal >= g.RequiredMedal)
 				RequestProduce(false);
 			else
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 		}
-		else if (g.gl.MessageIndex == 58) {						// 메달 부족
+		else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {						// 메달 부족
 			LoadInAppVC();
 		}
 		else if (g.gl.MessageIndex == 57) {
 			if (g.gl.User[0].medal >= g.DisplayMedal)
 				RequestProduce(true);
 			else
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 		}
 	}
 }

@@ -726,7 +726,7 @@ public class LaboratoryFuncVC : NetworkObject
 		
 		if (g.gl.Technology [select_tech].type == 5) {
 			if (g.gl.User [0].medal < instant_medal) {
-				showMessageBox (3, 58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 				return;
 			} else {
 				g.DisplayMedal = instant_medal;
@@ -752,7 +752,7 @@ public class LaboratoryFuncVC : NetworkObject
 		if (is_developing) {
 			instant_medal = g.SecondToMedal (g.gl.UserLaboratory [slot_idx].develope_time);			
 			if (g.gl.User [0].medal < instant_medal) {
-				showMessageBox (3, 58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 				return;
 			} else {
                 is_instant = true;
@@ -767,7 +767,7 @@ public class LaboratoryFuncVC : NetworkObject
 			}
 			instant_medal = g.GoldToMedal (g.gl.Technology [select_tech].develop_gold) + g.SecondToMedal (g.gl.Technology [select_tech].develop_time);			
 			if (g.gl.User [0].medal < instant_medal) {
-				showMessageBox (3, 58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 				return;
 			}
 
@@ -869,7 +869,7 @@ public class LaboratoryFuncVC : NetworkObject
 
 		if (g.gl.Technology [select_tech].type == 5) {
 			if (g.gl.User [0].shield > 0) {
-				showMessageBox (3, 116);
+				showMessageBox (MessageBoxType.OK_CANCEL, 116);
 				Debug.Log ("사용중인 쉴드가 있으니 없앨건지 한번 물어봄");
 				return;
 			} else {
@@ -894,7 +894,7 @@ public class LaboratoryFuncVC : NetworkObject
 		base.closeMessageYes ();
 		if (g.gl.MessageIndex == 43) {
 			if (g.gl.User [0].medal < g.RequiredMedal) {
-				showMessageBox (3, 58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			} else {
 				is_instant = false;
 				DevelopTech ();
@@ -903,7 +903,7 @@ public class LaboratoryFuncVC : NetworkObject
 
 		else if (g.gl.MessageIndex == 64) {
 			if (g.gl.User [0].medal < g.DisplayMedal) {
-				showMessageBox (3, 58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			} else {
 				ExpandLabSlot ();
 			}
@@ -913,7 +913,7 @@ public class LaboratoryFuncVC : NetworkObject
 				is_instant = true;
 				DevelopTech ();
 		} 
-		else if (g.gl.MessageIndex == 58) {
+		else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {
 			CloseVC ();
 			LoadInAppVC ();
 		} else if (g.gl.MessageIndex == 116) {

@@ -811,15 +811,15 @@ public class TechCenterFuncVC : NetworkObject {
 			if (g.gl.User [0].medal >= g.RequiredMedal) {
 				RequestUpgrade (false);
 			} else {
-				showMessageBox (3,58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			}
-		} else if (g.gl.MessageIndex == 58) {
+		} else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {
 			LoadInAppVC ();
 		} else if (g.gl.MessageIndex == 57) {
 			if (g.gl.User [0].medal >= display_instant_medal) {
 				RequestUpgrade (true);
 			} else {
-				showMessageBox (3,58);
+				showMessageBox (MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			}
 		}
 	}

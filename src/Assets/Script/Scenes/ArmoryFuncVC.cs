@@ -412,15 +412,15 @@ public class ArmoryFuncVC : NetworkObject {
 			if( g.gl.User[0].medal >= g.RequiredMedal ) {
 				RequestProduce(int.Parse(produce_list[selected_prefab].name), false);
 			} else {
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			}
-		} else if( g.gl.MessageIndex == 58 ) {	// 충전소로
+		} else if( g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL ) {	// 충전소로
 			LoadInAppVC();
 		} else if( g.gl.MessageIndex == 57 ) {
 			if( g.gl.User[0].medal >= display_instant_medal ) {
 				RequestProduce(int.Parse(produce_list[selected_prefab].name), true);
 			} else {
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			}
 		}
 	}

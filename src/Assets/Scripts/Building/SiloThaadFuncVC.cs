@@ -277,7 +277,7 @@ public class SiloThaadFuncVC : NetworkObject {
 		}
 		
 		if(g.gl.User[0].medal < instant_medal) {
-			showMessageBox(3, 58);
+			showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 		}
 		else {
 			g.DisplayMedalTimer = 0;
@@ -409,7 +409,7 @@ public class SiloThaadFuncVC : NetworkObject {
 		
 		if(g.gl.MessageIndex == 43) {
 			if(g.gl.User[0].medal < g.RequiredMedal) {
-				showMessageBox(3, 58);
+				showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 			}
 			else {
 				is_instant = false;
@@ -420,7 +420,7 @@ public class SiloThaadFuncVC : NetworkObject {
 			is_instant = true;
 			OrderMissile();
 		}
-		else if(g.gl.MessageIndex == 58) {
+		else if(g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {
 			CloseVC();
 			LoadInAppVC();
 		}

@@ -592,7 +592,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
             return;
         }
         is_all_repair_order = true;
-        showMessageBox(3, 42);
+        showMessageBox(MessageBoxType.OK_CANCEL, 42);
     }
 
 	public void OnTouchStealth(){
@@ -650,7 +650,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
         }
         else
         {
-            showMessageBox(3, 46);
+            showMessageBox(MessageBoxType.OK_CANCEL, 46);
             
         }
     }
@@ -906,10 +906,10 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
             }
             else
             {
-                showMessageBox(3, 58);
+                showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
             }
         }
-        else if (g.gl.MessageIndex == 58) {
+        else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {
 			LoadInAppVC();
         } 
         else if (g.gl.MessageIndex == 42) {
@@ -924,7 +924,7 @@ public class HangarFuncVC : NetworkObject, UnityEngine.EventSystems.IBeginDragHa
             if (g.gl.User[0].medal >= display_instant_medal) {
                 RequestInstantRepairBombers();
             } else {
-                showMessageBox(3, 58);
+                showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
             }
         }
     }

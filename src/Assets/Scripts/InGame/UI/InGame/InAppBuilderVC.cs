@@ -171,7 +171,7 @@ public partial class InAppBuilderVC : NetworkObject
         if (inapp_items[select_idx].cost > g.gl.User[0].medal)
         {
             Debug.Log("메달 부족");
-            showMessageBox(3, 58);
+            showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
             return;
         }
 
@@ -215,7 +215,7 @@ public partial class InAppBuilderVC : NetworkObject
     {
         base.closeMessageYes();
 
-        if (g.gl.MessageIndex == 58)
+        if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL)
         {
             if (Case == 1)
             {
