@@ -98,7 +98,7 @@ public partial class InAppBuilderVC : NetworkObject
         // display
         inapp_items = new List<InAppScrollItem>();
 
-        if (Case == 1)
+        if (Case == (int)StateIndex.TOPBAR)
         {
             item_cnt[MEDAL] = 0;
             item_cnt[GOLD] = 0;
@@ -217,7 +217,7 @@ public partial class InAppBuilderVC : NetworkObject
 
         if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL)
         {
-            if (Case == 1)
+            if (Case == (int)StateIndex.TOPBAR)
             {
                 CloseVC();
 
