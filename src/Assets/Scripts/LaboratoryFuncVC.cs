@@ -485,7 +485,7 @@ public class LaboratoryFuncVC : NetworkObject
 		text_developDoctor.text = tech_items [select_tech].dev_doctor.ToString();
 		text_instantDoctor.gameObject.SetActive (true);
 		text_instantDoctor.text = tech_items [select_tech].dev_doctor.ToString();
-		text_techMessage.text = tech_items [select_tech].msg.ToString();
+		text_techMessage.text = tech_items [select_tech].msg;
 
 		text_developGold.color = Color.white;
 		text_developDoctor.color = Color.white;
