@@ -2,7 +2,7 @@ public partial class MessageMgr {
     // box types for showMessageBox (1 normal, 2 reject, 3 confirm, 4 medal)
     public static class MessageType {
         public const int OK = MessageBoxType.OK;
-        public const int YES_NO = 3;
+        public const int YES_NO = MessageBoxType.OK_CANCEL;
     }
 
     // indices into g.gl.MessageContent (Data/message), and the server's success keywords

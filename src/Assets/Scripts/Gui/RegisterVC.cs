@@ -75,7 +75,7 @@ public class RegisterVC : NetworkObject
 		else
 		{
 			// - 회원가입하시겠습니까?
-			showMessageBox(3, 17);
+			showMessageBox(MessageBoxType.OK_CANCEL, 17);
 		}
 	}
 
@@ -147,7 +147,7 @@ public class RegisterVC : NetworkObject
 				PlayerPrefs.Save ();
 
 				//  등록 완료
-				showDelayMessageBox(1, 13, 1);
+				showDelayMessageBox(MessageBoxType.OK, 13, 1);
 			}
 			else if (token[token.Length - 1].Equals("used_nickname"))
 			{

@@ -125,9 +125,9 @@ public class OptionVC : NetworkObject {
 		} else if (!CheckValidString(input_account_name.text)) {
 			showMessageBox(2, 99);
 		} else if (g.gl.User[0].medal < CHANGE_NICKNAME_COST) {
-			showMessageBox(3, 58);
+			showMessageBox(MessageBoxType.OK_CANCEL, MessageMgr.MessageText.FULL_USER_MEDAL);
 		} else
-			showMessageBox(3, 18);
+			showMessageBox(MessageBoxType.OK_CANCEL, 18);
 	}
 
 	public void OnTouchSignIn() {
@@ -162,7 +162,7 @@ public class OptionVC : NetworkObject {
 		Social.localUser.Authenticate((bool success) => {
 			if (success) {
 				g.gl.SocialID = Social.localUser.id;
-				showMessageBox(3, 26);
+				showMessageBox(MessageBoxType.OK_CANCEL, 26);
 			} else {
 				showMessageBox(2, 12);
 			}
@@ -464,7 +464,7 @@ public class OptionVC : NetworkObject {
 	protected override void closeMessageYes()
 	{
 		base.closeMessageYes ();
-		if (g.gl.MessageIndex == 58) {
+		if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL) {
 			LoadInAppVC ();
 		} else if (g.gl.MessageIndex == 18) {
 			request_idx = REQUEST.CHANGE_NAME;
@@ -492,7 +492,7 @@ public class OptionVC : NetworkObject {
 				g.moneyVC.updateMoneyVC();
 				g.moneyVC.updateNickName();
 				updateVC();
-				showMessageBox(1, 19);
+				showMessageBox(MessageBoxType.OK, 19);
 			} else if (temp[temp.Length - 1].Equals("used_nickname")) {
 				showMessageBox(2, 10);
 			} else {
@@ -503,10 +503,10 @@ public class OptionVC : NetworkObject {
 		{
 			string[] temp = Regex.Split(content, "` ");
 			if (temp[temp.Length - 1].Equals("check_account_ok")) {
-				showMessageBox(1, 20);
+				showMessageBox(MessageBoxType.OK, 20);
 			}
 			else if (temp[temp.Length - 1].Equals("exist_account_id")) {
-				showMessageBox(3, 21);
+				showMessageBox(MessageBoxType.OK_CANCEL, 21);
 			}
 			else if (temp[temp.Length - 1].Equals("already_registered")) {
 				showMessageBox(2, 22);
