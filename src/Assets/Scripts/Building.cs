@@ -354,7 +354,7 @@ public class Building : NetworkObject
 		is_build_mode = true;
 		g.moneyVC.updateMoneyVC();
 
-		GameObject build_guage = (GameObject)Instantiate( g.bdm._building_build_guage );
+		GameObject build_guage = Instantiate( g.bdm._building_build_guage );
 		build_guage.transform.SetParent( labelTopRect );		
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
@@ -441,7 +441,7 @@ public class Building : NetworkObject
 		is_build_mode = true;
 		g.moneyVC.updateMoneyVC();
 
-		GameObject build_guage = (GameObject)Instantiate( g.bdm._building_build_guage );
+		GameObject build_guage = Instantiate( g.bdm._building_build_guage );
 		build_guage.transform.SetParent( labelTopRect );
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
@@ -899,7 +899,7 @@ public class Building : NetworkObject
 
 	public void	addFadeoutMessage( int model, int prod_amount )
 	{
-		GameObject fadeout_guage = (GameObject)Instantiate( g.bdm._building_fadeout_message );
+		GameObject fadeout_guage = Instantiate( g.bdm._building_fadeout_message );
 		fadeout_guage.transform.SetParent( labelTopRect );
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
@@ -913,7 +913,7 @@ public class Building : NetworkObject
 
 	public void addFadeoutMessage( string value )
 	{
-		GameObject fadeout_guage = (GameObject)Instantiate( g.bdm._building_fadeout_message );
+		GameObject fadeout_guage = Instantiate( g.bdm._building_fadeout_message );
 		fadeout_guage.transform.SetParent( labelTopRect );
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
@@ -935,7 +935,7 @@ public class Building : NetworkObject
 			   model == 14 ||
 			   model == 15 )
 		{
-			GameObject produce_guage = (GameObject)Instantiate( g.bdm._building_produce_guage );
+			GameObject produce_guage = Instantiate( g.bdm._building_produce_guage );
 			produce_guage.transform.SetParent( labelTopRect );
 
 			BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
@@ -1002,7 +1002,7 @@ public class Building : NetworkObject
 			   model == 14 ||
 			   model == 15 )
 		{
-			GameObject collection_balloon = (GameObject)Instantiate( g.bdm._building_collection_balloon );
+			GameObject collection_balloon = Instantiate( g.bdm._building_collection_balloon );
 			collection_balloon.transform.SetParent( labelTopRect );
 
 			BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();

@@ -14,7 +14,7 @@ public class AppDelegateListener : MonoBehaviour {
 
 		if (Input.GetKeyDown (KeyCode.Escape)) {
 			if (quit_vc == null) {
-				quit_vc = (GameObject)Instantiate(quit_vc_prefab);
+				quit_vc = Instantiate(quit_vc_prefab);
 			} else {
 				Destroy (quit_vc);
 			}

@@ -602,7 +602,7 @@ public class GameMainUI : NetworkObject
         base.closeMessageYes();
         
 
-        if ( g.gl.MessageIndex == (int)MessageMgr.MessageText.BUILDING_START )
+        if ( g.gl.MessageIndex == MessageMgr.MessageText.BUILDING_START )
         {
             //건설 할 메달이 부족한 경우
             if (g.gl.User[0].medal < g.RequiredMedal) { showMessageBox(MessageMgr.MessageType.YES_NO, MessageMgr.MessageText.FULL_USER_MEDAL);  return; }
@@ -610,7 +610,7 @@ public class GameMainUI : NetworkObject
            
 
         }
-        else if (g.gl.MessageIndex == (int)MessageMgr.MessageText.BUILDING_DONE)
+        else if (g.gl.MessageIndex == MessageMgr.MessageText.BUILDING_DONE)
         {
             //메달이 부족한 경우
             if (g.gl.User[0].medal < g.DisplayMedal) { showMessageBox(MessageMgr.MessageType.YES_NO, MessageMgr.MessageText.FULL_USER_MEDAL); return; }
@@ -618,11 +618,11 @@ public class GameMainUI : NetworkObject
             request_idx = REQUEST.BUILD_BUILDING_DONE_1;
             RequestToServer("building/build_building_done_1.php", _str);
         }
-        else if (g.gl.MessageIndex == (int)MessageMgr.MessageText.FULL_USER_MEDAL)
+        else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL)
         {
             LoadInAppVC();
         }
-        else if (g.gl.MessageIndex == (int)MessageMgr.MessageText.BOMBERFACTORY_SELECT)
+        else if (g.gl.MessageIndex == MessageMgr.MessageText.BOMBERFACTORY_SELECT)
         {
             if (g.bdm == null || g.gmui == null) { return; } 
 
@@ -646,7 +646,7 @@ public class GameMainUI : NetworkObject
                 }
             }
         }
-        else if (g.gl.MessageIndex == (int)MessageMgr.MessageText.GAME_END)
+        else if (g.gl.MessageIndex == MessageMgr.MessageText.GAME_END)
         {
             g.game_mgr.logOut(GameManager.LOGOUT.FROM_GAMEMAIN);
         }

@@ -420,7 +420,7 @@ public class MoneyVC : NetworkObject
                 {
                     int tech_idx = g.gl.UserLaboratory[i].technology;
 
-                    slot_items[i].imageAvailable.sprite = (Sprite)Resources.Load<Sprite>("Sprite/Laboratory/lab_icon" + g.gl.UserLaboratory[i].technology + "_on");
+                    slot_items[i].imageAvailable.sprite = Resources.Load<Sprite>("Sprite/Laboratory/lab_icon" + g.gl.UserLaboratory[i].technology + "_on");
 
                     if (g.gl.UserLaboratory[i].develope_time > 0)
                     {

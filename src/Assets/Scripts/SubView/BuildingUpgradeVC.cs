@@ -79,12 +79,12 @@ public class BuildingUpgradeVC : NetworkObject
 	{
 		base.closeMessageYes();
 
-		if (g.gl.MessageIndex == (int)MessageMgr.MessageText.BUILDING_START)
+		if (g.gl.MessageIndex == MessageMgr.MessageText.BUILDING_START)
 		{
 			if (g.gl.User[0].medal < g.RequiredMedal) { showMessageBox(MessageMgr.MessageType.YES_NO, MessageMgr.MessageText.FULL_USER_MEDAL); return; }
 			UpgradeBuildingOk();
 		}
-		else if (g.gl.MessageIndex == (int)MessageMgr.MessageText.FULL_USER_MEDAL)
+		else if (g.gl.MessageIndex == MessageMgr.MessageText.FULL_USER_MEDAL)
 		{
 			CloseVC();
 			LoadInAppVC();
