@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using Vectrosity;
 using UnityEngine.EventSystems;
 using DG.Tweening;
+using TG;
 
 public class GameMainUI : NetworkObject
 {
@@ -745,12 +746,12 @@ public class GameMainUI : NetworkObject
                 g.DisplayMedal = 0;
                 g.moneyVC.updateMoneyVC();
 
-                if (g.AchievementProgressCheck(0) > g.gl.Achievement[0].progress)
+                if (g.AchievementProgressCheck((int)ACHIEVEMENT.사령관) > g.gl.Achievement[(int)ACHIEVEMENT.사령관].progress)
                 {
                     g.gl.IsNewAchievement = true;
                     if (g.moneyVC != null) { g.moneyVC.updateNewMark(); }
                 }
-                else if (g.AchievementProgressCheck(8) > g.gl.Achievement[8].progress)
+                else if (g.AchievementProgressCheck((int)ACHIEVEMENT.개척자) > g.gl.Achievement[(int)ACHIEVEMENT.개척자].progress)
                 {
                     g.gl.IsNewAchievement = true;
                     if (g.moneyVC != null) { g.moneyVC.updateNewMark(); }
