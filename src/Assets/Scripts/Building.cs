@@ -1067,11 +1067,11 @@ public class Building : NetworkObject
 			g.gmm.add_mode = true;
 
 			int last_building_idx = g.bdm.building_obj_list[g.bdm.building_obj_list.Count - 1].GetComponent<Building>().idx;
-			int add_bldg_type = 0;
+			int add_bldg_build_time = 0;
 			int add_bldg_health = g.gl.Building[g.gl.UserArmory.production_model, 1].health;
 			
 			g.bdm.building_list_idx.Add( last_building_idx + 1, g.bdm.building_list_idx.Count );
-			g.bdm.addBuilding( g.gl.UserBuildingNum[0], last_building_idx + 1, g.gl.UserArmory.production_model, 1, (int)snail_cell_pos.x, (int)snail_cell_pos.y, add_bldg_type, add_bldg_health );
+			g.bdm.addBuilding( g.gl.UserBuildingNum[0], last_building_idx + 1, g.gl.UserArmory.production_model, 1, (int)snail_cell_pos.x, (int)snail_cell_pos.y, add_bldg_build_time, add_bldg_health );
 			destroyCollectionBalloon();
 
 			StartCoroutine( "SelectDelay" );

@@ -566,13 +566,13 @@ public class MoneyVC : NetworkObject
                 g.gmm._mainCamera.transform.localPosition = Vector3.zero;
                 g.gmm.add_mode = true;
 
-                int new_bldg_model = 0;
+                int new_bldg_build_time = 0;
                 int new_bldg_b_idx = g.bdm.building_obj_list[g.bdm.building_obj_list.Count - 1].GetComponent<Building>().idx;
                 int new_bldg_hp = g.gl.Building[(int)GlobalValue.DEFENCE_BUILDING_INDEX.INVISIBLE, g.bdm.building_list[g.bdm.cc_idx].level].health;
 
                 g.bdm.building_list_idx.Add(new_bldg_b_idx + 1, g.bdm.building_list_idx.Count);
 
-                g.bdm.addBuilding(g.gl.UserBuildingNum[0], new_bldg_b_idx + 1, (int)GlobalValue.DEFENCE_BUILDING_INDEX.INVISIBLE, g.bdm.building_list[g.bdm.cc_idx].level, (int)new_bldg_pos.x, (int)new_bldg_pos.y, new_bldg_model, new_bldg_hp);
+                g.bdm.addBuilding(g.gl.UserBuildingNum[0], new_bldg_b_idx + 1, (int)GlobalValue.DEFENCE_BUILDING_INDEX.INVISIBLE, g.bdm.building_list[g.bdm.cc_idx].level, (int)new_bldg_pos.x, (int)new_bldg_pos.y, new_bldg_build_time, new_bldg_hp);
 
                 StartCoroutine("SelectDelay");
             }
