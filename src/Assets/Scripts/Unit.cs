@@ -282,10 +282,10 @@ public class Unit : NetworkObject {
 
             unit_center = floor.position;
             //new idx
-            bool check = false;
+            bool is_original = false;
             if (cell_pos == new Vector2(this.transform.localPosition.x, this.transform.localPosition.z))
             {
-                check = true;
+                is_original = true;
             }
             cell_pos = move_cell_pos = new Vector2(this.transform.localPosition.x, this.transform.localPosition.z);
 
@@ -301,7 +301,7 @@ public class Unit : NetworkObject {
             g.gl.UserUnit[0, user_unit_idx].cell_x = (int)cell_pos.x;
             g.gl.UserUnit[0, user_unit_idx].cell_y = (int)cell_pos.y;
 
-            if (!check)
+            if (!is_original)
             {
                 string sent = string.Format("{0}` {1}` {2}` {3}` {4}", idx, cell_pos.x, cell_pos.y, g.gl.UserID, g.gl.Passwd);
                 request_idx = REQUEST.MOVE_UNIT;
