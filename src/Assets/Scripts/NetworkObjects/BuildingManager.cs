@@ -229,13 +229,13 @@ public class BuildingManager : NetworkObject {
                         bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                         bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                        BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
+                        BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
 
-                        bldg.produce_guage = _building_build_guage;
+                        bldg.produce_guage = _produce_guage;
 
-                        _building_build_guage.bldg = bldg;
-                        _building_build_guage.setImage ();
-                        _building_build_guage.setTime ();
+                        _produce_guage.bldg = bldg;
+                        _produce_guage.setImage ();
+                        _produce_guage.setTime ();
                     }
                 }
             }
@@ -251,13 +251,13 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
 
-                    bldg.produce_guage = _building_build_guage;
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 }
             }
         } else if (bldg.model == 5) {
@@ -272,13 +272,13 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
 
-                    bldg.produce_guage = _building_build_guage;
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 } else if (g.gl.UserArmory.production_end_time > 0 && g.gl.UserArmory.production_time <= 0) {
                     GameObject obj = Instantiate (g.bdm._building_collection_balloon);
                     obj.transform.SetParent (bldg.labelTopRect);
@@ -308,13 +308,13 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
 
-                    bldg.produce_guage = _building_build_guage;
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 } else if (g.gl.User[0].doctor_end_time > 0 && g.gl.DoctorEduSecond <= 0) {
                     GameObject obj = Instantiate (g.bdm._building_collection_balloon);
                     obj.transform.SetParent (bldg.labelTopRect);
@@ -346,12 +346,12 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
-                    bldg.produce_guage = _building_build_guage;
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 }
             }
         } else if (bldg.model == 11) {
@@ -370,12 +370,12 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
-                    bldg.produce_guage = _building_build_guage;
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 } else if(g.gl.User[0].silo_num == 0 && g.gl.SiloOrderSecond <= 0) {
                     GameObject obj = Instantiate (g.bdm._building_collection_balloon);
                     obj.transform.SetParent (bldg.labelTopRect);
@@ -401,12 +401,12 @@ public class BuildingManager : NetworkObject {
                     bldg_label_manager.canvas_produceGuage = obj.GetComponent<CanvasGroup> ();
                     bldg_label_manager.otherCanvasGroup.Add (bldg_label_manager.canvas_produceGuage);
 
-                    BuildingProduceGuage _building_build_guage = obj.GetComponent<BuildingProduceGuage> ();
-                    bldg.produce_guage = _building_build_guage;
+                    BuildingProduceGuage _produce_guage = obj.GetComponent<BuildingProduceGuage> ();
+                    bldg.produce_guage = _produce_guage;
 
-                    _building_build_guage.bldg = bldg;
-                    _building_build_guage.setImage ();
-                    _building_build_guage.setTime ();
+                    _produce_guage.bldg = bldg;
+                    _produce_guage.setImage ();
+                    _produce_guage.setTime ();
                 } else if(g.gl.User[0].thaad_num == 0 && g.gl.ThaadOrderSecond <= 0) {
                     GameObject obj = Instantiate (g.bdm._building_collection_balloon);
                     obj.transform.SetParent (bldg.labelTopRect);
