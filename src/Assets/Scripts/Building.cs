@@ -899,28 +899,28 @@ public class Building : NetworkObject
 
 	public void	addFadeoutMessage( int model, int prod_amount )
 	{
-		GameObject fadeout_guage = Instantiate( g.bdm._building_fadeout_message );
-		fadeout_guage.transform.SetParent( labelTopRect );
+		GameObject fadeout_message = Instantiate( g.bdm._building_fadeout_message );
+		fadeout_message.transform.SetParent( labelTopRect );
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
-		building_label.canvas_fadeoutMessage = fadeout_guage.GetComponent<CanvasGroup>();
+		building_label.canvas_fadeoutMessage = fadeout_message.GetComponent<CanvasGroup>();
 		building_label.otherCanvasGroup.Add( building_label.canvas_fadeoutMessage );
 
-		BuildingFadeoutMessage bfom = fadeout_guage.GetComponent<BuildingFadeoutMessage>();
+		BuildingFadeoutMessage bfom = fadeout_message.GetComponent<BuildingFadeoutMessage>();
 		bfom.bldg = this;
 		bfom.setResources( model, prod_amount );
 	}
 
 	public void addFadeoutMessage( string value )
 	{
-		GameObject fadeout_guage = Instantiate( g.bdm._building_fadeout_message );
-		fadeout_guage.transform.SetParent( labelTopRect );
+		GameObject fadeout_message = Instantiate( g.bdm._building_fadeout_message );
+		fadeout_message.transform.SetParent( labelTopRect );
 
 		BuildingLabelManager building_label = g.bdm.building_canvas_obj_list[g.bdm.building_list_idx[idx]].GetComponent<BuildingLabelManager>();
-		building_label.canvas_fadeoutMessage = fadeout_guage.GetComponent<CanvasGroup>();
+		building_label.canvas_fadeoutMessage = fadeout_message.GetComponent<CanvasGroup>();
 		building_label.otherCanvasGroup.Add( building_label.canvas_fadeoutMessage );
 
-		BuildingFadeoutMessage bfom = fadeout_guage.GetComponent<BuildingFadeoutMessage>();
+		BuildingFadeoutMessage bfom = fadeout_message.GetComponent<BuildingFadeoutMessage>();
 		bfom.bldg = this;
 		bfom.setText( value );
 	}
