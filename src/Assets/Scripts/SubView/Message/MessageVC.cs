@@ -240,7 +240,7 @@ public class MessageVC : NetworkObject
         this.rt_rcv_message = this.pref_rcv_message_item.GetComponent<RectTransform>();
         this.rcv_message_scrollLayer.sizeDelta = new Vector2(this.rcv_message_scrollLayer.sizeDelta.x, this.rt_rcv_message.sizeDelta.y * (float)this.rcv_message_item_num);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < total_rcv_message_obj_num; i++)
         {
             GameObject newMessageItem = UnityEngine.Object.Instantiate<GameObject>(this.pref_rcv_message_item);
             ReceiveMessageItem rcv_item = newMessageItem.GetComponent<ReceiveMessageItem>();
@@ -259,7 +259,7 @@ public class MessageVC : NetworkObject
         this.rt_snd_message = this.pref_snd_message_item.GetComponent<RectTransform>();
         this.snd_message_scrollLayer.sizeDelta = new Vector2(this.snd_message_scrollLayer.sizeDelta.x, this.rt_snd_message.sizeDelta.y * (float)this.snd_message_item_num);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < total_snd_message_obj_num; i++)
         {
             GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.pref_snd_message_item);
             SendMessageItem snd_item = gameObject.GetComponent<SendMessageItem>();
@@ -275,7 +275,7 @@ public class MessageVC : NetworkObject
         this.rt_notice = this.pref_notice_item.GetComponent<RectTransform>();
         this.notice_scrollLayer.sizeDelta = new Vector2(this.notice_scrollLayer.sizeDelta.x, this.rt_notice.sizeDelta.y * (float)this.notice_item_num);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < total_notice_obj_num; i++)
         {
             GameObject notice_object = UnityEngine.Object.Instantiate<GameObject>(this.pref_notice_item);
             notice_object.transform.SetParent(this.notice_scrollLayer.transform);
@@ -313,10 +313,10 @@ public class MessageVC : NetworkObject
     {
         if (now_tab == 0)
         {
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < total_rcv_message_obj_num; i++)
             {
                 int main_idx = i + rcv_message_start_main_idx;
-                int idx = main_idx % 10;
+                int idx = main_idx % total_rcv_message_obj_num;
                 this.updateScrollListItem(idx, main_idx);
             }
             this.rcv_message_scrollLayer.sizeDelta = new Vector2(this.rcv_message_scrollLayer.sizeDelta.x, (float)this.rcv_message_item_num * this.rt_rcv_message.sizeDelta.y);
@@ -332,10 +332,10 @@ public class MessageVC : NetworkObject
         }
         else if (now_tab == 1)
         {
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < total_snd_message_obj_num; i++)
             {
                 int main_idx = i + snd_message_start_main_idx;
-                int idx = main_idx % 10;
+                int idx = main_idx % total_snd_message_obj_num;
                 this.updateScrollListItem(idx, main_idx);
             }
             this.snd_message_scrollLayer.sizeDelta = new Vector2(this.snd_message_scrollLayer.sizeDelta.x, (float)this.snd_message_item_num * this.rt_snd_message.sizeDelta.y);
@@ -351,10 +351,10 @@ public class MessageVC : NetworkObject
         }
         else if (now_tab == 2)
         {
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < total_notice_obj_num; i++)
             {
                 int main_idx = i + notice_start_main_idx;
-                int idx = main_idx % 10;
+                int idx = main_idx % total_notice_obj_num;
                 this.updateScrollListItem(idx, main_idx);
             }
             this.notice_scrollLayer.sizeDelta = new Vector2(this.notice_scrollLayer.sizeDelta.x, (float)this.notice_item_num * this.rt_notice.sizeDelta.y);
@@ -509,14 +509,14 @@ public class MessageVC : NetworkObject
         if (now_tab == 0)
         {
             float pos_y = this.rcv_message_scrollLayer.localPosition.y;
-            if (this.rcv_message_start_main_idx + 10 < this.rcv_message_item_num)
+            if (this.rcv_message_start_main_idx + total_rcv_message_obj_num < this.rcv_message_item_num)
             {
-                if ((pos_y + this.rcv_message_scroll_view_height) / this.rt_rcv_message.sizeDelta.y > (float)(this.rcv_message_start_main_idx + 10) - 0.5f)
+                if ((pos_y + this.rcv_message_scroll_view_height) / this.rt_rcv_message.sizeDelta.y > (float)(this.rcv_message_start_main_idx + total_rcv_message_obj_num) - 0.5f)
                 {
-                    int cnt = (int)((pos_y + this.rcv_message_scroll_view_height) / this.rt_rcv_message.sizeDelta.y - ((float)this.rcv_message_start_main_idx + 10f - 0.5f)) + 1;
+                    int cnt = (int)((pos_y + this.rcv_message_scroll_view_height) / this.rt_rcv_message.sizeDelta.y - ((float)this.rcv_message_start_main_idx + total_rcv_message_obj_num - 0.5f)) + 1;
                     for (int i = 0; i < cnt; i++)
                     {
-                        this.updateScrollListItem((this.rcv_message_start_main_idx) % 10, this.rcv_message_start_main_idx + 10);
+                        this.updateScrollListItem((this.rcv_message_start_main_idx) % total_rcv_message_obj_num, this.rcv_message_start_main_idx + total_rcv_message_obj_num);
                         this.rcv_message_start_main_idx++;
                         if (this.rcv_message_start_main_idx == this.rcv_message_item_num - 1)
                         {
@@ -535,7 +535,7 @@ public class MessageVC : NetworkObject
                     for (int i = 0; i < cnt; i++)
                     {
                         this.rcv_message_start_main_idx--;
-                        this.updateScrollListItem(this.rcv_message_start_main_idx % 10, this.rcv_message_start_main_idx);
+                        this.updateScrollListItem(this.rcv_message_start_main_idx % total_rcv_message_obj_num, this.rcv_message_start_main_idx);
                         if (this.rcv_message_start_main_idx == 0)
                         {
                             break;
@@ -584,14 +584,14 @@ public class MessageVC : NetworkObject
         else if (now_tab == 1)
         {
             float pos_y = this.snd_message_scrollLayer.localPosition.y;
-            if (this.snd_message_start_main_idx + 10 < this.snd_message_item_num)
+            if (this.snd_message_start_main_idx + total_snd_message_obj_num < this.snd_message_item_num)
             {
-                if ((pos_y + this.snd_message_scroll_view_height) / this.rt_snd_message.sizeDelta.y > (float)(this.snd_message_start_main_idx + 10) - 0.5f)
+                if ((pos_y + this.snd_message_scroll_view_height) / this.rt_snd_message.sizeDelta.y > (float)(this.snd_message_start_main_idx + total_snd_message_obj_num) - 0.5f)
                 {
-                    int cnt = (int)((pos_y + this.snd_message_scroll_view_height) / this.rt_snd_message.sizeDelta.y - ((float)this.snd_message_start_main_idx + 10f - 0.5f)) + 1;
+                    int cnt = (int)((pos_y + this.snd_message_scroll_view_height) / this.rt_snd_message.sizeDelta.y - ((float)this.snd_message_start_main_idx + total_snd_message_obj_num - 0.5f)) + 1;
                     for (int i = 0; i < cnt; i++)
                     {
-                        this.updateScrollListItem((this.snd_message_start_main_idx) % 10, this.snd_message_start_main_idx + 10);
+                        this.updateScrollListItem((this.snd_message_start_main_idx) % total_snd_message_obj_num, this.snd_message_start_main_idx + total_snd_message_obj_num);
                         this.snd_message_start_main_idx++;
                         if (this.snd_message_start_main_idx == this.snd_message_item_num - 1)
                         {
@@ -610,7 +610,7 @@ public class MessageVC : NetworkObject
                     for (int i = 0; i < cnt; i++)
                     {
                         this.snd_message_start_main_idx--;
-                        this.updateScrollListItem(this.snd_message_start_main_idx % 10, this.snd_message_start_main_idx);
+                        this.updateScrollListItem(this.snd_message_start_main_idx % total_snd_message_obj_num, this.snd_message_start_main_idx);
                         if (this.snd_message_start_main_idx == 0)
                         {
                             break;
@@ -657,14 +657,14 @@ public class MessageVC : NetworkObject
         else if (now_tab == 2)
         {
             float pos_y = this.notice_scrollLayer.localPosition.y;
-            if (this.notice_start_main_idx + 10 < this.notice_item_num)
+            if (this.notice_start_main_idx + total_notice_obj_num < this.notice_item_num)
             {
-                if ((pos_y + this.notice_scroll_view_height) / this.rt_notice.sizeDelta.y > (float)(this.notice_start_main_idx + 10) - 0.5f)
+                if ((pos_y + this.notice_scroll_view_height) / this.rt_notice.sizeDelta.y > (float)(this.notice_start_main_idx + total_notice_obj_num) - 0.5f)
                 {
-                    int cnt = (int)((pos_y + this.notice_scroll_view_height) / this.rt_notice.sizeDelta.y - ((float)this.notice_start_main_idx + 10f - 0.5f)) + 1;
+                    int cnt = (int)((pos_y + this.notice_scroll_view_height) / this.rt_notice.sizeDelta.y - ((float)this.notice_start_main_idx + total_notice_obj_num - 0.5f)) + 1;
                     for (int i = 0; i < cnt; i++)
                     {
-                        this.updateScrollListItem((this.notice_start_main_idx) % 10, this.notice_start_main_idx + 10);
+                        this.updateScrollListItem((this.notice_start_main_idx) % total_notice_obj_num, this.notice_start_main_idx + total_notice_obj_num);
                         this.notice_start_main_idx++;
                         if (this.notice_start_main_idx == this.notice_item_num - 1)
                         {
@@ -683,7 +683,7 @@ public class MessageVC : NetworkObject
                     for (int i = 0; i < cnt; i++)
                     {
                         this.notice_start_main_idx--;
-                        this.updateScrollListItem(this.notice_start_main_idx % 10, this.notice_start_main_idx);
+                        this.updateScrollListItem(this.notice_start_main_idx % total_notice_obj_num, this.notice_start_main_idx);
                         if (this.notice_start_main_idx == 0)
                         {
                             break;
@@ -814,7 +814,7 @@ public class MessageVC : NetworkObject
             {
                 this.showDelayMessageBox(1, 54);
                 int idx = 0;
-                idx = this.selected_message % 10;
+                idx = this.selected_message % total_rcv_message_obj_num;
                 this.updateScrollListItem(idx, this.selected_message);
             }
             else
