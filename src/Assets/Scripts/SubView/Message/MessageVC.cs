@@ -122,7 +122,7 @@ public class MessageVC : NetworkObject
     private Vector2 before_vec;
     private Vector2 after_vec;
     private bool pressed;
-    private float temps;
+    private float press_time;
     private bool click;
     private float distance;
     private bool longClickDone;
@@ -170,7 +170,7 @@ public class MessageVC : NetworkObject
             }
             this.before_vec = (this.after_vec = new Vector2(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y));
             this.distance = 0f;
-            this.temps = Time.time;
+            this.press_time = Time.time;
             this.pressed = true;
         }
         if (this.pressed && (Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(0).phase == TouchPhase.Stationary))
@@ -182,7 +182,7 @@ public class MessageVC : NetworkObject
         {
             this.pressed = false;
         }
-        if (this.pressed && Time.time - this.temps > 0.5f)
+        if (this.pressed && Time.time - this.press_time > 0.5f)
         {
             UnityEngine.Debug.Log("LONG!!!!!");
             this.OnCopyMessage();
@@ -261,12 +261,12 @@ public class MessageVC : NetworkObject
 
         for (int i = 0; i < total_snd_message_obj_num; i++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.pref_snd_message_item);
-            SendMessageItem snd_item = gameObject.GetComponent<SendMessageItem>();
+            GameObject snd_message_object = UnityEngine.Object.Instantiate<GameObject>(this.pref_snd_message_item);
+            SendMessageItem snd_item = snd_message_object.GetComponent<SendMessageItem>();
             snd_item.removeBtn.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnRemoveMessage));
-            gameObject.transform.SetParent(this.snd_message_scrollLayer.transform);
-            gameObject.transform.localScale = Vector3.one;
-            this.snd_message_obj_list.Add(gameObject);
+            snd_message_object.transform.SetParent(this.snd_message_scrollLayer.transform);
+            snd_message_object.transform.localScale = Vector3.one;
+            this.snd_message_obj_list.Add(snd_message_object);
         }
 
         // notice
@@ -1123,8 +1123,8 @@ public class MessageVC : NetworkObject
     }
     public void OnSendMessageVC(string nickName)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/SubView/Message/SendMessageVC"));
-        SendMessageVC component = gameObject.GetComponent<SendMessageVC>();
+        GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/SubView/Message/SendMessageVC"));
+        SendMessageVC component = obj.GetComponent<SendMessageVC>();
         component.SetParentVC(base.gameObject);
         component.SetMessageInfo(nickName);
         component.OpenVC();
