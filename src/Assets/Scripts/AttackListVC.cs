@@ -385,7 +385,7 @@ public class AttackListVC : NetworkObject, IBeginDragHandler
         }
         else if(g.gl.User[0].shield > 0)
         {
-            showMessageBox(3, 41);
+            showMessageBox(MessageBoxType.OK_CANCEL, 41);
         }
         else
         {

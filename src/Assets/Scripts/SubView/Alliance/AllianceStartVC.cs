@@ -121,7 +121,7 @@ public class AllianceStartVC : NetworkObject {
 			return;
 		}
 
-		showMessageBox(3, 103); //가입하실때 지불한 골드는 반환되지 않습니다.\n[C4A232]골드[-]를 지불하고 경연을 시작하실래요?
+		showMessageBox(MessageBoxType.OK_CANCEL, 103); //가입하실때 지불한 골드는 반환되지 않습니다.\n[C4A232]골드[-]를 지불하고 경연을 시작하실래요?
 	}
 
 	public void OnTouchBack(){
@@ -173,7 +173,7 @@ public class AllianceStartVC : NetworkObject {
             string[] res = Regex.Split(content, "` ");
             
             if(res[res.Length-1].Equals("create_alliance_ok")){
-                showDelayMessageBox(1, 126, 1); //모임을 만들었어요.
+                showDelayMessageBox(MessageBoxType.OK, 126, 1); //모임을 만들었어요.
                 g.gl.User[0].alliance_id = int.Parse(res[0]);
                 g.gl.MyAllianceLogo = logo_idx;
                 g.gl.MyAllianceName = alliance_name.text;

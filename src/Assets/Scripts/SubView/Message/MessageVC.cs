@@ -812,7 +812,7 @@ public class MessageVC : NetworkObject
 
             if (datas[datas.Length - 1].Equals("send_message_ok"))
             {
-                this.showDelayMessageBox(1, 54);
+                this.showDelayMessageBox(MessageBoxType.OK, 54);
                 int idx = 0;
                 idx = this.selected_message % total_rcv_message_obj_num;
                 this.updateScrollListItem(idx, this.selected_message);
@@ -1000,7 +1000,7 @@ public class MessageVC : NetworkObject
     {
         GameObject go = EventSystem.current.currentSelectedGameObject;
         this.selected_message = int.Parse(go.gameObject.transform.parent.gameObject.name.Replace(rcv_message_pref_name, string.Empty));
-        this.showMessageBox(3, 53);
+        this.showMessageBox(MessageBoxType.OK_CANCEL, 53);
     }
     public void reportMessage()
     {
@@ -1034,7 +1034,7 @@ public class MessageVC : NetworkObject
         {
             this.selected_message = int.Parse(go.gameObject.transform.parent.gameObject.name.Replace(snd_message_pref_name, string.Empty));
         }
-        this.showMessageBox(3, 51);
+        this.showMessageBox(MessageBoxType.OK_CANCEL, 51);
     }
     private void removeMessage()
     {
@@ -1142,7 +1142,7 @@ public class MessageVC : NetworkObject
     public void OnRemoveAll()
     {
         g.gl.PlaySound_menu_select_ok();
-        this.showMessageBox(3, 52);
+        this.showMessageBox(MessageBoxType.OK_CANCEL, 52);
     }
     public void removeAll()
     {

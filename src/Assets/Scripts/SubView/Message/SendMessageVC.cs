@@ -68,7 +68,7 @@ public class SendMessageVC : NetworkObject
                 vc.readSendMessage();
                 vc.writeSendMessage(new string[] { to_nickname, input_message.text });
                 vc.UpdateView();
-                this.showMessageBox(1, 55);
+                this.showMessageBox(MessageBoxType.OK, 55);
                 this.CloseVC();
             }
             else if (datas[datas.Length - 1].Equals("no_user"))
