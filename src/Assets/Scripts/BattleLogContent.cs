@@ -73,8 +73,8 @@ public class BattleLogContent : MonoBehaviour
             {
                 if(i >= (g.gl.BattleLog[log_idx][idx].lost_bomber_num.Length - 1))
                 {
-                    SetGui.SetButtonDisable(button_arrow[0]);
-                    SetGui.SetButtonDisable(button_arrow[1]);
+                    SetGui.SetButtonDisable(button_arrow[(int)Global.bdl_left_right.LEFT]);
+                    SetGui.SetButtonDisable(button_arrow[(int)Global.bdl_left_right.RIGHT]);
                     
                     for(int w = num; w < lcp.Length; ++w)
                     {
@@ -114,20 +114,20 @@ public class BattleLogContent : MonoBehaviour
 
         if(lost_bomber_page <= 0)
         {
-            SetGui.SetButtonDisable(button_arrow[0]);
+            SetGui.SetButtonDisable(button_arrow[(int)Global.bdl_left_right.LEFT]);
         }
         else
         {
-            SetGui.SetButtonEnable(button_arrow[0]);
+            SetGui.SetButtonEnable(button_arrow[(int)Global.bdl_left_right.LEFT]);
         }
         
         if(accNum > ((lost_bomber_page + 1) * lcp.Length))
         {
-            SetGui.SetButtonEnable(button_arrow[1]);
+            SetGui.SetButtonEnable(button_arrow[(int)Global.bdl_left_right.RIGHT]);
         }
         else
         {
-            SetGui.SetButtonDisable(button_arrow[1]);
+            SetGui.SetButtonDisable(button_arrow[(int)Global.bdl_left_right.RIGHT]);
         }
     }
 }

@@ -49,7 +49,7 @@ public class BattleLogVC : NetworkObject, IBeginDragHandler
 		if (g.gl == null) {
 			return;
 		}
-		if (g.gl.TutorialOn || g.gl.BattleLog[1].Count <= 0) {
+		if (g.gl.TutorialOn || g.gl.BattleLog[(int)Global.battle_log_type.DEFENCE].Count <= 0) {
 			selected_tab = (int)Global.battle_log_type.ATTACK;
 		} else if (g.gl.IsNewBattleLog) {
 			selected_tab = (int)Global.battle_log_type.DEFENCE;
@@ -159,8 +159,8 @@ public class BattleLogVC : NetworkObject, IBeginDragHandler
 					// lost bomber info list is an array with the length of MAX_BOMBER_NUM. so the point of disconnection of the lost bomber list is not certain.
 					// arrows of both sides should be disabled when there is no more information
 					if (j >= g.gl.BattleLog[selected_tab][current_idx].lost_bomber_num.Length-1) {
-						SetGui.SetButtonDisable(content_list[i].button_arrow[0]);
-						SetGui.SetButtonDisable(content_list[i].button_arrow[1]);
+						SetGui.SetButtonDisable(content_list[i].button_arrow[(int)Global.bdl_left_right.LEFT]);
+						SetGui.SetButtonDisable(content_list[i].button_arrow[(int)Global.bdl_left_right.RIGHT]);
 						for (int k = count_shown_bomber; k < content_list[i].lcp.Length; k++) {
 							content_list[i].lcp[k].gameObject.SetActive(false);
 						}
