@@ -359,12 +359,12 @@ public class BattleManager : NetworkObject
 		UpdateHUD();
 		star = destruction >= 100 ? 3 : (destruction >= 75 ? 2 : (destruction >= 50 ? 1 : 0));
 		int share = star > 0 ? destruction : 0;		// a victory plunders the share of the base it destroyed
-		plunder[0] = g.gl.User[1].gold * share / 100;
-		plunder[1] = g.gl.User[1].iron * share / 100;
-		plunder[2] = g.gl.User[1].doctor * share / 100;
+		plunder[(int)PLUNDER_TYPE.GOLD] = g.gl.User[1].gold * share / 100;
+		plunder[(int)PLUNDER_TYPE.IRON] = g.gl.User[1].iron * share / 100;
+		plunder[(int)PLUNDER_TYPE.DOCTOR] = g.gl.User[1].doctor * share / 100;
 		gain_wing = g.is_campaign ? 0 : 10 * Mathf.Max(star, 1);
 
-		string text = string.Format("{0}` {1}` {2}` {3}` {4}` {5}` {6}", star, destruction, plunder[0], plunder[1], plunder[2], gain_wing, flown.Count);
+		string text = string.Format("{0}` {1}` {2}` {3}` {4}` {5}` {6}", star, destruction, plunder[(int)PLUNDER_TYPE.GOLD], plunder[(int)PLUNDER_TYPE.IRON], plunder[(int)PLUNDER_TYPE.DOCTOR], gain_wing, flown.Count);
 		for (int i = 0; i < flown.Count; i++) {
 			text += string.Format("` {0}` {1}", g.gl.UserBomber[flown[i]].idx, g.gl.UserBomber[flown[i]].health);
 		}
@@ -412,12 +412,12 @@ public class BattleManager : NetworkObject
 		if (g.is_campaign) {
 			Global.campaign_data c = g.gl.Campaign[g.gl.SelectedCampaignNum];
 			c.star = Mathf.Max(c.star, star);
-			c.remain_gold = Mathf.Max(0, c.remain_gold - plunder[0]);
-			c.remain_iron = Mathf.Max(0, c.remain_iron - plunder[1]);
-			c.remain_doctor = Mathf.Max(0, c.remain_doctor - plunder[2]);
+			c.remain_gold = Mathf.Max(0, c.remain_gold - plunder[(int)PLUNDER_TYPE.GOLD]);
+			c.remain_iron = Mathf.Max(0, c.remain_iron - plunder[(int)PLUNDER_TYPE.IRON]);
+			c.remain_doctor = Mathf.Max(0, c.remain_doctor - plunder[(int)PLUNDER_TYPE.DOCTOR]);
 		} else {
 			Global.battle_log log = new Global.battle_log();
-			log.idx = log_idx; log.star = star; log.gain_wing = gain_wing; log.gold = plunder[0]; log.iron = plunder[1]; log.doctor_num = plunder[2];
+			log.idx = log_idx; log.star = star; log.gain_wing = gain_wing; log.gold = plunder[(int)PLUNDER_TYPE.GOLD]; log.iron = plunder[(int)PLUNDER_TYPE.IRON]; log.doctor_num = plunder[(int)PLUNDER_TYPE.DOCTOR];
 			log.destruction_ratio = destruction; log.battle_time = g.gl.CurrentTime; log.nickname = g.gl.User[1].nick_name; log.user_idx = g.gl.UserIdx[1];
 			log.opponent_wing = g.gl.User[1].wings; log.lost_bomber_num = lost_bomber_num; log.bomber_level = (int[])g.gl.UserBomberLevel.Clone();
 			g.gl.BattleLog[(int)Global.battle_log_type.ATTACK].Insert(0, log);
@@ -428,9 +428,9 @@ public class BattleManager : NetworkObject
 		for (int i = 0; i < result_star.Length; i++) {
 			result_star[i].sprite = Resources.Load<Sprite>(i < star ? "Sprite/Battle/star_on" : "Sprite/Battle/star_off");
 		}
-		text_result_gold.text = Currency.currency(plunder[0]);
-		text_result_iron.text = Currency.currency(plunder[1]);
-		text_result_doctor.text = plunder[2].ToString();
+		text_result_gold.text = Currency.currency(plunder[(int)PLUNDER_TYPE.GOLD]);
+		text_result_iron.text = Currency.currency(plunder[(int)PLUNDER_TYPE.IRON]);
+		text_result_doctor.text = plunder[(int)PLUNDER_TYPE.DOCTOR].ToString();
 		text_result_wing.text = (star > 0 ? gain_wing : 0).ToString();
 		text_result_lost.text = System.Linq.Enumerable.Sum(lost_bomber_num).ToString();
 	}
