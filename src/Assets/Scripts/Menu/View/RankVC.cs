@@ -187,7 +187,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		if (scroll_num == 0)
 			UpdateScrollView ();
 		else if (scroll_num == 1)
-			UpdateScrollView2 ();
+			UpdateMemberScrollView ();
 	}
 
 	void UpdateScrollView()
@@ -258,7 +258,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		}
 	}
 
-	void UpdateScrollView2()
+	void UpdateMemberScrollView()
 	{
 		if (g.gl == null)
 			return;
@@ -309,7 +309,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		UpdateScrollView ();
 	}
 
-	void UpdateScrollList2(int first_idx, int last_idx)
+	void UpdateMemberScrollList(int first_idx, int last_idx)
 	{
 		int dir;
 		if (first_idx < last_idx) dir = 1;
@@ -331,7 +331,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		else
 			member_content_list.Insert (0, obj.GetComponent<MemberContent>());
 
-		UpdateScrollView2 ();
+		UpdateMemberScrollView ();
 	}
 
 	public void OnBeginDrag(PointerEventData ev)
@@ -365,7 +365,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 				}
 				else if (scroll_num == 1)
 				{
-					UpdateScrollList2 (0, max_display_scroll_num [1] - 1);
+					UpdateMemberScrollList (0, max_display_scroll_num [1] - 1);
 					start_main_idx [1] = int.Parse(member_content_list [0].name);
 				}
 
@@ -385,7 +385,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 				}
 				else if (scroll_num == 1)
 				{
-					UpdateScrollList2 (max_display_scroll_num [1] - 1, 0);
+					UpdateMemberScrollList (max_display_scroll_num [1] - 1, 0);
 					start_main_idx [1] = int.Parse(member_content_list [0].name);
 				}
 
@@ -424,8 +424,8 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		g.gl.UserIdx [1] = g.gl.AllianceMember [0].user_idx;
 
 		request_idx = REQUEST.GET_OTHER_USER_DATA;
-		string n = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
-		RequestToServer ("info/get_other_user_data.php", n);
+		string send_data = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
+		RequestToServer ("info/get_other_user_data.php", send_data);
 	}
 
 	public void ViewAllianceMemberBase(string user_name)
@@ -445,8 +445,8 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		g.gl.UserIdx [1] = g.gl.AllianceMember [alliance_member_arr_idx].user_idx;
 
 		request_idx = REQUEST.GET_OTHER_USER_DATA;
-		string n = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
-		RequestToServer ("info/get_other_user_data.php", n);
+		string send_data = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
+		RequestToServer ("info/get_other_user_data.php", send_data);
 	}
 
 	public void ViewOtherUser(int arr_idx)
@@ -454,8 +454,8 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		g.gl.UserIdx [1] = g.gl.Ranking [arr_idx].user_idx;
 
 		request_idx = REQUEST.GET_OTHER_USER_DATA;
-		string n = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
-		RequestToServer ("info/get_other_user_data.php", n);
+		string send_data = string.Format ("{0}` {1}` {2}", g.gl.UserIdx[1], g.gl.UserID, g.gl.Passwd);
+		RequestToServer ("info/get_other_user_data.php", send_data);
 	}
 
 	public void ViewAllianceMember(int alliance_arr_idx)
@@ -463,8 +463,8 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		alliance_array_index = alliance_arr_idx;
 
 		request_idx = REQUEST.GET_ALLIANCE_MEMBER;
-		string n = string.Format ("{0}` {1}` {2}", g.gl.AllianceRanking [alliance_array_index].alliance_id, g.gl.UserID, g.gl.Passwd);
-		RequestToServer ("alliance/get_alliance_member.php", n);
+		string send_data = string.Format ("{0}` {1}` {2}", g.gl.AllianceRanking [alliance_array_index].alliance_id, g.gl.UserID, g.gl.Passwd);
+		RequestToServer ("alliance/get_alliance_member.php", send_data);
 	}
 
 	public void OnTouchTab(int tab)
@@ -522,20 +522,20 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 							int index = 1;
 							for (int i = 0; i < g.gl.AllianceMemberNum; i++)
 							{
-								int alliance_arr_idx = 0;
+								int member_idx = 0;
 								int user_idx = int.Parse (temp [ret_num++]);
 								string user_nickname = temp [ret_num++];
 
 								if (user_nickname.Equals (g.gl.AllianceRanking [alliance_array_index].master_name))
-									alliance_arr_idx = 0;
+									member_idx = 0;
 								else
 								{
-									alliance_arr_idx = index;
+									member_idx = index;
 									index++;
 								}
 
-								g.gl.AllianceMember [alliance_arr_idx].user_idx = user_idx;
-								g.gl.AllianceMember [alliance_arr_idx].nickname = user_nickname;
+								g.gl.AllianceMember [member_idx].user_idx = user_idx;
+								g.gl.AllianceMember [member_idx].nickname = user_nickname;
 							}
 
 							alliance_member.gameObject.SetActive (true);
