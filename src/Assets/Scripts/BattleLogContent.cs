@@ -49,7 +49,7 @@ public class BattleLogContent : MonoBehaviour
             g.gl.PlaySound_menu_select_ok();
         }
         
-        rt.parent.parent.parent.parent.parent.GetComponent<BattleLogVC>().RequestRequestRevenge(battle_log_idx);
+        rt.parent.parent.parent.parent.parent.GetComponent<BattleLogVC>().RequestAllianceRevenge(battle_log_idx);
     }
 
     public void OnTouchArrow(int turn_page)

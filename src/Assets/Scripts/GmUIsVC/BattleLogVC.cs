@@ -341,7 +341,7 @@ public class BattleLogVC : NetworkObject, IBeginDragHandler
 		}
 	}
 
-	public void RequestRequestRevenge (long battle_log_idx)
+	public void RequestAllianceRevenge (long battle_log_idx)
 	{
 		this.selected_battle_log_idx = battle_log_idx;
 		showMessageBox(MessageViewVC.TYPE_OKCANCEL, 91);

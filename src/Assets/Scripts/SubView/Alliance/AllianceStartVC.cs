@@ -40,13 +40,13 @@ public class AllianceStartVC : NetworkObject {
 	  UpdateView();
 
 		//Font
-		SetBuildingInfo();
+		InitLanguage();
 	}
 
 	/// <summary>
 	/// font 적용
 	/// </summary>
-	private void SetBuildingInfo(){
+	private void InitLanguage(){
 		text_language [0].text = g.sub_lang.getString ("alliance_start_message_0");
 		text_language [1].text = g.sub_lang.getString ("alliance_start_message_1");
 		text_language [2].text = g.sub_lang.getString ("alliance_start_message_2");
