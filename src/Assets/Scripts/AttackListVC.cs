@@ -554,9 +554,9 @@ public class AttackListVC : NetworkObject, IBeginDragHandler
 
                 int building_count = 0, unit_count = 0;
 
-                int last_idx = int.Parse(word[idx++]);
+                int building_and_unit_num = int.Parse(word[idx++]);
                 
-                for(int i = 0; i < last_idx; ++i)
+                for(int i = 0; i < building_and_unit_num; ++i)
                 {
                     int building_and_unit_type = int.Parse(word[idx++]);
 
