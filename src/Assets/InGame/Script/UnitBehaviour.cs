@@ -39,14 +39,14 @@ public class UnitBehaviour : MonoBehaviour
 
 	void Start()
 	{
-		string texture_name = _rend.name;
+		string model_name = _rend.name;
 
-		if(texture_name.Contains("(Clone)"))
+		if(model_name.Contains("(Clone)"))
 		{
-			texture_name = texture_name.Replace("(Clone)", string.Empty);
+			model_name = model_name.Replace("(Clone)", string.Empty);
 		}
 
-		if(!int.TryParse(texture_name.Replace(prefab_name, string.Empty), out model_idx))
+		if(!int.TryParse(model_name.Replace(prefab_name, string.Empty), out model_idx))
 		{
 			model_idx = -1;
 		}
@@ -178,15 +178,15 @@ public class UnitBehaviour : MonoBehaviour
 
 	void SetFSM()
 	{
-		float _pythagorean_distance = 0.0f;
+		float detect_range = 0.0f;
 
 		if(g.gl == null)
 		{
-			_pythagorean_distance = 12.0f;
+			detect_range = 12.0f;
 		}
 		else
 		{
-			_pythagorean_distance = g.gl.Unit[model_idx, current_level].attack_range + 4.0f;
+			detect_range = g.gl.Unit[model_idx, current_level].attack_range + 4.0f;
 		}
 
 		if(g.bm == null)
@@ -199,9 +199,9 @@ public class UnitBehaviour : MonoBehaviour
 			{
 				if(!g.bm.IsInvisibility || g.bm.IsUseStealthRadar)
 				{
-					if(Mathf.Abs(_tr.position.x - g.bm.bomber.position.x) < _pythagorean_distance)
+					if(Mathf.Abs(_tr.position.x - g.bm.bomber.position.x) < detect_range)
 					{
-						if(Mathf.Abs(_tr.position.z - g.bm.bomber.position.z) < _pythagorean_distance)
+						if(Mathf.Abs(_tr.position.z - g.bm.bomber.position.z) < detect_range)
 						{
 							_fsm = FSM.ATTACK;
 							return;
