@@ -140,8 +140,7 @@ public class AttackListVC : NetworkObject, IBeginDragHandler
 
         map[first_idx].rt.localPosition = new Vector3(last_pos.x + dir * scroll_item_distance, last_pos.y, 0);
 
-        string str = map[first_idx].transform.name;
-        int num = int.Parse(str);
+        int num = int.Parse(map[first_idx].transform.name);
         int update_num = num + dir * max_display_scroll_num;
         map[first_idx].transform.name = update_num.ToString();
 

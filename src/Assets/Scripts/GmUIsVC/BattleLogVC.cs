@@ -271,8 +271,7 @@ public class BattleLogVC : NetworkObject, IBeginDragHandler
 		Vector3 position = content_list[last_idx].rt.localPosition;
 		content_list[first_idx].rt.localPosition = new Vector3(position.x, position.y - (direction*scroll_item_distance), 0);
 			
-		string text = content_list[first_idx].name;
-		int scroll_idx = int.Parse(text);
+		int scroll_idx = int.Parse(content_list[first_idx].name);
 		int next_idx = scroll_idx + (direction * max_display_scroll_num);
 		content_list[first_idx].name = next_idx.ToString();
 

@@ -294,8 +294,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		Vector3 last = content_list [last_idx].rt.localPosition;
 		content_list [first_idx].rt.localPosition = new Vector3 (last.x, last.y - dir * scroll_item_distance[0], 0f);
 
-		string n = content_list [first_idx].name;
-		int num = int.Parse (n);
+		int num = int.Parse (content_list [first_idx].name);
 		int new_num = num + dir * max_display_scroll_num [0];
 		content_list [first_idx].name = new_num.ToString ();
 
@@ -319,8 +318,7 @@ public partial class RankVC : NetworkObject, IBeginDragHandler
 		Vector3 last = member_content_list [last_idx].rt.localPosition;
 		member_content_list [first_idx].rt.localPosition = new Vector3 (last.x, last.y - dir * scroll_item_distance[1], 0f);
 
-		string n = member_content_list [first_idx].name;
-		int num = int.Parse (n);
+		int num = int.Parse (member_content_list [first_idx].name);
 		int new_num = num + dir * max_display_scroll_num [1];
 		member_content_list [first_idx].name = new_num.ToString ();
 
