@@ -113,7 +113,7 @@ public class SocketManager : MonoBehaviour {
 		unit_height = (int)prefabScrollUnit.GetComponent<RectTransform>().rect.height + 2;
 		for(int i=0; i<unit_num; i++)
 		{
-			GameObject scrollUnit = (GameObject)Instantiate(prefabScrollUnit);
+			GameObject scrollUnit = Instantiate(prefabScrollUnit);
 			ChatUIUnit unit = scrollUnit.GetComponent<ChatUIUnit>();
 			scrollUnit.transform.SetParent(rectTrScrollLayer.transform);
 			scrollUnit.transform.localScale = Vector3.one;

@@ -102,7 +102,7 @@ public class AllianceStartVC : NetworkObject {
         if(g.gl != null){
             g.gl.PlaySound_menu_select_ok();
         }
-        GameObject prefab = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/SubView/Alliance/AllianceSymbolSelectVC")) as GameObject;
+        GameObject prefab = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/SubView/Alliance/AllianceSymbolSelectVC"));
 		prefab.GetComponent<AllianceSymbolSelectVC> ().allianceStartVC = this;
 	}
 
