@@ -548,8 +548,8 @@ public class MessageVC : NetworkObject
 
             if (pos_y < 0.0f) // pull to refresh
             {
-                float tmp_height = Mathf.Round(pos_y) / this.rcv_message_update_rect.sizeDelta.y * -1;
-                if (tmp_height > .7f)
+                float pull_ratio = Mathf.Round(pos_y) / this.rcv_message_update_rect.sizeDelta.y * -1;
+                if (pull_ratio > .7f)
                 {
                     if (!this.isUpdate)
                     {
@@ -563,7 +563,7 @@ public class MessageVC : NetworkObject
                     }
                     return;
                 }
-                else if (tmp_height < .7f)
+                else if (pull_ratio < .7f)
                 {
                     if (isUpdate)
                     {
@@ -623,8 +623,8 @@ public class MessageVC : NetworkObject
 
             if (pos_y < 0.0f) // pull to refresh
             {
-                float tmp_height = Mathf.Round(pos_y) / this.snd_message_update_rect.sizeDelta.y * -1;
-                if (tmp_height > .8f)
+                float pull_ratio = Mathf.Round(pos_y) / this.snd_message_update_rect.sizeDelta.y * -1;
+                if (pull_ratio > .8f)
                 {
                     if (!this.isUpdate)
                     {
@@ -637,7 +637,7 @@ public class MessageVC : NetworkObject
                     }
                     return;
                 }
-                else if (tmp_height < .8f)
+                else if (pull_ratio < .8f)
                 {
                     if (isUpdate)
                     {
