@@ -178,16 +178,16 @@ public class AllianceVC : NetworkObject
 	void LoadOtherUser(string[] res)
 	{
 		int n = 0;
-		System.Func<int> I = () => int.Parse(res[n++]);
+		System.Func<int> next_int = () => int.Parse(res[n++]);
 		Global.user_info u = g.gl.User[1];
-		u.wings = I(); u.alliance_id = I(); u.nick_name = res[n++]; u.gold = I(); u.iron = I(); u.max_gold = I(); u.max_iron = I();
-		u.lot_size = I(); u.doctor = I(); u.max_doctor = I(); g.gl.UserUnitLevel[1, 0] = I(); u.map_style = I();
+		u.wings = next_int(); u.alliance_id = next_int(); u.nick_name = res[n++]; u.gold = next_int(); u.iron = next_int(); u.max_gold = next_int(); u.max_iron = next_int();
+		u.lot_size = next_int(); u.doctor = next_int(); u.max_doctor = next_int(); g.gl.UserUnitLevel[1, 0] = next_int(); u.map_style = next_int();
 
-		g.gl.UserBuildingNum[1] = I();
+		g.gl.UserBuildingNum[1] = next_int();
 		for (int i = 0; i < g.gl.UserBuildingNum[1]; i++)
 		{
 			Global.user_building b = g.gl.UserBuilding[1, i];
-			b.idx = I(); b.model = I(); b.level = I(); b.cell_x = I(); b.cell_y = I();
+			b.idx = next_int(); b.model = next_int(); b.level = next_int(); b.cell_x = next_int(); b.cell_y = next_int();
 			long t = long.Parse(res[n++]);
 			b.build_time = t >= g.gl.CurrentTime ? 1 : 0;
 			if (t > 0 && t < g.gl.CurrentTime)
@@ -195,12 +195,12 @@ public class AllianceVC : NetworkObject
 			b.health = g.gl.Building[b.model, Mathf.Max(b.level, 1)].health;
 		}
 
-		g.gl.UserUnitNum[1] = I();
+		g.gl.UserUnitNum[1] = next_int();
 		for (int i = 0; i < g.gl.UserUnitNum[1]; i++)
 		{
-			Global.user_unit x = g.gl.UserUnit[1, i];
-			x.idx = I(); x.model = I(); x.cell_x = I(); x.cell_y = I();
-			x.health = g.gl.Unit[x.model, g.gl.UserUnitLevel[1, 0]].health;
+			Global.user_unit unit = g.gl.UserUnit[1, i];
+			unit.idx = next_int(); unit.model = next_int(); unit.cell_x = next_int(); unit.cell_y = next_int();
+			unit.health = g.gl.Unit[unit.model, g.gl.UserUnitLevel[1, 0]].health;
 		}
 		u.silo_num = 0;
 		u.thaad_num = 0;
