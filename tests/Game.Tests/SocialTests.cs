@@ -186,6 +186,8 @@ public class SocialTests : GameTest
 	public void RankingListsPlayersAndAlliancesAndVisitsABase()
 	{
 		Player bob = Other();
+		while (server.players.Count < 8)
+			Other();	// with this phone's, more players than the 8 rows the list draws
 		OnTop(bob);
 		bob.victory = 7;
 		NewPlayer();
@@ -200,6 +202,8 @@ public class SocialTests : GameTest
 		Assert.Equal(new[] { bob.nick_name, "Hawks", "7", Currency.currency(bob.wings / 100), "50" }, new[] { top.text_user_name.text, top.text_alliance_name.text,
 			top.text_victory_count.text, top.text_gold_wing_count.text, top.text_silver_wing_count.text });
 		Assert.Equal(new[] { Me.nick_name, (1 + server.players.Values.Count(p => p.wings > 0)).ToString() }, new[] { vc.text_my_name.text, vc.text_my_rank.text });
+		EngineHost.Scroll(vc.scrolling_layer[0].parent.parent.GetComponent<ScrollRect>(), new Vector2(0, 300));	// the rows page on
+		Assert.Equal(g.gl.Ranking[8].nickname, Rows<RankContent>().Single(r => r.text_rank.text == "9").text_user_name.text);
 		Press(vc.button_tab[1]);
 		RankContent hawks = Rows<RankContent>().First(r => r.text_alliance_name.text == "Hawks");
 		Assert.Equal(new[] { bob.nick_name, "Members : 1/30" }, new[] { hawks.text_master_name.text, hawks.text_alliance_member_count.text });
